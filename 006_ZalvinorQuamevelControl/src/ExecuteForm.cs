@@ -1,0 +1,193 @@
+using System;
+using System.Threading;
+using System.Windows.Forms;
+
+using Zalvinor.Quamevel.Library;
+
+namespace Zalvinor.Quamevel.Control
+{
+    public static class ExecuteForm
+    {
+        private static Form_Connection form_Connection = null;
+        private static Form_Reconnection form_ReconnectionStatus = null;
+        private static Form_Warning form_Warning = null;
+        private static Form_Confirm2 form_Confirm = null;
+        private static Form_Info form_Info = null;
+
+        private static readonly ConnectionInfo connectionInfo = ConnectionInfo.Instance();
+        private static Mutex mutexFormRun = new Mutex();
+
+        /// <summary>
+        /// form 닫기
+        /// </summary>
+        public static void CloseAnnocerForm()
+        {
+            try
+            {
+                if (form_Connection != null)
+                {
+                    form_Connection.TopLevel = false;
+                    form_Connection.TopMost = false;
+                    form_Connection.CloseForm();
+                    form_Connection.Close();
+                    form_Connection = null;
+                }
+                if (form_ReconnectionStatus != null)
+                {
+                    form_ReconnectionStatus.TopLevel = false;
+                    form_ReconnectionStatus.TopMost = false;
+                    form_ReconnectionStatus.Close();
+                    form_ReconnectionStatus = null;
+                }
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        /// <summary>
+        /// connect 실행
+        /// </summary>
+        public static void Run_StatusForm()
+        {
+            try
+            {
+                mutexFormRun.WaitOne();
+                if(form_Connection == null && form_ReconnectionStatus == null)
+                {
+                    form_Connection = new Form_Connection(connectionInfo?.ServerDomain);
+                    Thread thXing = new Thread(new ThreadStart(() => 
+                    {
+                        form_Connection.TopMost = true;
+                        form_Connection.TopLevel = true;
+                        form_Connection.ShowDialog();
+                    }));
+                    thXing.SetApartmentState(ApartmentState.STA);
+                    thXing.IsBackground = false;
+                    thXing.Start();
+                }
+                mutexFormRun.ReleaseMutex();
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        /// <summary>
+        /// reconnect 실행
+        /// </summary>
+        /// <param name="msg">메시지</param>
+        public static void Run_ReconnectForm(string msg)
+        {
+            try
+            {
+                mutexFormRun.WaitOne();
+                if(form_ReconnectionStatus == null && form_Connection == null)
+                {
+                    form_ReconnectionStatus = new Form_Reconnection(msg, connectionInfo?.ServerDomain);
+                    Thread thXing = new Thread(new ThreadStart(() => 
+                    {
+                        form_ReconnectionStatus.TopMost = true;
+                        form_ReconnectionStatus.TopLevel = true;
+                        form_ReconnectionStatus.ShowDialog();
+                    }));
+                    thXing.SetApartmentState(ApartmentState.STA);
+                    thXing.IsBackground = false;
+                    thXing.Start();
+                }
+                mutexFormRun.ReleaseMutex();
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        /// <summary>
+        /// waring 실행
+        /// </summary>
+        /// <param name="title">제목</param>
+        /// <param name="msg">내용</param>
+        public static void Run_WaringForm(string title, string msg)
+        {
+            try
+            {
+                CloseAnnocerForm();
+                if (form_Warning == null || form_Warning.IsClose == true)
+                {
+                    form_Warning = new Form_Warning(title, msg, connectionInfo?.ServerDomain);
+                    Thread thXing = new Thread(new ThreadStart(() =>
+                    {
+                        form_Warning.TopMost = true;
+                        form_Warning.TopLevel = true;
+                        form_Warning.ShowDialog();
+                    }));
+                    thXing.SetApartmentState(ApartmentState.STA);
+                    thXing.IsBackground = false;
+                    thXing.Start();
+                }
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        /// <summary>
+        /// 확인 실행
+        /// </summary>
+        /// <param name="msg">내용</param>
+        public static void Run_ConfirmForm(string msg)
+        {
+            try
+            {
+                if (form_Confirm == null || form_Confirm.IsClose == true)
+                {
+                    form_Confirm = new Form_Confirm2(msg, connectionInfo?.ServerDomain);
+                    Thread thXing = new Thread(new ThreadStart(() =>
+                    {
+                        form_Confirm.ShowDialog();
+                    }));
+                    thXing.SetApartmentState(ApartmentState.STA);
+                    thXing.IsBackground = false;
+                    thXing.Start();
+                }
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        /// <summary>
+        /// info 실행
+        /// </summary>
+        /// <param name="msg">내용</param>
+        public static void Run_InfoForm(string msg)
+        {
+            try
+            {
+                if (form_Info == null || form_Info.IsClose == true)
+                {
+                    form_Info = new Form_Info(msg, connectionInfo?.ServerDomain);
+                    Thread thXing = new Thread(new ThreadStart(() =>
+                    {
+                        form_Info.ShowDialog();
+                    }));
+                    thXing.SetApartmentState(ApartmentState.STA);
+                    thXing.IsBackground = false;
+                    thXing.Start();
+                }
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        /// <summary>
+        /// confirm 종료
+        /// </summary>
+        /// <returns>냅다 닫기(true: Cancel, false: yes, no)</returns>
+        public static bool ConfirmButton()
+        {
+            return form_Confirm?.IsCancel ?? false;
+        }
+    }
+}

@@ -1,0 +1,301 @@
+using Zalvinor.Quamevel.Library;
+using Zalvinor.Quamevel.Library.Classes;
+using Zalvinor.Quamevel.Library.PInvokeUtil;
+using System;
+using System.IO;
+using System.Text;
+
+namespace Zalvinor.Quamevel.Control
+{
+    public class FileChannel : DCloudChannel
+    {
+        private DCloudSocket file_Client;
+        private FileChannelInfo fileChannel_Info = null;
+        private FileByte fileByte = new FileByte(8192, 4);
+        private ConnectionInfo connectionInfo = ConnectionInfo.Instance();
+        private readonly Type classType = typeof(FileChannel);
+
+        public FileChannel(FileChannelInfo fileChannel_Info)
+        {
+            this.fileChannel_Info = fileChannel_Info;
+        }
+
+        public override void OpenChannel()
+        {
+            try
+            {
+                file_Client?.Close();
+
+                if (Convert.ToBoolean(connectionInfo.AppVmInfo.UseGateway))
+                {
+                    file_Client = new File_Client(connectionInfo.AppVMGatewayInfo[0].ip, Convert.ToInt32(connectionInfo.AppVMGatewayInfo[0].port));
+                }
+                else
+                {
+                    file_Client = new File_Client(connectionInfo.AppVmInfo.IP, Convert.ToInt32(connectionInfo.AppVmInfo.PORT));
+                }
+
+                file_Client.OnConnected += new DCloudSocket.OnConnectHandler(File_Client_OnConnected);
+            }
+            catch (Exception eo)
+            {
+                connectionInfo.quamevelLog.logger.Error(eo.ToString());
+            }
+
+        }
+
+        public override void CloseChannel(int dis_Code)
+        {
+            file_Client?.Close();
+
+            base.Disconnected(null, 0);
+        }
+
+        private void File_Client_OnConnected(object sender)
+        {
+            try
+            {
+                if (file_Client?.WorkSocket?.Connected ?? false)
+                {
+                    if (HandShakeChannel())
+                    {
+                        StartFileChannel();
+                    }
+                    else
+                    {
+                        CloseChannel(0);
+                    }
+                }
+                else
+                {
+                    CloseChannel(0);
+                }
+            }
+            catch (Exception eo)
+            {
+                connectionInfo.quamevelLog.logger.Error(eo.ToString().ToString());
+                CloseChannel(0);
+            }
+        }
+
+        public bool HandShakeChannel()
+        {
+            byte[] byteData = new byte[4096];
+            HandShakeData handShakeData = new HandShakeData();
+            handShakeData.adPW = connectionInfo.ADInfo.password;               //AD PassWord
+            handShakeData.adUserName = connectionInfo.ADInfo.id.Split('\\')[1];//AD 계정 정보
+            handShakeData.randomKey = connectionInfo.RandomKey;               //Random Key
+            handShakeData.seqNum = connectionInfo.SequenceNum;                 //Sequence번호
+            handShakeData.tokenID = connectionInfo.TokenID;                 //Token ID
+            handShakeData.url = connectionInfo.ServerURL;                //URL
+            handShakeData.UserID = connectionInfo.UserID;
+            handShakeData.IP = connectionInfo.LocalIP;
+            handShakeData.Mac = connectionInfo.LocalMac;
+            handShakeData.osType = ResourcesUtil.GetOSInfo();
+            handShakeData.connectType = RDPGWType.RDPSEC_TLS.ToString();
+            handShakeData.deviceID = "PC";
+            if (Convert.ToBoolean(connectionInfo.AppVmInfo.UseGateway))
+            {
+                handShakeData.VMIP = connectionInfo.AppVmInfo.IP;
+                handShakeData.VMPORT = connectionInfo.AppVmInfo.PORT.ToString();
+            }
+
+            DataSend(handShakeData);
+            return true;
+        }
+
+        private void DataSend(HandShakeData handShakeData)
+        {
+            string jsonData = JsonUtil.SerializeJSon(handShakeData);
+            byte[] sendData = Encoding.UTF8.GetBytes(jsonData);
+
+            file_Client.SendData(sendData, 0, sendData.Length);
+        }
+
+        private bool DataReceive(ref HandShakeData handShakeData)
+        {
+            bool bRet = false;
+            byte[] receiveData = new byte[8192];
+
+            int int_Ret = file_Client.ReceiveData(receiveData);
+            if (int_Ret <= 0)
+            {
+                CloseChannel(0);
+                bRet = false;
+            }
+            else
+            {
+                string jsonData = Encoding.UTF8.GetString(receiveData);
+                handShakeData = JsonUtil.DeserializeJson<HandShakeData>(jsonData);
+                bRet = true;
+            }
+
+            return bRet;
+        }
+
+        private void StartFileChannel()
+        {
+            Send_FileChannelInfo();
+
+            if (fileChannel_Info.Type.Equals(FileChannelType.ServerToClient.ToString(), StringComparison.CurrentCultureIgnoreCase))
+            {
+                Send_ServerToClient();
+            }
+            else if (fileChannel_Info.Type.Equals(FileChannelType.ClientToServer.ToString(), StringComparison.CurrentCultureIgnoreCase))
+            {
+                Send_ClientToServer();
+            }
+            else
+            {
+                CloseChannel(0);
+            }
+        }
+
+        private void Send_FileChannelInfo()
+        {
+            string json = JsonUtil.SerializeJSon(fileChannel_Info);
+            byte[] b = Encoding.UTF8.GetBytes(json);
+            byte[] bl = BitConverter.GetBytes(b.Length);
+
+            file_Client.SendData(bl, 0, 4);
+            file_Client.SendData(b, 0, b.Length);
+        }
+
+        private void Send_ServerToClient()
+        {
+            //파일 존재여부 받기
+
+            fileByte.result_Length = file_Client.ReceiveData(fileByte.file_Buf, 1);
+            fileChannel_Info.Exists = Convert.ToBoolean(BitConverter.ToBoolean(fileByte.file_Buf, 0));
+
+            if (fileChannel_Info.Exists)
+            {
+                try
+                {
+                    // 파일 길이 받기
+                    fileByte.result_Length = file_Client.ReceiveData(fileByte.fileLength_Buf, 4);
+                    fileChannel_Info.FileLength = BitConverter.ToInt32(fileByte.fileLength_Buf, 0);
+
+                    // 파일 받기
+                    FileInfo fileInfo = new FileInfo(fileChannel_Info.Path);
+                    DirectoryInfo directoryInfo = new DirectoryInfo(fileInfo.DirectoryName);
+                    if (!directoryInfo.Exists)
+                    {
+                        directoryInfo.Create();
+                        System.Threading.Thread.Sleep(100);
+                    }
+
+                    using (FileStream fs = new FileStream(fileChannel_Info.Path, FileMode.Create))
+                    {
+                        using (BinaryWriter writer = new BinaryWriter(fs))
+                        {
+                            int relativeLength = 0;
+                            int ReadLength = fileChannel_Info.FileLength;
+                            while (ReadLength > 0)
+                            {
+                                fileByte.result_Length = file_Client.ReceiveData(fileByte.file_Buf);
+
+                                if (fileByte.result_Length <= 0)
+                                {
+                                    break;
+                                }
+                                else
+                                {
+                                    writer.Write(fileByte.file_Buf, 0, fileByte.result_Length);
+                                    ReadLength -= fileByte.result_Length;
+                                    relativeLength += fileByte.result_Length;
+                                }
+                            }
+                            byte[] ack = BitConverter.GetBytes(1122);
+                            fileByte.result_Length = file_Client.SendData(ack, 0, 4);
+                        }
+                    }
+
+                    FileInfo fi = new FileInfo(fileChannel_Info.Path);
+                    if (fi.Exists == true)
+                    {
+                        connectionInfo.quamevelLog.logger.Info(string.Format("{0} 받기 완료", fileChannel_Info.Path));
+                        connectionInfo.LogSystemSend(string.Format("{0} 받기 완료", fileChannel_Info.Path));
+                    }
+                    else
+                    {
+                        connectionInfo.quamevelLog.logger.Error(string.Format("{0} 받기 실패", fileChannel_Info.Path));
+                    }
+
+                    CloseChannel(0);
+                }
+                catch (Exception eo)
+                {
+                    connectionInfo.quamevelLog.logger.Error(eo.ToString());
+                }
+            }
+            else
+            {
+                connectionInfo.quamevelLog.logger.Info(string.Format("{0} 받기 완료", fileChannel_Info.Path));
+                connectionInfo.LogSystemSend(string.Format("{0} 받기 완료", fileChannel_Info.Path));
+                byte[] ack1 = BitConverter.GetBytes(1122);
+                fileByte.result_Length = file_Client.SendData(ack1, 0, 4);
+
+                CloseChannel(0);
+            }
+        }
+
+        private void Send_ClientToServer()
+        {
+            FileInfo fi = new FileInfo(fileChannel_Info.File);
+
+            byte[] msgFileExist = BitConverter.GetBytes(fi.Exists);
+            fileByte.result_Length = file_Client.SendData(msgFileExist, 0, 1);
+
+            if (fi.Exists)
+            {
+                try
+                {
+                    //파일 길이 Send
+                    fileByte.result_Length = file_Client.SendData(BitConverter.GetBytes(fi.Length), 0, 4);
+
+                    //파일 Send
+                    using (FileStream fileStream = new FileStream(fileChannel_Info.File, FileMode.Open, FileAccess.Read))
+                    {
+                        using (BinaryReader binaryReader = new BinaryReader(fileStream))
+                        {
+                            do
+                            {
+                                fileByte.result_Length = binaryReader.Read(fileByte.file_Buf, 0, 8192);
+                                if (fileByte.result_Length <= 0)
+                                {
+                                    break;
+                                }
+                                else
+                                {
+                                    fileByte.result_Length = file_Client.SendData(fileByte.file_Buf, 0, fileByte.result_Length);
+                                }
+                            } while (fileByte.result_Length > 0);
+
+                            fileByte.result_Length = file_Client.ReceiveData(fileByte.file_Buf, fileByte.file_Buf.Length);
+                        }
+                    }
+
+                    if (fileChannel_Info.Remove)
+                    {
+                        fi.Delete();
+                    }
+
+                    connectionInfo.quamevelLog.logger.Info(string.Format("{0} 받기 완료", fileChannel_Info.Path));
+                    connectionInfo.LogSystemSend(string.Format("{0} 받기 완료", fileChannel_Info.Path));
+                    CloseChannel(0);
+                }
+                catch (Exception eo)
+                {
+                    connectionInfo.quamevelLog.logger.Error(eo.ToString());
+                }
+            }
+            else
+            {
+                connectionInfo.quamevelLog.logger.Info(string.Format("{0} 받기 완료", fileChannel_Info.Path));
+                connectionInfo.LogSystemSend(string.Format("{0} 받기 완료", fileChannel_Info.Path));
+                CloseChannel(0);
+            }
+        }
+    }
+}
