@@ -62,9 +62,9 @@ namespace DSDM.Updater
                 // Escape quotes so the message stays a single argument
                 if (message.Contains("\""))
                 {
-                    // Each quote becomes \" so the JSON survives as one quoted argument to the
-                    // agent.
-                    message = message.Replace("\"", "\\\"");
+                    // Each quote becomes \" and the backslashes before it are doubled, so the JSON
+                    // (escaped quotes included) survives as one quoted argument to the agent.
+                    message = System.Text.RegularExpressions.Regex.Replace(message, @"(\\*)""", "$1$1\\\"");
                 }
 
                 // StartInfo 
