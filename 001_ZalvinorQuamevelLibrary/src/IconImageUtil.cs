@@ -222,10 +222,10 @@ namespace Zalvinor.Quamevel.Library
                 {
                     Graphics g = Graphics.FromImage(iconBitmap);
                     // The overlay must be embedded under
-                    // "Melralia.DCloud.Library.Resources.<imagePath>". Only an empty imagePath
+                    // "Zalvinor.Quamevel.Library.Resources.<imagePath>". Only an empty imagePath
                     // skips the overlay.
                     Image img = Image.FromStream(Assembly.GetAssembly(typeof(Properties.Resources)).GetManifestResourceStream(
-                            String.Format("Melralia.DCloud.Library.Resources.{0}", imagePath)));
+                            String.Format("Zalvinor.Quamevel.Library.Resources.{0}", imagePath)));
                     g.DrawImage(img, 30, 30, 18, 18);
                 }
 
@@ -307,7 +307,7 @@ namespace Zalvinor.Quamevel.Library
                 {
                     Graphics g = Graphics.FromImage(iconBitmap);
                     Image img = Image.FromStream(Assembly.GetAssembly(typeof(Properties.Resources)).GetManifestResourceStream(
-                            String.Format("Melralia.DCloud.Library.Resources.{0}", imagePath)));
+                            String.Format("Zalvinor.Quamevel.Library.Resources.{0}", imagePath)));
                     g.DrawImage(img, 16, 16, 16, 16);
                 }
 
