@@ -68,7 +68,7 @@ namespace DSDM.Updater
                 }
 
                 // StartInfo 
-                string filepath = System.Windows.Forms.Application.StartupPath + @"\DSDM.exe";
+                string filepath = System.IO.Path.Combine(System.Windows.Forms.Application.StartupPath, "DSDM.exe");
                 string[] argument = new string[] { "10501", "", "40", "", filepath, message };
 
                 Process pro = new Process();
