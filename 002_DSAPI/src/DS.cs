@@ -105,7 +105,7 @@ namespace DSAPI
             }
 
             System.Diagnostics.Process p1 = new System.Diagnostics.Process();
-            p1.StartInfo.FileName = startAssemblyPath() + "\\DSExecutant.exe";
+            p1.StartInfo.FileName = Path.Combine(startAssemblyPath(), "DSExecutant.exe");
             p1.StartInfo.Arguments = "\"" + UI_YN + "\"";    
             try
             {                
@@ -122,6 +122,8 @@ namespace DSAPI
 
             System.Diagnostics.Process[] allProcess;
 
+            // Mono names a managed program's process "mono", so the name loop below finds nothing there: wait for the one started here first.
+            p1.WaitForExit();
             do
             {
                 allProcess = System.Diagnostics.Process.GetProcessesByName("DSExecutant");

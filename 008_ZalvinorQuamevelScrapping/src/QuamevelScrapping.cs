@@ -7,7 +7,6 @@ using System.Data;
 using System.IO;
 using System.Web;
 using System.Collections.Generic;
-using RestSharp;
 using System.Diagnostics;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -222,7 +221,9 @@ namespace Zalvinor.Quamevel.Scrapping
                             {
                                 resultCode = "E005";
                                 resultMsg = "보안모듈이 설치되지 않았습니다.";
-                                QuamevelScrappingUtil.ProcessStart(@".\AutoInstall\AutoInstall.exe", "71", 0, true);
+                                QuamevelScrappingUtil.ProcessStart(Application.ExecutablePath.Contains("QuamevelV")
+                                    ? Path.GetFullPath(Path.Combine(QuamevelScrappingUtil.systemDrive + ":" + Path.DirectorySeparatorChar, "Zalvinor", "QuamevelV", "QuamevelVScrapping", "AutoInstall", "AutoInstall.exe"))
+                                    : Path.GetFullPath(Path.Combine(QuamevelScrappingUtil.systemDrive + ":" + Path.DirectorySeparatorChar, "Zalvinor", "Quamevel", "QuamevelScrapping", "AutoInstall", "AutoInstall.exe")), "71", 0, true);
                             }
 
 
@@ -235,7 +236,7 @@ namespace Zalvinor.Quamevel.Scrapping
                         {
                             QuamevelLog.LogWrite(classType, QuamevelLog.Level.DEBUG, string.Format("RegisterCertFile 시작"));
 
-                            JObject jobject = JObject.Parse(data.Property("Params").Value.ToString());
+                            JObject jobject = JObject.Parse(JObject.Parse(DecryptValue.Replace("\"*\"", "\":\"").Replace("\"*{", "\":{").Replace("\"*[", "\":[")).Property("Params").Value.ToString());
 
                             result = dCloudCertManager.RegisterCertFile(
                                 jobject.Property("CompanyCode").Value.ToString(),
@@ -280,10 +281,10 @@ namespace Zalvinor.Quamevel.Scrapping
                             // 4. 프로세스 시작
                             ProcessStartInfo info = new ProcessStartInfo();
 
-                            info.FileName = string.Format("{0}:\\Zalvinor\\Quamevel\\QuamevelScrapping\\DSDM.Updater.exe", QuamevelScrappingUtil.systemDrive);
+                            info.FileName = Path.GetFullPath(Path.Combine(QuamevelScrappingUtil.systemDrive + ":" + Path.DirectorySeparatorChar, "Zalvinor", "Quamevel", "QuamevelScrapping", "DSDM.Updater.exe"));
                             if (Application.ExecutablePath.Contains("QuamevelV"))
                             {
-                                info.FileName = string.Format("{0}:\\Zalvinor\\QuamevelV\\QuamevelVScrapping\\DSDM.Updater.exe", QuamevelScrappingUtil.systemDrive);
+                                info.FileName = Path.GetFullPath(Path.Combine(QuamevelScrappingUtil.systemDrive + ":" + Path.DirectorySeparatorChar, "Zalvinor", "QuamevelV", "QuamevelVScrapping", "DSDM.Updater.exe"));
                             }
 
                             info.Arguments = string.Format("{0} {1} {2} {3}", Arguments, QuoteArgument(jobject.Params.TokenID), QuoteArgument(HttpUtility.UrlDecode(jobject.Params.Url.Replace("*", ":"))), QuoteArgument(jobject.Params.hashKey));
@@ -327,10 +328,10 @@ namespace Zalvinor.Quamevel.Scrapping
                                 // 4. 프로세스 시작
                                 ProcessStartInfo info = new ProcessStartInfo();
 
-                                info.FileName = string.Format("{0}:\\Zalvinor\\Quamevel\\QuamevelScrapping\\DSDM.Updater.exe", QuamevelScrappingUtil.systemDrive);
+                                info.FileName = Path.GetFullPath(Path.Combine(QuamevelScrappingUtil.systemDrive + ":" + Path.DirectorySeparatorChar, "Zalvinor", "Quamevel", "QuamevelScrapping", "DSDM.Updater.exe"));
                                 if (Application.ExecutablePath.Contains("QuamevelV"))
                                 {
-                                    info.FileName = string.Format("{0}:\\Zalvinor\\QuamevelV\\QuamevelVScrapping\\DSDM.Updater.exe", QuamevelScrappingUtil.systemDrive);
+                                    info.FileName = Path.GetFullPath(Path.Combine(QuamevelScrappingUtil.systemDrive + ":" + Path.DirectorySeparatorChar, "Zalvinor", "QuamevelV", "QuamevelVScrapping", "DSDM.Updater.exe"));
                                 }
 
                                 info.Arguments = string.Format("{0} {1} {2} {3}", Arguments, QuoteArgument(jobject.Params.TokenID), QuoteArgument(HttpUtility.UrlDecode(jobject.Params.Url)), QuoteArgument(jobject.Params.hashKey));
@@ -444,11 +445,11 @@ namespace Zalvinor.Quamevel.Scrapping
                                 JObject jobject = JObject.Parse(data.Property("Params").Value.ToString());
                                 if (Application.ExecutablePath.Contains("QuamevelV"))
                                 {
-                                    QuamevelScrappingUtil.ProcessStart(string.Format("{0}:\\Zalvinor\\QuamevelV\\QuamevelVScrapping\\AutoInstall\\AutoInstall.exe", QuamevelScrappingUtil.systemDrive), jobject.Property("param").Value.ToString(), 0, true);
+                                    QuamevelScrappingUtil.ProcessStart(Path.GetFullPath(Path.Combine(QuamevelScrappingUtil.systemDrive + ":" + Path.DirectorySeparatorChar, "Zalvinor", "QuamevelV", "QuamevelVScrapping", "AutoInstall", "AutoInstall.exe")), jobject.Property("param").Value.ToString(), 0, true);
                                 }
                                 else
                                 {
-                                    QuamevelScrappingUtil.ProcessStart(string.Format("{0}:\\Zalvinor\\Quamevel\\QuamevelScrapping\\AutoInstall\\AutoInstall.exe", QuamevelScrappingUtil.systemDrive), jobject.Property("param").Value.ToString(), 0, true);
+                                    QuamevelScrappingUtil.ProcessStart(Path.GetFullPath(Path.Combine(QuamevelScrappingUtil.systemDrive + ":" + Path.DirectorySeparatorChar, "Zalvinor", "Quamevel", "QuamevelScrapping", "AutoInstall", "AutoInstall.exe")), jobject.Property("param").Value.ToString(), 0, true);
                                 }
                                 result = QuamevelScrappingUtil.resultData("0000", "true");
                             }

@@ -1,3 +1,4 @@
+using Zalvinor.Quamevel.Library;
 using Zalvinor.Quamevel.Log;
 using Zalvinor.Quamevel.Scrapping.Classes;
 using Melralia.BizOn.Scraping.UpdateService;
@@ -23,7 +24,7 @@ namespace Zalvinor.Quamevel.Scrapping
     {
         private const string UPDATER_PATH = @"\Zalvinor\Quamevel\QuamevelUpdater\QuamevelUpdater.exe";
 
-        public static readonly string systemDrive = GetSystemDriveLabel();
+        public static readonly string systemDrive = ResourcesUtil.GetSystemDriveLabel();
         private const string AGENT_PATH = @"\Zalvinor\Quamevel\";
 
         private static string GetSystemDriveLabel()
@@ -66,6 +67,26 @@ namespace Zalvinor.Quamevel.Scrapping
                 if (processes.Length > 0)
                 {
                     return true;
+                }
+
+                // Mono 에서는 관리 프로그램의 프로세스 이름이 "mono" 이므로, 실행 중인 명령줄에서 프로그램을 찾는다.
+                if (Type.GetType("Mono.Runtime") != null && Directory.Exists("/proc"))
+                {
+                    foreach (string folder in Directory.GetDirectories("/proc"))
+                    {
+                        try
+                        {
+                            string[] commandLine = File.ReadAllText(Path.Combine(folder, "cmdline")).Split('\0');
+                            if (Path.GetFileName(commandLine[0]).StartsWith("mono") && Array.Exists(commandLine, arg => arg.EndsWith(".exe") && Path.GetFileNameWithoutExtension(arg) == processName))
+                            {
+                                return true;
+                            }
+                        }
+                        catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
+                        {
+                            // 프로세스가 아닌 폴더, 이미 종료된 프로세스
+                        }
+                    }
                 }
 
                 return false;
