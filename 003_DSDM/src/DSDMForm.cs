@@ -8,7 +8,7 @@ using System.Web;
 using System.Windows.Forms;
 using System.Xml;
 using DSDM.Class;
-using DSDM.Class.DataGroup;
+using static DSDM.Class.DataGroup;
 using Melralia.BizOn.Scraping;
 using Melralia.BizOn.Scraping.UI.Framework.Database;
 using Melralia.BizOn.Scraping.UI.Framework.Util;
@@ -257,7 +257,7 @@ namespace DSDM
 
                 if (isError)
                 {
-                    if (_InputWrapper != null)
+                    if (_InputWrapper != null && _InputWrapper.ScrappingList != null)
                     {
                         List<Input> scrapList = _InputWrapper.ScrappingList;
 
@@ -591,10 +591,9 @@ namespace DSDM
 
                     int LoadLimit = 1000;
                     int totalCount = result.scrap_count;
-                    // Batches hold up to 1000 rows. Adding 1 always gives one extra pass, so 2,500
-                    // rows give 3 passes (1000, 1000, 500), and 2,000 rows also give 3, the last
-                    // of which has no rows.
-                    int loopCount = totalCount / LoadLimit + 1;
+                    // Batches hold up to 1000 rows: 2,500 rows give 3 passes (1000, 1000, 500),
+                    // 2,000 rows give 2.
+                    int loopCount = (totalCount + LoadLimit - 1) / LoadLimit;
 
                     // Clone copies only the columns, so ResultData is a same-shaped buffer that is
                     // cleared and refilled for each batch.
@@ -607,11 +606,8 @@ namespace DSDM
 
                         if (i == loopCount - 1)
                         {
-                            // The last pass takes only the remainder. For 2,500 rows it runs from
-                            // 2000 to 2000 + 500 - 1 = 2499. When the remainder is 0, endIndex is
-                            // startIndex - 1, the inner loop adds nothing, and an empty batch is
-                            // still posted.
-                            endIndex = startIndex + (result.scrap_data.Rows.Count % LoadLimit) - 1;
+                            // The last pass takes the rest. For 2,500 rows it runs from 2000 to 2499.
+                            endIndex = result.scrap_data.Rows.Count - 1;
                         }
                         else
                         {
@@ -711,7 +707,7 @@ namespace DSDM
                 LogWriter.Add(logMessage);
                 LogWriter.AddQuery(logMessage);
 
-                logMessage = string.Format("[0:{0}][1:{1}][2:{2}][3:{3}][4:{4}][10:{5}] {6} ~ {7}", CB구분.Name(result.input.cb_type.Trim()), 서비스구분.Name(result.input.service_type.Trim()), CB코드.Name(result.input.cb_code.Trim()), 조회구분.Name(result.input.search_type.Trim()), (string.IsNullOrEmpty(result.input.certification_type.Trim()) ? "" : 인증서구분.Name(result.input.certification_type.Trim())), 거래구분.Name(result.input.deal_type.Trim()), result.input.start_date.Trim(), result.input.end_date.Trim());
+                logMessage = string.Format("[0:{0}][1:{1}][2:{2}][3:{3}][4:{4}][10:{5}] {6} ~ {7}", CB구분.Name(result.input.cb_type.Trim()), 서비스구분.Name(result.input.service_type.Trim()), CB코드.Name(result.input.cb_code.Trim()), 조회구분.Name(result.input.search_type.Trim()), (string.IsNullOrEmpty(result.input.certification_type) ? "" : 인증서구분.Name(result.input.certification_type.Trim())), 거래구분.Name(result.input.deal_type.Trim()), result.input.start_date?.Trim(), result.input.end_date?.Trim());
 
                 LogWriter.Add(logMessage);
                 LogWriter.AddQuery(logMessage + Environment.NewLine);

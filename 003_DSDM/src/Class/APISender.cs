@@ -149,9 +149,6 @@ namespace DSDM.Class
 
                 
                 http.ClearRequestHeader();
-                // Authorization is added twice before sending; what HTTPHandler does with a
-                // repeated header depends on its own code.
-                http.AddRequestHeader("Authorization", string.Format("Bearer {0}", Token));
                 http.AddRequestHeader("Content-type", "text/xml;charset=utf-8");
                 http.AddRequestHeader("SOAPAction", "http://tempuri.org/ScrapingUpdate");
 
