@@ -126,6 +126,14 @@ namespace Zalvinor.Quamevel.Library
             }
         }
 
+        /// <summary>
+        /// 경고 화면 생성자. 제목(오류 코드)은 창 제목이 된다.
+        /// </summary>
+        public Form_Info(string title, string msg, string serverDomain) : this(msg, serverDomain)
+        {
+            this.Text = title;
+        }
+
         private System.Drawing.Point mousePoint = new System.Drawing.Point(0, 0);
         private void Form_Info_MouseDown(object sender, System.Windows.Forms.MouseEventArgs e)
         {

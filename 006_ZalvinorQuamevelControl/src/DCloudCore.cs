@@ -80,7 +80,7 @@ namespace Zalvinor.Quamevel.Control
         /// This is static so that any instance can see whether a reconnection popup is already
         /// open.
         /// </summary>
-        public static Form_Reconnection form_Reconnection
+        public static Form_Confirm2 form_Reconnection
         {
             get; set;
         }
@@ -251,15 +251,15 @@ namespace Zalvinor.Quamevel.Control
                 // popup.
                 if (closeCode == 1016)
                 {
-                    form_Reconnection = new Form_Reconnection("디스플레이 변경이 감지되어서 다시 접속중입니다.", connectionInfo?.ServerDomain);
+                    form_Reconnection = new Form_Confirm2("디스플레이 변경이 감지되어서 다시 접속중입니다.", connectionInfo?.ServerDomain);
                 }
                 else if (closeCode == 1014)
                 {
-                    form_Reconnection = new Form_Reconnection("앱 실행 명령 전송에 실패해서 다시 접속중입니다.", connectionInfo?.ServerDomain);
+                    form_Reconnection = new Form_Confirm2("앱 실행 명령 전송에 실패해서 다시 접속중입니다.", connectionInfo?.ServerDomain);
                 }
                 else
                 {
-                    form_Reconnection = new Form_Reconnection(connectionInfo?.ServerDomain);
+                    form_Reconnection = new Form_Confirm2(connectionInfo?.ServerDomain);
                 }
 
                 Thread popupThread = new Thread(() =>
@@ -716,7 +716,7 @@ namespace Zalvinor.Quamevel.Control
                 // The executable name includes the client type. A new process is started only when
                 // none with that name is running.
                 string processName = string.Format("dCloud.explorer.Client_{0}.exe", connectionInfo.ClientType);
-                int processCount = Process.GetProcessesByName(processName).Length;
+                int processCount = Process.GetProcessesByName(System.IO.Path.GetFileNameWithoutExtension(processName)).Length;
 
                 if (processCount == 0)
                 {
@@ -1006,7 +1006,7 @@ namespace Zalvinor.Quamevel.Control
                 {
                     result = JsonUtil.resultData("E031", Library.Properties.Resources.DCloudClient_Run_Failed + Library.Properties.Resources.UserInfo_Get_Failed);
                 }
-                else if (ex.TargetSite.Name.Equals("GetUserAppVMInfo", StringComparison.CurrentCultureIgnoreCase))
+                else if (ex.TargetSite.Name.Equals("GetUserVMInfo", StringComparison.CurrentCultureIgnoreCase))
                 {
                     result = JsonUtil.resultData("E032", Library.Properties.Resources.DCloudClient_Run_Failed + Library.Properties.Resources.ServerInfo_Get_Failed);
                 }

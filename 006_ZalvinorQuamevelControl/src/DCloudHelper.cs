@@ -574,7 +574,7 @@ namespace Zalvinor.Quamevel.Control
                     , Web_ContentType.FORM);
                 connectionInfo.quamevelLog.logger.Info(strData);
                 // The client path is built from the system drive letter, not from a fixed "C:".
-                string path = String.Format(@"{0}:\LorraBex\NeoRS\NeoRSDeskLoader.exe", ResourcesUtil.GetSystemDriveLabel());
+                string path = Path.Combine(ResourcesUtil.GetSystemDriveLabel() + ":" + Path.DirectorySeparatorChar, "LorraBex", "NeoRS", "NeoRSDeskLoader.exe");
                 FileInfo fileInfo = new FileInfo(path);
                 ApiGateWayObject apiGateWayObject = JsonUtil.DeserializeJson<ApiGateWayObject>(strData);
                 // The encrypted token is added only when the gateway returns 200 and second
@@ -609,7 +609,7 @@ namespace Zalvinor.Quamevel.Control
                 // instead, and the method still reports "true".
                 if (fileInfo.Exists)
                 {
-                    Process.Start(path, arguments);
+                    ProcessUtil.ProcessStart(path, arguments, false);
                 }
                 else
                 {

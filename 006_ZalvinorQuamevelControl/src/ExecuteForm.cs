@@ -8,9 +8,9 @@ namespace Zalvinor.Quamevel.Control
 {
     public static class ExecuteForm
     {
-        private static Form_Connection form_Connection = null;
-        private static Form_Reconnection form_ReconnectionStatus = null;
-        private static Form_Warning form_Warning = null;
+        private static Form_Status form_Connection = null;
+        private static Form_Confirm2 form_ReconnectionStatus = null;
+        private static Form_Info form_Warning = null;
         private static Form_Confirm2 form_Confirm = null;
         private static Form_Info form_Info = null;
 
@@ -55,7 +55,7 @@ namespace Zalvinor.Quamevel.Control
                 mutexFormRun.WaitOne();
                 if(form_Connection == null && form_ReconnectionStatus == null)
                 {
-                    form_Connection = new Form_Connection(connectionInfo?.ServerDomain);
+                    form_Connection = new Form_Status(connectionInfo?.ServerDomain);
                     Thread thXing = new Thread(new ThreadStart(() => 
                     {
                         form_Connection.TopMost = true;
@@ -84,7 +84,7 @@ namespace Zalvinor.Quamevel.Control
                 mutexFormRun.WaitOne();
                 if(form_ReconnectionStatus == null && form_Connection == null)
                 {
-                    form_ReconnectionStatus = new Form_Reconnection(msg, connectionInfo?.ServerDomain);
+                    form_ReconnectionStatus = new Form_Confirm2(msg, connectionInfo?.ServerDomain);
                     Thread thXing = new Thread(new ThreadStart(() => 
                     {
                         form_ReconnectionStatus.TopMost = true;
@@ -114,7 +114,7 @@ namespace Zalvinor.Quamevel.Control
                 CloseAnnocerForm();
                 if (form_Warning == null || form_Warning.IsClose == true)
                 {
-                    form_Warning = new Form_Warning(title, msg, connectionInfo?.ServerDomain);
+                    form_Warning = new Form_Info(title, msg, connectionInfo?.ServerDomain);
                     Thread thXing = new Thread(new ThreadStart(() =>
                     {
                         form_Warning.TopMost = true;

@@ -1,6 +1,5 @@
 using Zalvinor.Quamevel.Library;
 using Zalvinor.Quamevel.Library.Classes;
-using Zalvinor.Quamevel.Library.PInvokeUtil;
 using System;
 using System.IO;
 using System.Text;

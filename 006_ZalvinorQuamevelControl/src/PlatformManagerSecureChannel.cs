@@ -1,5 +1,4 @@
 using Zalvinor.Quamevel.Library;
-using Zalvinor.Quamevel.Library.Auth;
 using System;
 using System.Text;
 using System.Net.Sockets;

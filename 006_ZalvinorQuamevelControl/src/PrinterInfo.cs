@@ -5,7 +5,6 @@ using System.Threading;
 using System.Drawing.Printing;
 using System.Runtime.InteropServices;
 using Zalvinor.Quamevel.Library;
-using Zalvinor.Quamevel.Library.Auth;
 
 
 namespace Zalvinor.Quamevel.Control
