@@ -1,4 +1,5 @@
 using Zalvinor.Quamevel.Log;
+using Zalvinor.Quamevel.Library;
 using Zalvinor.Quamevel.Scrapping.Classes;
 using System;
 using System.Collections.Generic;
@@ -36,7 +37,7 @@ namespace Zalvinor.Quamevel.Scrapping
                     resultObject.driveList.Add(driveName);
                 }
             }
-            return QuamevelScrappingUtil.SerializeJSon(resultObject);
+            return JsonUtil.SerializeJSon(resultObject);
         }
 
         /// <summary>
@@ -70,7 +71,7 @@ namespace Zalvinor.Quamevel.Scrapping
                     }
                 }
             }
-            return QuamevelScrappingUtil.SerializeJSon(resultObject);
+            return JsonUtil.SerializeJSon(resultObject);
         }
 
         /// <summary>
@@ -113,10 +114,10 @@ namespace Zalvinor.Quamevel.Scrapping
                 if (!QuamevelScrappingUtil.RequestCertFileUpload(companyCode, companyNo, certFilePassword, certInfo.NotBefore, certInfo.expiredDate, userId,
                     Path.Combine(certFile.DirectoryName, fileName), scrappingApiUrl, hashKey, tokenId))
                 {
-                    return QuamevelScrappingUtil.resultData("E003", "인증서 등록에 실패했습니다.");
+                    return JsonUtil.resultData("E003", "인증서 등록에 실패했습니다.");
                 }
             }
-            return QuamevelScrappingUtil.resultData("0000", "true");
+            return JsonUtil.resultData("0000", "true");
         }
     }
 }

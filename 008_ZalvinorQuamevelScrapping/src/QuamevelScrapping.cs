@@ -1,5 +1,6 @@
 using Melralia.BizOn.Scraping;
 using Zalvinor.Quamevel.Log;
+using Zalvinor.Quamevel.Library;
 using System;
 using System.Windows.Forms;
 using Melralia.BizOn.Scraping.Interface;
@@ -70,7 +71,7 @@ namespace Zalvinor.Quamevel.Scrapping
 
                 if (data.Property("Method") == null)
                 {
-                    result = QuamevelScrappingUtil.resultData("E010", "JSON 형식이 잘못되었습니다.");
+                    result = JsonUtil.resultData("E010", "JSON 형식이 잘못되었습니다.");
                     return result;
                 }
 
@@ -81,7 +82,7 @@ namespace Zalvinor.Quamevel.Scrapping
                     // 스크래핑 모듈 시작 체크
 
                     case "AgentCheck":
-                        result = QuamevelScrappingUtil.resultData("0000", "true");
+                        result = JsonUtil.resultData("0000", "true");
                         break;
 
                     // 인증서 파일 위치 정보 조회
@@ -149,7 +150,7 @@ namespace Zalvinor.Quamevel.Scrapping
                                     tempResultObject.certFileList.Add(certItem);
                                 }
                             }
-                            result = QuamevelScrappingUtil.SerializeJSon(tempResultObject);
+                            result = JsonUtil.SerializeJSon(tempResultObject);
                         }
                         break;
                     //인증서 비밀번호 체크
@@ -227,7 +228,7 @@ namespace Zalvinor.Quamevel.Scrapping
                             }
 
 
-                            result = QuamevelScrappingUtil.resultData(resultCode, resultMsg);
+                            result = JsonUtil.resultData(resultCode, resultMsg);
                         }
                         break;
                     // 인증서 파일 등록
@@ -256,7 +257,7 @@ namespace Zalvinor.Quamevel.Scrapping
                         lock (eb_obj)
                         {
                             // 1. JSon 파싱
-                            JsonObject jobject = QuamevelScrappingUtil.DeserializeJson<JsonObject>(DecryptValue.Replace("\"*\"", "\":\"").Replace("\"*{", "\":{").Replace("\"*[", "\":[").Replace("\"*", "\":")); 
+                            JsonObject jobject = JsonUtil.DeserializeJson<JsonObject>(DecryptValue.Replace("\"*\"", "\":\"").Replace("\"*{", "\":{").Replace("\"*[", "\":[").Replace("\"*", "\":")); 
 
                             // 2. DB 접속 데이터 복호화
                             for (int i = 0; i < jobject.Params.ScrappingList.Count; i++)
@@ -276,7 +277,7 @@ namespace Zalvinor.Quamevel.Scrapping
                             }
 
                             // 3. Argument 값 생성
-                            string Arguments = QuoteArgument("{\"Gubun\":" + JsonConvert.ToString(jobject.Params.Gubun ?? string.Empty) + ",\"ScrappingList\":" + QuamevelScrappingUtil.SerializeJSon(jobject.Params.ScrappingList) + "}");
+                            string Arguments = QuoteArgument("{\"Gubun\":" + JsonConvert.ToString(jobject.Params.Gubun ?? string.Empty) + ",\"ScrappingList\":" + JsonUtil.SerializeJSon(jobject.Params.ScrappingList) + "}");
 
                             // 4. 프로세스 시작
                             ProcessStartInfo info = new ProcessStartInfo();
@@ -291,7 +292,7 @@ namespace Zalvinor.Quamevel.Scrapping
 
                             Process.Start(info);
 
-                            result = QuamevelScrappingUtil.resultData("0000", "true");
+                            result = JsonUtil.resultData("0000", "true");
                         }
                         break;
 
@@ -299,7 +300,7 @@ namespace Zalvinor.Quamevel.Scrapping
                         lock (eb_obj)
                         {
                             // 1. JSon 파싱
-                            JsonObject jobject = QuamevelScrappingUtil.DeserializeJson<JsonObject>(temp);
+                            JsonObject jobject = JsonUtil.DeserializeJson<JsonObject>(temp);
                             
                             if (!EB_STATUS)
                             {
@@ -323,7 +324,7 @@ namespace Zalvinor.Quamevel.Scrapping
                                 }
 
                                 // 3. Argument 값 생성
-                                string Arguments = QuoteArgument("{\"Gubun\":\"EB\", \"ScrappingList\":" + QuamevelScrappingUtil.SerializeJSon(jobject.Params.ScrappingList) + "}");
+                                string Arguments = QuoteArgument("{\"Gubun\":\"EB\", \"ScrappingList\":" + JsonUtil.SerializeJSon(jobject.Params.ScrappingList) + "}");
 
                                 // 4. 프로세스 시작
                                 ProcessStartInfo info = new ProcessStartInfo();
@@ -338,11 +339,11 @@ namespace Zalvinor.Quamevel.Scrapping
 
                                 Process.Start(info);
 
-                                result = QuamevelScrappingUtil.resultData("0000", "true");
+                                result = JsonUtil.resultData("0000", "true");
                             }
                             else
                             {
-                                result = QuamevelScrappingUtil.resultData("0000", "true");
+                                result = JsonUtil.resultData("0000", "true");
                             }
                         }
                         break;
@@ -358,7 +359,7 @@ namespace Zalvinor.Quamevel.Scrapping
                                 EB_STATUS = true;
                             }
 
-                            result = QuamevelScrappingUtil.resultData("0000", "true");
+                            result = JsonUtil.resultData("0000", "true");
                         }
                         break;
                     case "GetEBResult":
@@ -370,7 +371,7 @@ namespace Zalvinor.Quamevel.Scrapping
                             resultValue.resultCode = HttpUtility.UrlEncode("0000");
                             resultValue.resultMsg = HttpUtility.UrlEncode(EB_STATUS.ToString()).Replace("+", "%20");
 
-                            result = QuamevelScrappingUtil.SerializeJSon(resultValue);
+                            result = JsonUtil.SerializeJSon(resultValue);
 
                             EB_RESULT = null;
                             EB_RESULT = new List<string>();
@@ -381,7 +382,7 @@ namespace Zalvinor.Quamevel.Scrapping
                     case "ExpenseBillStatus":
                         lock (eb_obj)
                         {
-                            result = QuamevelScrappingUtil.resultData("0000", EB_STATUS.ToString());
+                            result = JsonUtil.resultData("0000", EB_STATUS.ToString());
                         }
                         break;
                     
@@ -393,8 +394,8 @@ namespace Zalvinor.Quamevel.Scrapping
                             QuamevelScrappingUtil.ScrappingUpdate();
 
                             // 1. JSon 파싱
-                            JsonObject jobject = QuamevelScrappingUtil.DeserializeJson<JsonObject>(temp);
-                            string test = QuamevelScrappingUtil.SerializeJSon(jobject.Params.ScrappingList);
+                            JsonObject jobject = JsonUtil.DeserializeJson<JsonObject>(temp);
+                            string test = JsonUtil.SerializeJSon(jobject.Params.ScrappingList);
 
                             List<DataTable> dt_list = new List<DataTable>();
                             // 2. Scrapping 라이브러리 호출
@@ -434,7 +435,7 @@ namespace Zalvinor.Quamevel.Scrapping
                                 dt_list.Add(settingvalue);
                             }
 
-                            result = QuamevelScrappingUtil.resultData("0000", QuamevelScrappingUtil.SerializeJSon(dt_list));
+                            result = JsonUtil.resultData("0000", JsonUtil.SerializeJSon(dt_list));
                         }
                         break;
 
@@ -451,7 +452,7 @@ namespace Zalvinor.Quamevel.Scrapping
                                 {
                                     QuamevelScrappingUtil.ProcessStart(Path.GetFullPath(Path.Combine(QuamevelScrappingUtil.systemDrive + ":" + Path.DirectorySeparatorChar, "Zalvinor", "Quamevel", "QuamevelScrapping", "AutoInstall", "AutoInstall.exe")), jobject.Property("param").Value.ToString(), 0, true);
                                 }
-                                result = QuamevelScrappingUtil.resultData("0000", "true");
+                                result = JsonUtil.resultData("0000", "true");
                             }
                         }
                         break;
@@ -461,25 +462,25 @@ namespace Zalvinor.Quamevel.Scrapping
                             {
                                 if (QuamevelScrappingUtil.IsProcessStart("DSDM.Updater") || QuamevelScrappingUtil.IsProcessStart("DSDM") || QuamevelScrappingUtil.IsProcessStart("DSSM"))
                                 {
-                                    result = QuamevelScrappingUtil.resultData("0000", "true");
+                                    result = JsonUtil.resultData("0000", "true");
                                 }
                                 else
                                 {
-                                    result = QuamevelScrappingUtil.resultData("0000", "false");
+                                    result = JsonUtil.resultData("0000", "false");
                                 }
                             }
                         }
                         break;
                     case "Version":
                         {
-                            result = QuamevelScrappingUtil.resultData("0000", VERSION);
+                            result = JsonUtil.resultData("0000", VERSION);
                         }
                         break;
                 }
             }
             catch(Exception e)
             {
-                result = QuamevelScrappingUtil.resultData("E001", "시스템 에러입니다.");
+                result = JsonUtil.resultData("E001", "시스템 에러입니다.");
 
                 QuamevelLog.LogWrite(classType, QuamevelLog.Level.ERROR, string.Format("FunctionProxy 오류 발생 : {0}", e.ToString()));
             }
