@@ -9,7 +9,7 @@ fi
 dotnet build Suite.sln -nologo -v q || exit 1
 # The runner sits in bin/ beside the programs, so that Application.StartupPath is the install folder, as in a real start.
 cp ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.* bin/
-MONO_IOMAP=all xvfb-run -a mono bin/xunit.console.exe bin/Tests.dll -noshadow -noappdomain "$@" | tee bin/test-output.txt
+MONO_IOMAP=all timeout 1800 xvfb-run -a mono bin/xunit.console.exe bin/Tests.dll -noshadow -noappdomain "$@" | tee bin/test-output.txt
 rc=${PIPESTATUS[0]}
 total=$(grep -oE 'Total: [0-9]+, Errors: [0-9]+, Failed: [0-9]+, Skipped: [0-9]+' bin/test-output.txt | tail -1)
 read -r t e f s <<<"$(echo "$total" | grep -oE '[0-9]+' | tr '\n' ' ')"
