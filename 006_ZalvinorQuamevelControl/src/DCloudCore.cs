@@ -553,8 +553,8 @@ namespace Zalvinor.Quamevel.Control
             {
                 ExecuteForm.Run_StatusForm();
 
-                connectionInfo.quamevelLog.logger.Info("RunVirtualApplication 시작");
-                connectionInfo.LogSystemSend("RunVirtualApplication 시작");
+                connectionInfo?.quamevelLog.logger.Info("RunVirtualApplication 시작");
+                connectionInfo?.LogSystemSend("RunVirtualApplication 시작");
 
                 // A null helper means no session exists yet. Init is run first, and the call
                 // repeats only when Init returns exactly "true".

@@ -24,19 +24,26 @@ namespace Zalvinor.Quamevel.Control
         {
             try
             {
+                // Each popup is closed on its own thread, which runs its dialog.
                 if (form_Connection != null)
                 {
-                    form_Connection.TopLevel = false;
-                    form_Connection.TopMost = false;
-                    form_Connection.CloseForm();
-                    form_Connection.Close();
+                    form_Connection.Invoke((MethodInvoker)(() =>
+                    {
+                        form_Connection.TopLevel = false;
+                        form_Connection.TopMost = false;
+                        form_Connection.CloseForm();
+                        form_Connection.Close();
+                    }));
                     form_Connection = null;
                 }
                 if (form_ReconnectionStatus != null)
                 {
-                    form_ReconnectionStatus.TopLevel = false;
-                    form_ReconnectionStatus.TopMost = false;
-                    form_ReconnectionStatus.Close();
+                    form_ReconnectionStatus.Invoke((MethodInvoker)(() =>
+                    {
+                        form_ReconnectionStatus.TopLevel = false;
+                        form_ReconnectionStatus.TopMost = false;
+                        form_ReconnectionStatus.Close();
+                    }));
                     form_ReconnectionStatus = null;
                 }
             }

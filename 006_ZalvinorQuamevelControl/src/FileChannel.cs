@@ -136,11 +136,13 @@ namespace Zalvinor.Quamevel.Control
         {
             Send_FileChannelInfo();
 
-            if (fileChannel_Info.Type.Equals(FileChannelType.ServerToClient.ToString(), StringComparison.CurrentCultureIgnoreCase))
+            // The type is compared by value: each form names the two directions its own way.
+            Enum.TryParse(fileChannel_Info.Type, true, out FileChannelType type);
+            if (type == FileChannelType.ServerToClient)
             {
                 Send_ServerToClient();
             }
-            else if (fileChannel_Info.Type.Equals(FileChannelType.ClientToServer.ToString(), StringComparison.CurrentCultureIgnoreCase))
+            else if (type == FileChannelType.ClientToServer)
             {
                 Send_ClientToServer();
             }

@@ -66,6 +66,7 @@ namespace Zalvinor.Quamevel.Control
         private DCloudChannel secureChannel;
         private VirtualChannelData sendVirtualChannelData;
         private CountdownEvent countEvent;
+        private CountdownEvent finallyEvent;
         private System.Threading.Timer balloonTipTimer;
         #endregion
 
@@ -101,7 +102,7 @@ namespace Zalvinor.Quamevel.Control
             }
             catch (Exception ex)
             {
-                connectionInfo.quamevelLog.Equals(ex);
+                connectionInfo.quamevelLog.logger.Error(ex);
                 DisconnectionEvent(1013);
                 base.Close();
             }
@@ -122,7 +123,7 @@ namespace Zalvinor.Quamevel.Control
             }
             catch (Exception ex)
             {
-                connectionInfo.quamevelLog.Equals(ex);
+                connectionInfo.quamevelLog.logger.Error(ex);
                 DisconnectionEvent(1001);
                 base.Close();
             }
@@ -1564,10 +1565,14 @@ namespace Zalvinor.Quamevel.Control
         {
             FileChannel fileChannel = new FileChannel(fileChannel_Info);
             fileChannel.OnDisconnected += new DCloudChannel.OnDisconnectHandler(FileChannel_OnDisconnected);
-            Thread OnDisconnected_Thread = new Thread(new ParameterizedThreadStart(DCloudPrintFinally));
-            OnDisconnected_Thread.IsBackground = false;
-            object obj = fileChannelType;
-            OnDisconnected_Thread.Start(obj);
+            // One finishing thread per batch (countEvent), so a batch of files gets one answer.
+            if (Interlocked.Exchange(ref finallyEvent, countEvent) != countEvent)
+            {
+                Thread OnDisconnected_Thread = new Thread(new ParameterizedThreadStart(DCloudPrintFinally));
+                OnDisconnected_Thread.IsBackground = false;
+                object obj = fileChannelType;
+                OnDisconnected_Thread.Start(obj);
+            }
 
             fileChannel.OpenChannel();
         }

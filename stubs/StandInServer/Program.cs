@@ -1,7 +1,7 @@
 // Stand-in for the platform's web servers (not the product's code): a small HTTP server on
 // 127.0.0.1 that serves the files of its data folder and answers the calls of the route classes
 // beside this file (each IRoute). It keeps what it receives under <data>/received/.
-// Start: mono StandInServer.exe <port> <data folder>
+// Start: mono StandInServer.exe <port> <data folder> [gateway/VM ports] (GatewayServer.cs; its commands on stdin)
 using System;
 using System.IO;
 using System.Linq;
@@ -107,6 +107,11 @@ namespace StandInServer
             var server = new Server(port, args.Length > 1 ? args[1] : ".");
             server.Start();
             Console.WriteLine("stand-in server on http://127.0.0.1:{0}/ serving {1}", port, server.DataFolder);
+            var gateway = new GatewayServer(server.DataFolder, args.Skip(2).Select(int.Parse).ToArray());
+            gateway.Start();
+            Console.WriteLine("gateway and VMs on 127.0.0.1 ports {0}", string.Join(", ", gateway.Ports));
+            string line;
+            while ((line = Console.ReadLine()) != null) Console.WriteLine(gateway.Command(line));
             Thread.Sleep(Timeout.Infinite);
         }
     }

@@ -1,0 +1,289 @@
+using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text.RegularExpressions;
+using System.Threading;
+using StandInServer;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>006's CloudApp session from the host example, against the stand-in platform, gateway and VM.</summary>
+    public class CloudAppTests
+    {
+        const string Platform = @"{
+  ""sessions"": { ""tok-1"": { ""randomKey"": ""rk-1"", ""companyNo"": ""1000"", ""employeeNo"": ""42"", ""userID"": ""user1"", ""account"": ""u"" } },
+  ""accounts"": { ""u"": { ""id"": ""DOM\\cloud1"", ""password"": ""pw-1"" } },
+  ""vms"": { ""CloudApp"": { ""IP"": ""127.0.0.1"", ""PORT"": VMPORT, ""UseGateway"": 0 } },
+  ""securityInfo"": [ { ""ClipSetUp"": ""Y"", ""PrintSetUp"": ""Y"", ""StorageSetUp"": ""N"" } ]
+}";
+        const string Vm = @"{ ""programs"": { ""app-1"": ""PROCESS_COMPLETE"", ""app-2"": ""NOT_INSTALL"", ""app-3"": ""UNAUTHORIZED"", ""app-4"": ""PROCESS_FAIL"", ""app-5"": ""NONE"", ""report.xlsx"": ""PROCESS_COMPLETE"" } }";
+
+        /// <summary>The stand-in server with its gateway and VM, and one host process, in a temporary folder that is also the host's home and working folder.</summary>
+        sealed class Session : IDisposable
+        {
+            public readonly string Folder = Path.Combine(Path.GetTempPath(), "cloudapp-" + Guid.NewGuid().ToString("N"));
+            public readonly Server Server;
+            public readonly GatewayServer Gateway;
+            readonly string url;
+            readonly Process process;
+            readonly BlockingCollection<string> answers = new BlockingCollection<string>();
+
+            public Session(string vm = Vm)
+            {
+                Directory.CreateDirectory(Folder);
+                int vmPort = FreePort(), httpPort = FreePort();
+                File.WriteAllText(Path.Combine(Folder, "platform.json"), Platform.Replace("VMPORT", vmPort.ToString()));
+                File.WriteAllText(Path.Combine(Folder, "vm.json"), vm);
+                Server = new Server(httpPort, Folder);
+                Server.Start();
+                Gateway = new GatewayServer(Folder);
+                Gateway.Start();
+                url = string.Format("http://127.0.0.1:{0}/ctx/", httpPort);
+
+                var start = new ProcessStartInfo("mono", "\"" + Path.Combine(TestUtil.BinFolder, "ControlHost.exe") + "\"")
+                {
+                    UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true, WorkingDirectory = Folder,
+                };
+                start.EnvironmentVariables["MONO_IOMAP"] = "all";
+                start.EnvironmentVariables["HOME"] = Folder;
+                process = Process.Start(start);
+                process.OutputDataReceived += (s, e) => { if (e.Data != null && e.Data.StartsWith("=> ")) answers.Add(e.Data.Substring(3)); };
+                process.BeginOutputReadLine();
+            }
+
+            static int FreePort()
+            {
+                var probe = new TcpListener(IPAddress.Loopback, 0);
+                probe.Start();
+                int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+                probe.Stop();
+                return port;
+            }
+
+            /// <summary>One line to the host; its answer.</summary>
+            public string Call(string line)
+            {
+                process.StandardInput.WriteLine(line);
+                Assert.True(answers.TryTake(out string answer, 30000), "no answer to " + line);
+                return answer;
+            }
+
+            /// <summary>Init, as the portal page calls it, until the VM has the client's INIT.</summary>
+            public string Init()
+            {
+                int sessions = Count("DZ DOM\\cloud1 INIT");
+                string answer = Call("Init rk-1 1 tok-1 " + url + " user1 N 1000 42 hash-1");
+                Until(() => Count("DZ DOM\\cloud1 INIT") > sessions, "INIT from the client");
+                return answer;
+            }
+
+            public string Run(string appID, string file = "\"\"")
+            {
+                return Call(string.Format("RunVirtualApplication \"{0}\" QUAMEVEL {1} rk-1 1 tok-1 {2} user1 N 1000 42 hash-1", appID, file, url));
+            }
+
+            /// <summary>The VM's notes that contain the text.</summary>
+            public int Count(string text)
+            {
+                var notes = TestUtil.Get<System.Collections.Generic.List<string>>(Gateway, "notes");
+                lock (notes) return notes.Count(n => n.Contains(text));
+            }
+
+            /// <summary>Waits for the host's log to hold the text, as often as given; returns the log.</summary>
+            public string Log(string text, int times = 1)
+            {
+                string log = "";
+                Until(() =>
+                {
+                    string folder = Path.Combine(Folder, "Zalvinor", "Quamevel", "SS", "RemoteApp");
+                    log = Directory.Exists(folder) ? string.Concat(Directory.GetFiles(folder, "user1_*.log").Select(f => Read(f))) : "";
+                    return Regex.Matches(log, Regex.Escape(text)).Count >= times;
+                }, "log: " + text);
+                return log;
+            }
+
+            static string Read(string path)
+            {
+                using (var stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete))
+                using (var reader = new StreamReader(stream)) return reader.ReadToEnd();
+            }
+
+            public void Until(Func<bool> condition, string what)
+            {
+                for (int i = 0; i < 200 && !condition(); i++) Thread.Sleep(100);
+                Assert.True(condition(), what);
+            }
+
+            public void Dispose()
+            {
+                try
+                {
+                    process.StandardInput.WriteLine("quit");
+                    if (!process.WaitForExit(5000)) process.Kill();
+                }
+                catch (Exception) { }
+                Gateway.Stop();
+                Server.Stop();
+                try { Directory.Delete(Folder, true); } catch (Exception) { }
+            }
+        }
+
+        [Fact]
+        public void InitBringsTheSessionUpAndSendsInitAndPrinters()
+        {
+            using (var session = new Session())
+            {
+                Assert.Equal("true", session.Init());
+                Assert.NotNull(session.Gateway.WaitFor("handshake AP of cloud1 done, seqNum 2"));
+                Assert.Contains("\"adPW\":\"pw-1\"", session.Gateway.WaitFor("DZ DOM\\cloud1 INIT"));
+                Assert.Contains("[Common]", session.Gateway.WaitFor("DZ DOM\\cloud1 PRINTER_INFO"));
+                Assert.NotNull(session.Gateway.WaitFor("DZ DOM\\cloud1 NPKI_INFO"));
+                session.Until(() => session.Call("IsInitSuccess") == "True", "IsInitSuccess");
+            }
+        }
+
+        [Fact]
+        public void RunVirtualApplicationRunsTheAppAndTheFileOnTheVm()
+        {
+            using (var session = new Session())
+            {
+                session.Init();
+                Assert.Equal("true", session.Run("app-1"));
+                Assert.NotNull(session.Gateway.WaitFor("VM runs app-1: PROCESS_COMPLETE"));
+                Assert.Equal("true", session.Run("", @"C:\docs\report.xlsx"));
+                Assert.NotNull(session.Gateway.WaitFor("VM runs report.xlsx: PROCESS_COMPLETE"));
+                session.Log("App 실행을 완료했습니다.", 2);
+            }
+        }
+
+        [Fact]
+        public void EachRefusalStopsTheWait()
+        {
+            using (var session = new Session())
+            {
+                session.Init();
+                foreach (string app in new[] { "app-2", "app-3", "app-4" })
+                    session.Run(app);
+                session.Log("VCDictionary에서 제거", 3);
+                Assert.Equal(1, session.Count("VM runs app-2: NOT_INSTALL") * session.Count("VM runs app-3: UNAUTHORIZED") * session.Count("VM runs app-4: PROCESS_FAIL"));
+                Assert.Equal("True", session.Call("IsInitSuccess"));
+            }
+        }
+
+        [Fact]
+        public void NoAnswerInTimeGives1014()
+        {
+            using (var session = new Session())
+            {
+                session.Init();
+                session.Run("app-5");
+                Assert.Contains("vcGuid", session.Log("Form_CloudApp 실행명령 전송에 실패하였습니다."));
+            }
+        }
+
+        [Fact]
+        public void PrintAndFileMessagesMoveTheFilesOverTheFileChannel()
+        {
+            using (var session = new Session())
+            {
+                session.Init();
+                string vmFolder = Path.Combine(session.Folder, "vm", "C", "DRD");
+                Directory.CreateDirectory(vmFolder);
+                File.WriteAllText(Path.Combine(vmFolder, "DRD_VP_UPDATE.txt"), "2026-12-01");
+                File.WriteAllText(Path.Combine(vmFolder, "a.drf"), "form a");
+                File.WriteAllText(Path.Combine(vmFolder, "doc.txt"), "to print");
+
+                session.Gateway.Command(@"send FILECHANNEL_PRINT {""msgParameter"":""C:\\DRD\\doc.txt""}");
+                Assert.NotNull(session.Gateway.WaitFor(@"file sent C:\DRD\doc.txt (found), ack 1122"));
+
+                session.Gateway.Command(@"send VP_UPDATE_DRDESIGNER {""msgDRdesigner"":[""C:\\DRD"",""2026-12-01"",""a.drf""]}");
+                Assert.NotNull(session.Gateway.WaitFor("DZ DOM\\cloud1 VP_UPDATE_DRDESIGNER"));
+                Assert.Equal(1, session.Count(@"file sent C:\DRD\a.drf (found)") * session.Count(@"file sent C:\DRD\DRD_VP_UPDATE.txt (found)"));
+
+                File.WriteAllText(Path.Combine(session.Folder, "up.txt"), "to the VM");
+                session.Gateway.Command(@"send FILECHANNEL_TOSERVER {""fileChannelInfoList"":[{""Type"":""ClientToServer"",""File"":""up.txt"",""Path"":""C:\\up\\up.txt""},{""Type"":""ServerToClient"",""File"":""C:\\DRD\\a.drf"",""Path"":""down.txt""}]}");
+                Assert.NotNull(session.Gateway.WaitFor(@"file received C:\up\up.txt (9 bytes)"));
+                session.Until(() => session.Count("VP_UPDATE_DRDESIGNER") >= 2, "answers");
+                Thread.Sleep(500);
+                Assert.Equal(2, session.Count("VP_UPDATE_DRDESIGNER"));
+                Assert.Equal("to the VM", File.ReadAllText(session.Gateway.VmPath(@"C:\up\up.txt")));
+                Assert.Equal("form a", File.ReadAllText(Path.Combine(session.Folder, "down.txt")));
+            }
+        }
+
+        [Fact]
+        public void FileTransferRunsTheProgramAndSessionExpiredEndsTheSession()
+        {
+            using (var session = new Session())
+            {
+                session.Init();
+                session.Gateway.Command(@"send FILE_TRANSFER {""msgPath"":""/usr/bin/touch"",""msgParameter"":""" + session.Folder + @"/"",""msgPrintFile"":""ran.txt""}");
+                session.Until(() => File.Exists(Path.Combine(session.Folder, "ran.txt")), "program run");
+
+                session.Gateway.Command("send SESSION_EXPIRED");
+                session.Log("SecureChannel_OnDisconnected : 1009");
+                Assert.NotNull(session.Gateway.WaitFor("DZ DOM\\cloud1 DISCONNECTION"));
+                Assert.NotNull(session.Gateway.WaitFor("RDP session of DOM\\cloud1 ended"));
+            }
+        }
+
+        [Fact]
+        public void TheVmReplacingOrEndingTheSessionClosesIt()
+        {
+            using (var session = new Session())
+            {
+                session.Init();
+                session.Gateway.Command("bye 5");
+                session.Log("closeType : AnotherPcConnectionDisconnect");
+                Assert.Equal("False", session.Call("IsInitSuccess"));
+
+                session.Init();
+                session.Gateway.Command("bye 1");
+                Assert.Contains("SecureChannel_OnDisconnected : 1007", session.Log("closeType : SessionClose"));
+            }
+        }
+
+        [Fact]
+        public void LostGatewayReconnects()
+        {
+            using (var session = new Session())
+            {
+                session.Init();
+                session.Gateway.Command("drop");
+                Assert.NotNull(session.Gateway.WaitFor("handshake AP of cloud1 done, seqNum 3"));
+                session.Until(() => session.Count("DZ DOM\\cloud1 INIT") == 2, "reconnected (1002)");
+                session.Log("재접속 Start");
+            }
+        }
+
+        [Fact]
+        public void RefusedHandshakeClosesWith1000()
+        {
+            using (var session = new Session("{ \"refuse\": [ \"cloud1\" ] }"))
+            {
+                Assert.Equal("true", session.Call(string.Format("Init rk-1 1 tok-1 {0} user1 N 1000 42 hash-1", TestUtil.Get<string>(session, "url"))));
+                Assert.NotNull(session.Gateway.WaitFor("handshake refused: E005"));
+                Assert.Contains("SecureChannel_OnDisconnected : 1000", session.Log("closeType : SecureChannelConnectFailed"));
+            }
+        }
+
+        [Fact]
+        public void DisconnectionWithUserLogOffEndsTheSessionAndLogsTheUserOff()
+        {
+            using (var session = new Session())
+            {
+                session.Init();
+                Assert.Equal("(done)", session.Call("Disconnection false false DCloudClient_UserLogOff CloudApp"));
+                Assert.NotNull(session.Gateway.WaitFor("DZ DOM\\cloud1 DISCONNECTION"));
+                Assert.NotNull(session.Gateway.WaitFor("forced log-off of cloud1 (user1)"));
+                Assert.NotNull(session.Gateway.WaitFor("RDP session of DOM\\cloud1 ended"));
+                Assert.Equal("False", session.Call("IsInitSuccess"));
+            }
+        }
+    }
+}
