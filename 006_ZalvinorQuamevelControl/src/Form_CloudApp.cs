@@ -1217,6 +1217,9 @@ namespace Zalvinor.Quamevel.Control
                         connectionInfo.quamevelLog.logger.Error(string.Format("Form_CloudApp 실행명령 전송에 실패하였습니다. vcGuid : {0}", quamevelTimer.TimerGuid));
                         connectionInfo.LogSystemSend("E041", "Form_CloudApp 실행명령 전송에 실패하였습니다.");
                         DisconnectionEvent(1014);
+                        // The wait popup of RunVirtualApplication goes first (Disconnection closes it
+                        // anyway): Mono will not close a form while another thread's modal dialog is active.
+                        ExecuteForm.CloseAnnocerForm();
                         base.Close();
                     }
                     else
@@ -1468,8 +1471,10 @@ namespace Zalvinor.Quamevel.Control
                     case MSG_TYPE.SESSION_EXPIRED:
                         {
                             VC_ReceiveTimerStop();
-                            ExecuteForm.Run_WaringForm("E034", Resources.Session_Expired);
+                            // The form closes before the warning opens: Mono will not close a form
+                            // while a modal dialog of another thread is the active form.
                             SecureChannel_OnDisconnected(this, 1009);
+                            ExecuteForm.Run_WaringForm("E034", Resources.Session_Expired);
                         }
                         break;
                     case MSG_TYPE.REMOTE:

@@ -164,15 +164,16 @@ namespace Tests
         [Fact]
         public void EachRefusalStopsTheWait()
         {
-            using (var session = new Session())
-            {
-                session.Init();
-                foreach (string app in new[] { "app-2", "app-3", "app-4" })
-                    session.Run(app);
-                session.Log("VCDictionary에서 제거", 3);
-                Assert.Equal(1, session.Count("VM runs app-2: NOT_INSTALL") * session.Count("VM runs app-3: UNAUTHORIZED") * session.Count("VM runs app-4: PROCESS_FAIL"));
-                Assert.Equal("True", session.Call("IsInitSuccess"));
-            }
+            // A host of its own for each refusal: popups open on several threads at once can crash Mono's libgdiplus.
+            foreach (string[] refusal in new[] { new[] { "app-2", "NOT_INSTALL" }, new[] { "app-3", "UNAUTHORIZED" }, new[] { "app-4", "PROCESS_FAIL" } })
+                using (var session = new Session())
+                {
+                    session.Init();
+                    session.Run(refusal[0]);
+                    session.Log("VCDictionary에서 제거");
+                    Assert.Equal(1, session.Count("VM runs " + refusal[0] + ": " + refusal[1]));
+                    Assert.Equal("True", session.Call("IsInitSuccess"));
+                }
         }
 
         [Fact]
@@ -183,6 +184,9 @@ namespace Tests
                 session.Init();
                 session.Run("app-5");
                 Assert.Contains("vcGuid", session.Log("Form_CloudApp 실행명령 전송에 실패하였습니다."));
+                session.Log("closeType : VirtualChannelMsgSendFail");
+                session.Until(() => session.Count("DZ DOM\\cloud1 INIT") == 2, "reconnected (1014)");
+                session.Until(() => session.Count("\"appID\":\"app-5\"") == 2, "run command resent");
             }
         }
 
@@ -227,6 +231,7 @@ namespace Tests
 
                 session.Gateway.Command("send SESSION_EXPIRED");
                 session.Log("SecureChannel_OnDisconnected : 1009");
+                session.Log("closeType : SessionExpired");
                 Assert.NotNull(session.Gateway.WaitFor("DZ DOM\\cloud1 DISCONNECTION"));
                 Assert.NotNull(session.Gateway.WaitFor("RDP session of DOM\\cloud1 ended"));
             }
