@@ -30,13 +30,12 @@ namespace Tests
             public readonly Server Server;
             public readonly GatewayServer Gateway;
             readonly string url;
-            readonly Process process;
-            readonly BlockingCollection<string> answers = new BlockingCollection<string>();
+            readonly HostProcess host;
 
             public Session(string vm = Vm)
             {
                 Directory.CreateDirectory(Folder);
-                int vmPort = FreePort(), httpPort = FreePort();
+                int vmPort = HostProcess.FreePort(), httpPort = HostProcess.FreePort();
                 File.WriteAllText(Path.Combine(Folder, "platform.json"), Platform.Replace("VMPORT", vmPort.ToString()));
                 File.WriteAllText(Path.Combine(Folder, "vm.json"), vm);
                 Server = new Server(httpPort, Folder);
@@ -44,34 +43,11 @@ namespace Tests
                 Gateway = new GatewayServer(Folder);
                 Gateway.Start();
                 url = string.Format("http://127.0.0.1:{0}/ctx/", httpPort);
-
-                var start = new ProcessStartInfo("mono", "\"" + Path.Combine(TestUtil.BinFolder, "ControlHost.exe") + "\"")
-                {
-                    UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true, WorkingDirectory = Folder,
-                };
-                start.EnvironmentVariables["MONO_IOMAP"] = "all";
-                start.EnvironmentVariables["HOME"] = Folder;
-                process = Process.Start(start);
-                process.OutputDataReceived += (s, e) => { if (e.Data != null && e.Data.StartsWith("=> ")) answers.Add(e.Data.Substring(3)); };
-                process.BeginOutputReadLine();
-            }
-
-            static int FreePort()
-            {
-                var probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-                probe.Stop();
-                return port;
+                host = new HostProcess(Folder);
             }
 
             /// <summary>One line to the host; its answer.</summary>
-            public string Call(string line)
-            {
-                process.StandardInput.WriteLine(line);
-                Assert.True(answers.TryTake(out string answer, 30000), "no answer to " + line);
-                return answer;
-            }
+            public string Call(string line) => host.Call(line);
 
             /// <summary>Init, as the portal page calls it, until the VM has the client's INIT.</summary>
             public string Init()
@@ -121,12 +97,7 @@ namespace Tests
 
             public void Dispose()
             {
-                try
-                {
-                    process.StandardInput.WriteLine("quit");
-                    if (!process.WaitForExit(5000)) process.Kill();
-                }
-                catch (Exception) { }
+                host.Dispose();
                 Gateway.Stop();
                 Server.Stop();
                 try { Directory.Delete(Folder, true); } catch (Exception) { }

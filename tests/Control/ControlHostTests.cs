@@ -33,31 +33,18 @@ namespace Tests
             public readonly Server Server;
             public readonly TcpListener Vm = new TcpListener(IPAddress.Loopback, 0);
             public readonly string Url;
-            readonly Process process;
-            readonly BlockingCollection<string> answers = new BlockingCollection<string>();
+            readonly HostProcess host;
 
             public Host()
             {
                 Directory.CreateDirectory(Folder);
                 Vm.Start();
                 WriteData(Platform);
-                var probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-                probe.Stop();
+                int port = HostProcess.FreePort();
                 Server = new Server(port, Folder);
                 Server.Start();
                 Url = string.Format("http://127.0.0.1:{0}/ctx/", port);
-
-                var start = new ProcessStartInfo("mono", "\"" + Path.Combine(TestUtil.BinFolder, "ControlHost.exe") + "\"")
-                {
-                    UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true, WorkingDirectory = Folder,
-                };
-                start.EnvironmentVariables["MONO_IOMAP"] = "all";
-                start.EnvironmentVariables["HOME"] = Folder;
-                process = Process.Start(start);
-                process.OutputDataReceived += (s, e) => { if (e.Data != null && e.Data.StartsWith("=> ")) answers.Add(e.Data.Substring(3)); };
-                process.BeginOutputReadLine();
+                host = new HostProcess(Folder);
             }
 
             public void WriteData(string platform)
@@ -66,12 +53,7 @@ namespace Tests
             }
 
             /// <summary>One line to the host; its answer.</summary>
-            public string Call(string line)
-            {
-                process.StandardInput.WriteLine(line);
-                Assert.True(answers.TryTake(out string answer, 30000), "no answer to " + line);
-                return answer;
-            }
+            public string Call(string line) => host.Call(line);
 
             public string Init(string token = "tok-1", string randomKey = "rk-1")
             {
@@ -97,12 +79,7 @@ namespace Tests
 
             public void Dispose()
             {
-                try
-                {
-                    process.StandardInput.WriteLine("quit");
-                    if (!process.WaitForExit(5000)) process.Kill();
-                }
-                catch (Exception) { }
+                host.Dispose();
                 Server.Stop();
                 Vm.Stop();
                 try { Directory.Delete(Folder, true); } catch (Exception) { }
