@@ -178,7 +178,8 @@ namespace Tests
 
                 session.Gateway.Command(@"send VP_UPDATE_DRDESIGNER {""msgDRdesigner"":[""C:\\DRD"",""2026-12-01"",""a.drf""]}");
                 Assert.NotNull(session.Gateway.WaitFor("DZ DOM\\cloud1 VP_UPDATE_DRDESIGNER"));
-                Assert.Equal(1, session.Count(@"file sent C:\DRD\a.drf (found)") * session.Count(@"file sent C:\DRD\DRD_VP_UPDATE.txt (found)"));
+                // The VM notes a file as sent once its side of the channel closes, which may come after the client's answer.
+                session.Until(() => session.Count(@"file sent C:\DRD\a.drf (found)") * session.Count(@"file sent C:\DRD\DRD_VP_UPDATE.txt (found)") == 1, "both files sent");
 
                 File.WriteAllText(Path.Combine(session.Folder, "up.txt"), "to the VM");
                 session.Gateway.Command(@"send FILECHANNEL_TOSERVER {""fileChannelInfoList"":[{""Type"":""ClientToServer"",""File"":""up.txt"",""Path"":""C:\\up\\up.txt""},{""Type"":""ServerToClient"",""File"":""C:\\DRD\\a.drf"",""Path"":""down.txt""}]}");
