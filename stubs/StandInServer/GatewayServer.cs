@@ -1,9 +1,10 @@
 // Stand-in for the platform's RDP gateway and the application VMs (not the product's code): TCP
 // listeners on 127.0.0.1, on the VM and gateway ports that <data>/platform.json names (or the ports
 // given). A connection that starts with a JSON object is a channel of the client:
-//   AP / PLATFORMMANAGER  the 3-round handshake ("SecureChannel", user check "true"/"false", "true"
-//                         with the next seqNum), checked against the sessions and accounts of
-//                         platform.json; then, with VMIP/VMPORT (gateway), a byte relay to that VM,
+//   AP / PLATFORMMANAGER  the 3-round handshake ("SecureChannel", user check "True"/"False", or
+//                         "PreData" when exSmartaUsers names who holds the company's past-data
+//                         session, "true" with the next seqNum), checked against the sessions and
+//                         accounts of platform.json; then, with VMIP/VMPORT (gateway), a byte relay to that VM,
 //                         else this VM serves the RDP session on the same connection
 //   QUESTION_FORCELOGOFF  logged as a forced log-off; the user's VM sessions are logged off
 //   RDPSEC_TLS            the file channel: int32 length + FileChannelInfo JSON, then one file
@@ -12,7 +13,7 @@
 // password mode", "START program", "CHAN DZ <data>", "BYE reason" from the client; "LOGIN_OK",
 // "CHAN DZ <json>", "BYE extendedReason reason" from the VM. Started with DCloudVirtualChannel.exe
 // the VM stands for its channel agent: it sends INIT, reads the client's "msgType|bodySize|body&"
-// messages and answers run commands from <data>/vm.json ("programs": appID or file name -> answer;
+// messages and answers run commands, and an INIT naming an appID, from <data>/vm.json ("programs": appID or file name -> answer;
 // NONE gives no answer, a name it lacks NOT_INSTALL; "refuse": AD user names whose handshake it refuses).
 // Command (a console line or a test call): "send TYPE {json}" (a VM message to every session),
 // "bye N" (the VM ends every session with extended reason N), "drop" (the gateway cuts its
@@ -193,8 +194,14 @@ namespace StandInServer
             string user = Get(hello, "adUserName");
             bool connected;
             lock (sessions) connected = sessions.Any(s => s.User.EndsWith("\\" + user));
-            check["message"] = connected ? "true" : "false";
+            string holder = PastDataHolder(hello);
+            check["message"] = holder != null ? "PreData" : connected ? "True" : "False";
             reader.Write(json.Serialize(check));
+            if (holder != null)
+            {
+                Note(string.Format("past-data session of {0} is held by {1}", user, holder));
+                return;
+            }
             var connecting = (Dictionary<string, object>)json.DeserializeObject(reader.ReadJson());
             if (Get(connecting, "message") != "Connecting") return;
             int.TryParse(Get(connecting, "seqNum"), out int seqNum);
@@ -240,6 +247,16 @@ namespace StandInServer
             if (vm.ContainsKey("refuse") && ((System.Collections.IEnumerable)vm["refuse"]).Cast<object>().Contains(Get(hello, "adUserName")))
                 return "E005 refused for the user";
             return null;
+        }
+
+        /// <summary>Who holds the past-data session of the handshake's company (exSmartaUsers), when it asks for a past-data account; else null.</summary>
+        string PastDataHolder(Dictionary<string, object> hello)
+        {
+            var data = Load("platform.json");
+            var session = (Dictionary<string, object>)((Dictionary<string, object>)data["sessions"])[Get(hello, "tokenID")];
+            var account = (Dictionary<string, object>)((Dictionary<string, object>)data["accounts"])[Get(session, "account")];
+            var holders = data.ContainsKey("exSmartaUsers") ? (Dictionary<string, object>)data["exSmartaUsers"] : new Dictionary<string, object>();
+            return (Get(account, "id_PreData") ?? "").EndsWith("\\" + Get(hello, "adUserName")) ? Get(holders, Get(session, "companyNo") ?? "") : null;
         }
 
         /// <summary>The AD ids and passwords of one account (CloudApp, VDI, PreData, PlatformManager).</summary>
@@ -387,10 +404,10 @@ namespace StandInServer
                 }
                 string body = WebUtility.UrlDecode(parts[2]);
                 server.Note(string.Format("DZ {0} {1} {2}", User, name, body));
-                if (name != "EXCUTE" && name != "VP_EXCUTE") return;
-
                 var command = (Dictionary<string, object>)json.DeserializeObject(body);
-                string program = name == "EXCUTE" ? Get(command, "appID") : Path.GetFileName((Get(command, "fileName") ?? "").Replace('\\', '/'));
+                if (name != "EXCUTE" && name != "VP_EXCUTE" && (name != "INIT" || string.IsNullOrEmpty(Get(command, "appID")))) return;
+
+                string program = name != "VP_EXCUTE" ? Get(command, "appID") : Path.GetFileName((Get(command, "fileName") ?? "").Replace('\\', '/'));
                 var vm = server.Load("vm.json");
                 var programs = vm.ContainsKey("programs") ? (Dictionary<string, object>)vm["programs"] : new Dictionary<string, object>();
                 string answer = Get(programs, program ?? "") ?? "NOT_INSTALL";

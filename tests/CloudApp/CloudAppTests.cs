@@ -15,34 +15,36 @@ namespace Tests
     /// <summary>006's CloudApp session from the host example, against the stand-in platform, gateway and VM.</summary>
     public class CloudAppTests
     {
-        const string Platform = @"{
+        internal const string Platform = @"{
   ""sessions"": { ""tok-1"": { ""randomKey"": ""rk-1"", ""companyNo"": ""1000"", ""employeeNo"": ""42"", ""userID"": ""user1"", ""account"": ""u"" } },
-  ""accounts"": { ""u"": { ""id"": ""DOM\\cloud1"", ""password"": ""pw-1"" } },
-  ""vms"": { ""CloudApp"": { ""IP"": ""127.0.0.1"", ""PORT"": VMPORT, ""UseGateway"": 0 } },
+  ""accounts"": { ""u"": { ""id"": ""DOM\\cloud1"", ""password"": ""pw-1"", ""id_PlatformManager"": ""DOM\\pm1"", ""password_PlatformManager"": ""pw-pm"",
+    ""id_PreData"": ""DOM\\old1"", ""password_PreData"": ""pw-old"", ""id_VDI"": ""DOM\\vdi1"", ""password_VDI"": ""pw-vdi"" } },
+  ""vms"": { ""CloudApp"": { ""IP"": ""127.0.0.1"", ""PORT"": VMPORT, ""UseGateway"": 0 }, ""PlatformManager"": { ""IP"": ""127.0.0.1"", ""PORT"": VMPORT, ""UseGateway"": 0 },
+    ""PreData"": { ""IP"": ""127.0.0.1"", ""PORT"": VMPORT, ""UseGateway"": 0 }, ""VDI"": [ { ""IP"": ""127.0.0.1"", ""PORT"": VMPORT, ""UseGateway"": 0 } ] },
   ""securityInfo"": [ { ""ClipSetUp"": ""Y"", ""PrintSetUp"": ""Y"", ""StorageSetUp"": ""N"" } ]
 }";
-        const string Vm = @"{ ""programs"": { ""app-1"": ""PROCESS_COMPLETE"", ""app-2"": ""NOT_INSTALL"", ""app-3"": ""UNAUTHORIZED"", ""app-4"": ""PROCESS_FAIL"", ""app-5"": ""NONE"", ""report.xlsx"": ""PROCESS_COMPLETE"" } }";
+        internal const string Vm = @"{ ""programs"": { ""app-1"": ""PROCESS_COMPLETE"", ""app-2"": ""NOT_INSTALL"", ""app-3"": ""UNAUTHORIZED"", ""app-4"": ""PROCESS_FAIL"", ""app-5"": ""NONE"", ""report.xlsx"": ""PROCESS_COMPLETE"" } }";
 
         /// <summary>The stand-in server with its gateway and VM, and one host process, in a temporary folder that is also the host's home and working folder.</summary>
-        sealed class Session : IDisposable
+        internal sealed class Session : IDisposable
         {
             public readonly string Folder = Path.Combine(Path.GetTempPath(), "cloudapp-" + Guid.NewGuid().ToString("N"));
             public readonly Server Server;
             public readonly GatewayServer Gateway;
-            readonly string url;
+            public readonly string Url;
             readonly HostProcess host;
 
-            public Session(string vm = Vm)
+            public Session(string vm = Vm, string platform = Platform)
             {
                 Directory.CreateDirectory(Folder);
                 int vmPort = HostProcess.FreePort(), httpPort = HostProcess.FreePort();
-                File.WriteAllText(Path.Combine(Folder, "platform.json"), Platform.Replace("VMPORT", vmPort.ToString()));
+                File.WriteAllText(Path.Combine(Folder, "platform.json"), platform.Replace("VMPORT", vmPort.ToString()));
                 File.WriteAllText(Path.Combine(Folder, "vm.json"), vm);
                 Server = new Server(httpPort, Folder);
                 Server.Start();
                 Gateway = new GatewayServer(Folder);
                 Gateway.Start();
-                url = string.Format("http://127.0.0.1:{0}/ctx/", httpPort);
+                Url = string.Format("http://127.0.0.1:{0}/ctx/", httpPort);
                 host = new HostProcess(Folder);
             }
 
@@ -53,14 +55,14 @@ namespace Tests
             public string Init()
             {
                 int sessions = Count("DZ DOM\\cloud1 INIT");
-                string answer = Call("Init rk-1 1 tok-1 " + url + " user1 N 1000 42 hash-1");
+                string answer = Call("Init rk-1 1 tok-1 " + Url + " user1 N 1000 42 hash-1");
                 Until(() => Count("DZ DOM\\cloud1 INIT") > sessions, "INIT from the client");
                 return answer;
             }
 
             public string Run(string appID, string file = "\"\"")
             {
-                return Call(string.Format("RunVirtualApplication \"{0}\" QUAMEVEL {1} rk-1 1 tok-1 {2} user1 N 1000 42 hash-1", appID, file, url));
+                return Call(string.Format("RunVirtualApplication \"{0}\" QUAMEVEL {1} rk-1 1 tok-1 {2} user1 N 1000 42 hash-1", appID, file, Url));
             }
 
             /// <summary>The VM's notes that contain the text.</summary>
@@ -243,7 +245,7 @@ namespace Tests
         {
             using (var session = new Session("{ \"refuse\": [ \"cloud1\" ] }"))
             {
-                Assert.Equal("true", session.Call(string.Format("Init rk-1 1 tok-1 {0} user1 N 1000 42 hash-1", TestUtil.Get<string>(session, "url"))));
+                Assert.Equal("true", session.Call(string.Format("Init rk-1 1 tok-1 {0} user1 N 1000 42 hash-1", session.Url)));
                 Assert.NotNull(session.Gateway.WaitFor("handshake refused: E005"));
                 Assert.Contains("SecureChannel_OnDisconnected : 1000", session.Log("closeType : SecureChannelConnectFailed"));
             }
