@@ -1,6 +1,7 @@
 using Zalvinor.Quamevel.Library;
 using Zalvinor.Quamevel.Library.Classes;
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Text;
 
@@ -14,9 +15,29 @@ namespace Zalvinor.Quamevel.Control
         private ConnectionInfo connectionInfo = ConnectionInfo.Instance();
         private readonly Type classType = typeof(FileChannel);
 
-        public FileChannel(FileChannelInfo fileChannel_Info)
+        private readonly Vminfo vmInfo;
+        private readonly List<Gatewayinfo> gatewayInfo;
+        private readonly string adID, adPW;
+
+        /// <param name="type">the session whose VM holds the files: CloudApp, PlatformManager or PreData</param>
+        public FileChannel(FileChannelInfo fileChannel_Info, string type = "CloudApp")
         {
             this.fileChannel_Info = fileChannel_Info;
+            switch (type)
+            {
+                case "PlatformManager":
+                    vmInfo = connectionInfo.PlatformManagerVmInfo; gatewayInfo = connectionInfo.PlatformManagerVMGatewayInfo;
+                    adID = connectionInfo.ADInfo.id_PlatformManager; adPW = connectionInfo.ADInfo.password_PlatformManager;
+                    break;
+                case "PreData":
+                    vmInfo = connectionInfo.PreDataVmInfo; gatewayInfo = connectionInfo.PreDataVMGatewayInfo;
+                    adID = connectionInfo.ADInfo.id_PreData; adPW = connectionInfo.ADInfo.password_PreData;
+                    break;
+                default:
+                    vmInfo = connectionInfo.AppVmInfo; gatewayInfo = connectionInfo.AppVMGatewayInfo;
+                    adID = connectionInfo.ADInfo.id; adPW = connectionInfo.ADInfo.password;
+                    break;
+            }
         }
 
         public override void OpenChannel()
@@ -25,13 +46,13 @@ namespace Zalvinor.Quamevel.Control
             {
                 file_Client?.Close();
 
-                if (Convert.ToBoolean(connectionInfo.AppVmInfo.UseGateway))
+                if (Convert.ToBoolean(vmInfo.UseGateway))
                 {
-                    file_Client = new File_Client(connectionInfo.AppVMGatewayInfo[0].ip, Convert.ToInt32(connectionInfo.AppVMGatewayInfo[0].port));
+                    file_Client = new File_Client(gatewayInfo[0].ip, Convert.ToInt32(gatewayInfo[0].port));
                 }
                 else
                 {
-                    file_Client = new File_Client(connectionInfo.AppVmInfo.IP, Convert.ToInt32(connectionInfo.AppVmInfo.PORT));
+                    file_Client = new File_Client(vmInfo.IP, Convert.ToInt32(vmInfo.PORT));
                 }
 
                 file_Client.OnConnected += new DCloudSocket.OnConnectHandler(File_Client_OnConnected);
@@ -81,8 +102,8 @@ namespace Zalvinor.Quamevel.Control
         {
             byte[] byteData = new byte[4096];
             HandShakeData handShakeData = new HandShakeData();
-            handShakeData.adPW = connectionInfo.ADInfo.password;               //AD PassWord
-            handShakeData.adUserName = connectionInfo.ADInfo.id.Split('\\')[1];//AD 계정 정보
+            handShakeData.adPW = adPW;               //AD PassWord
+            handShakeData.adUserName = adID.Split('\\')[1];//AD 계정 정보
             handShakeData.randomKey = connectionInfo.RandomKey;               //Random Key
             handShakeData.seqNum = connectionInfo.SequenceNum;                 //Sequence번호
             handShakeData.tokenID = connectionInfo.TokenID;                 //Token ID
@@ -93,10 +114,10 @@ namespace Zalvinor.Quamevel.Control
             handShakeData.osType = ResourcesUtil.GetOSInfo();
             handShakeData.connectType = RDPGWType.RDPSEC_TLS.ToString();
             handShakeData.deviceID = "PC";
-            if (Convert.ToBoolean(connectionInfo.AppVmInfo.UseGateway))
+            if (Convert.ToBoolean(vmInfo.UseGateway))
             {
-                handShakeData.VMIP = connectionInfo.AppVmInfo.IP;
-                handShakeData.VMPORT = connectionInfo.AppVmInfo.PORT.ToString();
+                handShakeData.VMIP = vmInfo.IP;
+                handShakeData.VMPORT = vmInfo.PORT.ToString();
             }
 
             DataSend(handShakeData);

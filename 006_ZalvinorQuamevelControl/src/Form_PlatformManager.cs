@@ -1283,7 +1283,7 @@ namespace Zalvinor.Quamevel.Control
 
         private void File_Send(FileChannelInfo fileChannel_Info, FileChannelType fileChannelType)
         {
-            FileChannel fileChannel = new FileChannel(fileChannel_Info);
+            FileChannel fileChannel = new FileChannel(fileChannel_Info, "PlatformManager");
             fileChannel.OnDisconnected += FileChannel_OnDisconnected;
             new System.Threading.Thread(new ParameterizedThreadStart(DCloudPrintFinally)) { IsBackground = false }.Start(fileChannelType);
             fileChannel.OpenChannel();

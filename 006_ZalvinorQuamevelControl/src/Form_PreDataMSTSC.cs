@@ -1501,7 +1501,7 @@ namespace Zalvinor.Quamevel.Control
 
         private void File_Send(FileChannelInfo fileChannel_Info, FileChannelType fileChannelType)
         {
-            var fileChannel = new FileChannel(fileChannel_Info);
+            var fileChannel = new FileChannel(fileChannel_Info, "PreData");
             fileChannel.OnDisconnected += FileChannel_OnDisconnected;
 
             var _thread = new Thread(DCloudPrintFinally);
