@@ -1105,9 +1105,9 @@ namespace Zalvinor.Quamevel.Control
         {
             try
             {
-                // The PreData channel flag is cleared here, along with the PlatformManager init
-                // flag, before the close code is handled.
-                connectionInfo.IsPreDataVirtualChannelConnection = false;
+                // The PlatformManager channel flag is cleared here, along with its init flag,
+                // before the close code is handled.
+                connectionInfo.IsPlatformManagerVirtualChannelConnection = false;
                 isPlatformManagerInitSuccess = false;
 
                 Form_CloseEvent("PlatformManager_FormClosed");

@@ -34,6 +34,7 @@ namespace Zalvinor.Quamevel.Control
         private VirtualChannelData sendVirtualChannelData = null;
         private IMsRdpClientNonScriptable5 ocx = null;
         private CountdownEvent countEvent = null;
+        private CountdownEvent finallyEvent = null;
         private Queue<RemoteHandleInfo> remoteHandleQueue = new Queue<RemoteHandleInfo>();
 
         private System.Timers.Timer vcReceiveTimer = null;
@@ -86,7 +87,7 @@ namespace Zalvinor.Quamevel.Control
             }
             catch (Exception e)
             {
-                connectionInfo.quamevelLog.Equals(e);
+                connectionInfo.quamevelLog.logger.Error(e);
                 DisconnectionEvent(1016);
                 this.Close();
             }
@@ -110,7 +111,7 @@ namespace Zalvinor.Quamevel.Control
             }
             catch (Exception e)
             {
-                connectionInfo.quamevelLog.Equals(e);
+                connectionInfo.quamevelLog.logger.Error(e);
                 DisconnectionEvent(1001);
                 this.Close();
             }
@@ -250,8 +251,8 @@ namespace Zalvinor.Quamevel.Control
         public void MSTSCStart()
         {
        
-            connectionInfo.quamevelLog.logger.Info($"RemoteApp 연결 시작. 클립보드 : {connectionInfo.AppVMSecurityInfo.ClipSetUp} / 드라이브 : {connectionInfo.AppVMSecurityInfo.StorageSetUp} / 프린터 : {connectionInfo.AppVMSecurityInfo.PrintSetUp}");
-            connectionInfo.LogSystemSend($"RemoteApp 연결 시작. 클립보드 : {connectionInfo.AppVMSecurityInfo.ClipSetUp} / 드라이브 : {connectionInfo.AppVMSecurityInfo.StorageSetUp} / 프린터 : {connectionInfo.AppVMSecurityInfo.PrintSetUp}");
+            connectionInfo.quamevelLog.logger.Info($"RemoteApp 연결 시작. 클립보드 : {connectionInfo.PlatformManagerVmSecurityInfo.ClipSetUp} / 드라이브 : {connectionInfo.PlatformManagerVmSecurityInfo.StorageSetUp} / 프린터 : {connectionInfo.PlatformManagerVmSecurityInfo.PrintSetUp}");
+            connectionInfo.LogSystemSend($"RemoteApp 연결 시작. 클립보드 : {connectionInfo.PlatformManagerVmSecurityInfo.ClipSetUp} / 드라이브 : {connectionInfo.PlatformManagerVmSecurityInfo.StorageSetUp} / 프린터 : {connectionInfo.PlatformManagerVmSecurityInfo.PrintSetUp}");
             closeState = false;
 
             int temp = Convert.ToInt32(true);
@@ -1107,6 +1108,7 @@ namespace Zalvinor.Quamevel.Control
                         break;
                     case MSG_TYPE.APPVM_QUAMEVEL_HELPER_PATH_RES:
                         VC_ReceiveTimerStop();
+                        connectionInfo.IsPlatformManagerRun = true;
                         ExecuteForm.CloseAnnocerForm();
                         connectionInfo.quamevelLog.logger.Info("플랫폼 관리자 실행을 완료했습니다.");
                         connectionInfo.LogSystemSend("플랫폼 관리자 실행을 완료했습니다.");
@@ -1192,8 +1194,10 @@ namespace Zalvinor.Quamevel.Control
                         break;
                     case MSG_TYPE.APPVM_SESSION_EXPIRED:
                         VC_ReceiveTimerStop();
-                        ExecuteForm.Run_WaringForm("E034", Zalvinor.Quamevel.Library.Properties.Resources.Session_Expired);
+                        // The form closes before the warning opens: Mono will not close a form
+                        // while a modal dialog of another thread is the active form.
                         PlatformManagerSecureChannel_OnDisconnected(this, Constants.ERROR_CODE_E1009);
+                        ExecuteForm.Run_WaringForm("E034", Zalvinor.Quamevel.Library.Properties.Resources.Session_Expired);
                         break;
                     case MSG_TYPE.HANDLE_CAPTION_INFO:
                         {
@@ -1285,7 +1289,9 @@ namespace Zalvinor.Quamevel.Control
         {
             FileChannel fileChannel = new FileChannel(fileChannel_Info, "PlatformManager");
             fileChannel.OnDisconnected += FileChannel_OnDisconnected;
-            new System.Threading.Thread(new ParameterizedThreadStart(DCloudPrintFinally)) { IsBackground = false }.Start(fileChannelType);
+            // A DRDesigner update answers once for all its files (one countEvent a batch).
+            if (fileChannelType != FileChannelType.FILE_UPDATE || Interlocked.Exchange(ref finallyEvent, countEvent) != countEvent)
+                new System.Threading.Thread(new ParameterizedThreadStart(DCloudPrintFinally)) { IsBackground = false }.Start(fileChannelType);
             fileChannel.OpenChannel();
         }
 

@@ -178,7 +178,7 @@ namespace Zalvinor.Quamevel.Control
             handShakeData.osType = Library.ResourcesUtil.GetOSInfo();
             handShakeData.connectType = Library.RDPGWType.PLATFORMMANAGER.ToString();
             handShakeData.deviceID = "PC";
-            if (Convert.ToBoolean(connectionInfo.AppVmInfo.UseGateway))
+            if (Convert.ToBoolean(connectionInfo.PlatformManagerVmInfo.UseGateway))
             {
                 handShakeData.VMIP = connectionInfo.PlatformManagerVmInfo.IP;
                 handShakeData.VMPORT = connectionInfo.PlatformManagerVmInfo.PORT.ToString();

@@ -21,7 +21,7 @@ namespace Tests
     ""id_PreData"": ""DOM\\old1"", ""password_PreData"": ""pw-old"", ""id_VDI"": ""DOM\\vdi1"", ""password_VDI"": ""pw-vdi"" } },
   ""vms"": { ""CloudApp"": { ""IP"": ""127.0.0.1"", ""PORT"": VMPORT, ""UseGateway"": 0 }, ""PlatformManager"": { ""IP"": ""127.0.0.1"", ""PORT"": VMPORT, ""UseGateway"": 0 },
     ""PreData"": { ""IP"": ""127.0.0.1"", ""PORT"": VMPORT, ""UseGateway"": 0 }, ""VDI"": [ { ""IP"": ""127.0.0.1"", ""PORT"": VMPORT, ""UseGateway"": 0 } ] },
-  ""securityInfo"": [ { ""ClipSetUp"": ""Y"", ""PrintSetUp"": ""Y"", ""StorageSetUp"": ""N"" } ]
+  ""securityInfo"": [ { ""ClipSetUp"": ""Y"", ""PrintSetUp"": ""Y"", ""StorageSetUp"": ""N"" }, { ""ClipSetUp"": ""N"", ""PrintSetUp"": ""Y"", ""StorageSetUp"": ""Y"" } ]
 }";
         internal const string Vm = @"{ ""programs"": { ""app-1"": ""PROCESS_COMPLETE"", ""app-2"": ""NOT_INSTALL"", ""app-3"": ""UNAUTHORIZED"", ""app-4"": ""PROCESS_FAIL"", ""app-5"": ""NONE"", ""report.xlsx"": ""PROCESS_COMPLETE"" } }";
 

@@ -1,0 +1,97 @@
+using System.IO;
+using Xunit;
+using Session = Tests.CloudAppTests.Session;
+
+namespace Tests
+{
+    /// <summary>006's Platform Manager session from the host example, against the stand-in platform, gateway and VM.</summary>
+    public class PlatformManagerTests
+    {
+        static string Init(Session session, string appID)
+        {
+            return session.Call(string.Format("InitPlatformManager rk-1 1 tok-1 {0} user1 N 1000 42 hash-1 {1}", session.Url, appID));
+        }
+
+        [Fact]
+        public void InitStartsItAndASecondCallLaunchesTheAppOnIt()
+        {
+            using (var session = new Session())
+            {
+                Assert.Equal("true", Init(session, "app-1"));
+                Assert.NotNull(session.Gateway.WaitFor("handshake PLATFORMMANAGER of pm1 done, seqNum 2"));
+                string init = session.Gateway.WaitFor("DZ DOM\\pm1 INIT");
+                Assert.Contains("\"appID\":\"app-1\"", init);
+                Assert.Contains("\"adPW\":\"pw-pm\"", init);
+                session.Until(() => session.Call("IsPlatformManagerConnected") == "True", "IsPlatformManagerConnected");
+                Assert.Contains("클립보드 : N / 드라이브 : Y / 프린터 : Y", session.Log("RemoteApp 연결 시작."));
+
+                Assert.Equal("true", Init(session, "app-1"));
+                Assert.Contains("\"type\":\"platform\"", session.Gateway.WaitFor("DZ DOM\\pm1 EXCUTE"));
+                session.Until(() => session.Count("VM runs app-1: PROCESS_COMPLETE") == 2, "launched on the running session");
+                session.Log("플랫폼 관리자 실행을 완료했습니다.", 2);
+
+                session.Gateway.Command("bye 1");
+                Assert.Contains("PlatformManagerSecureChannel_OnDisconnected : 1007", session.Log("closeType : SessionClose"));
+                Assert.Equal("False", session.Call("IsPlatformManagerConnected"));
+            }
+        }
+
+        [Fact]
+        public void VmMessagesRunTheProgramFetchTheFilesAndEndTheSession()
+        {
+            using (var session = new Session())
+            {
+                Init(session, "app-1");
+                session.Until(() => session.Call("IsPlatformManagerConnected") == "True", "IsPlatformManagerConnected");
+                string vmFolder = Path.Combine(session.Folder, "vm", "C", "DRD");
+                Directory.CreateDirectory(vmFolder);
+                File.WriteAllText(Path.Combine(vmFolder, "DRD_VP_UPDATE.txt"), "2026-12-01");
+                File.WriteAllText(Path.Combine(vmFolder, "a.drf"), "form a");
+                File.WriteAllText(Path.Combine(vmFolder, "doc.txt"), "to print");
+
+                session.Gateway.Command(@"send SAVE_FILE_RUN {""msgPath"":""/usr/bin/touch"",""msgParameter"":""" + session.Folder + @"/"",""msgPrintFile"":""ran.txt""}");
+                session.Until(() => File.Exists(Path.Combine(session.Folder, "ran.txt")), "program run");
+
+                session.Gateway.Command(@"send DFC_FILE_SEND {""msgParameter"":""C:\\DRD\\doc.txt""}");
+                session.Until(() => File.Exists(Path.Combine(session.Folder, "C:", "print_temp", "doc.txt")), "print file fetched");
+
+                session.Gateway.Command(@"send DRD_UPDATE_VERSION_RES {""msgDRdesigner"":[""C:\\DRD"",""2026-12-01"",""a.drf""]}");
+                Assert.Contains("\"msgResult\":\"true\"", session.Gateway.WaitFor("DZ DOM\\pm1 VP_UPDATE_DRDESIGNER"));
+                Assert.Equal("form a", File.ReadAllText(Path.Combine(session.Folder, "C:", "DRDesigner", "VirturePrint", "a.drf")));
+
+                session.Gateway.Command(@"send DFC_FILE_SEND_MULTIPLE {""fileChannelType"":""PDF_PRINT"",""fileChannelInfoList"":[{""Type"":""SERVER_TO_CLIENT"",""File"":""C:\\DRD\\a.drf"",""Path"":"":\\pdf\\a.drf""},{""Type"":""SERVER_TO_CLIENT"",""File"":""C:\\DRD\\doc.txt"",""Path"":"":\\pdf\\doc.txt""}]}");
+                session.Log("DRF 인쇄를 시작합니다.", 2);
+                Assert.True(File.Exists(Path.Combine(session.Folder, "C:", "pdf", "doc.txt")));
+                // A DRDesigner update of two files answers once.
+                Assert.Equal(1, session.Count("VP_UPDATE_DRDESIGNER"));
+
+                session.Gateway.Command("send APPVM_SESSION_EXPIRED");
+                Assert.Contains("PlatformManagerSecureChannel_OnDisconnected : 1009", session.Log("closeType : SessionExpired"));
+                Assert.NotNull(session.Gateway.WaitFor("RDP session of DOM\\pm1 ended"));
+                Assert.Equal("False", session.Call("IsPlatformManagerConnected"));
+            }
+        }
+
+        [Fact]
+        public void TheGatewayRelaysToThePlatformManagerVmAndARefusedHandshakeCloses1000()
+        {
+            int gatewayPort = HostProcess.FreePort();
+            string platform = CloudAppTests.Platform
+                .Replace(@"""PlatformManager"": { ""IP"": ""127.0.0.1"", ""PORT"": VMPORT, ""UseGateway"": 0 }", @"""PlatformManager"": { ""IP"": ""127.0.0.1"", ""PORT"": VMPORT, ""UseGateway"": 1 }")
+                .Replace(@"""securityInfo""", @"""gatewayInfo"": [ { ""ip"": ""127.0.0.1"", ""port"": " + gatewayPort + @" } ], ""securityInfo""");
+            using (var session = new Session(CloudAppTests.Vm, platform))
+            {
+                Init(session, "app-1");
+                Assert.NotNull(session.Gateway.WaitFor("gateway relays to 127.0.0.1:"));
+                Assert.NotNull(session.Gateway.WaitFor("VM runs app-1: PROCESS_COMPLETE"));
+            }
+            using (var session = new Session("{ \"refuse\": [ \"pm1\" ] }"))
+            {
+                Init(session, "app-1");
+                Assert.NotNull(session.Gateway.WaitFor("handshake refused: E005"));
+                Assert.Contains("PlatformManagerSecureChannel_OnDisconnected : 1000", session.Log("closeType : SecureChannelConnectFailed"));
+                Assert.Equal("False", session.Call("IsPlatformManagerConnected"));
+            }
+        }
+    }
+}
