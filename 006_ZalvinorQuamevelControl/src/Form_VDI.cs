@@ -50,8 +50,12 @@ namespace Zalvinor.Quamevel.Control
             form_VDIToolbar.DoubleClickEvent += () => WindowState = WindowState == FormWindowState.Maximized ? FormWindowState.Normal : FormWindowState.Maximized;
             form_VDIToolbar.CurrentMonitorMaximizedEvent += () => FullScreenOn(Screen.FromControl(this).Bounds);
             form_VDIToolbar.AllMonitorMaximizedEvent += () => FullScreenOn(SystemInformation.VirtualScreen);
+            form_VDIToolbar.CtrlAltDelEvent += SendCtrlAltDel;
+            form_VDIToolbar.InfoEvent += () => MessageBox.Show(this, string.Format("VDI IP : {0}\r\nID : {1}", connectionInfo.VDIVmInfo.IP, connectionInfo.ADInfo.id_VDI), "VDI 정보");
             form_VDIToolbar.CloseEvent += () => Close();
             Shown += (sender, e) => form_VDIToolbar.Show();
+            // 채널 이벤트가 ShowDialog 전에 와도 이 스레드로 전달되도록 핸들을 먼저 만든다.
+            CreateHandle();
         }
 
         /// <summary>
@@ -70,8 +74,7 @@ namespace Zalvinor.Quamevel.Control
             catch (Exception ex)
             {
                 connectionInfo.quamevelLog.logger.Error(ex.ToString());
-                ExecuteForm.Run_WaringForm("E038", Resources.SecureChannel_Connect_Failed);
-                BeginClose();
+                BeginClose(true);
             }
         }
 
@@ -120,11 +123,7 @@ namespace Zalvinor.Quamevel.Control
         {
             connectionInfo.quamevelLog.logger.Info(string.Format("VDI 채널 종료 : {0}", dis_Code));
             connectionInfo.LogSystemSend(string.Format("VDI 채널 종료 : {0}", dis_Code));
-            if (dis_Code == -3 || dis_Code == 1000)
-            {
-                ExecuteForm.Run_WaringForm("E038", Resources.SecureChannel_Connect_Failed);
-            }
-            BeginClose();
+            BeginClose(dis_Code == -3 || dis_Code == 1000);
         }
 
         private void RdpClient_OnLoginComplete(object sender, EventArgs e)
@@ -140,6 +139,17 @@ namespace Zalvinor.Quamevel.Control
             BeginClose();
         }
 
+        /// <summary>
+        /// Ctrl+Alt+Del 키 입력(스캔 코드: Ctrl 0x1D, Alt 0x38, Del 0x53)을 세션에 보낸다.
+        /// </summary>
+        private void SendCtrlAltDel()
+        {
+            int[] keyData = { 0x1D, 0x38, 0x53, 0x53, 0x38, 0x1D };
+            bool[] keyUp = { false, false, false, true, true, true };
+            rdpClient.Focus();
+            ((MSTSCLib.IMsRdpClientNonScriptable)rdpClient.GetOcx()).SendKeys(keyData.Length, ref keyUp[0], ref keyData[0]);
+        }
+
         private void FullScreenOn(Rectangle bounds)
         {
             WindowState = FormWindowState.Normal;
@@ -147,9 +157,17 @@ namespace Zalvinor.Quamevel.Control
             Bounds = bounds;
         }
 
-        private void BeginClose()
+        /// <summary>
+        /// 폼을 닫은 뒤 경고 창을 연다(Mono 는 다른 스레드의 모달 창이 활성 창이면 Close 를 무시한다).
+        /// </summary>
+        private void BeginClose(bool warning = false)
         {
-            BeginInvokeSafe(Close);
+            BeginInvokeSafe(() =>
+            {
+                Close();
+                if (warning)
+                    ExecuteForm.Run_WaringForm("E038", Resources.SecureChannel_Connect_Failed);
+            });
         }
 
         private void BeginInvokeSafe(Action action)

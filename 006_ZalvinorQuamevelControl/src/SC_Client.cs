@@ -125,6 +125,9 @@ namespace Zalvinor.Quamevel.Control
                     if (se.SocketErrorCode != SocketError.NotConnected)
                         connectionInfo.quamevelLog.logger.Error(se);
                 }
+                catch (ObjectDisposedException)
+                {
+                }
                 finally
                 {
                     scSocket?.Dispose();

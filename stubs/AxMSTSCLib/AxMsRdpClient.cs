@@ -1,7 +1,7 @@
 // Stand-in for the AxMSTSCLib wrappers of the Windows Remote Desktop ActiveX control (mstscax.dll):
 // a managed control with the members and events the 006 forms use. Connect dials Server:RDPPort over
 // TCP and speaks a line protocol (one UTF-8 line per message: "LOGIN user password program",
-// "CHAN name data" both ways, "LOGIN_OK", "BYE code"); events are raised on the control's thread.
+// "CHAN name data" both ways, "KEYS codes", "LOGIN_OK", "BYE code"); events are raised on the control's thread.
 using System;
 using System.IO;
 using System.Net.Sockets;
@@ -86,6 +86,16 @@ namespace AxMSTSCLib
 
         public void NotifyRedirectDeviceChange(uint wParam, int lParam)
         {
+        }
+
+        /// <summary>Key strokes to the session as one line: "KEYS" and each scan code in hex, "+" pressed, "-" released.</summary>
+        public unsafe void SendKeys(int numKeys, ref bool pbArrayKeyUp, ref int plKeyData)
+        {
+            var keys = new StringBuilder("KEYS");
+            fixed (bool* up = &pbArrayKeyUp)
+            fixed (int* data = &plKeyData)
+                for (int i = 0; i < numKeys; i++) keys.AppendFormat(" {0:x2}{1}", data[i], up[i] ? "-" : "+");
+            Send(keys.ToString());
         }
 
         public void CreateVirtualChannels(string newVal)

@@ -12,7 +12,12 @@ namespace MSTSCLib
         exDiscReasonReplacedByOtherConnection = 5,
     }
 
-    public interface IMsRdpClientNonScriptable5
+    public interface IMsRdpClientNonScriptable
+    {
+        void SendKeys(int numKeys, ref bool pbArrayKeyUp, ref int plKeyData);
+    }
+
+    public interface IMsRdpClientNonScriptable5 : IMsRdpClientNonScriptable
     {
         bool UseMultimon { get; set; }
         bool DisableConnectionBar { get; set; }

@@ -10,7 +10,7 @@
 //   RDPSEC_TLS            the file channel: int32 length + FileChannelInfo JSON, then one file
 //                         either way, kept under <data>/vm/ (C:\a\b.txt is vm/C/a/b.txt)
 // Any other connection is the RDP stand-in's (stubs/AxMSTSCLib) line protocol: "LOGIN user
-// password mode", "START program", "CHAN DZ <data>", "BYE reason" from the client; "LOGIN_OK",
+// password mode", "START program", "CHAN DZ <data>", "KEYS <scan codes>" (noted), "BYE reason" from the client; "LOGIN_OK",
 // "CHAN DZ <json>", "BYE extendedReason reason" from the VM. Started with DCloudVirtualChannel.exe
 // the VM stands for its channel agent: it sends INIT, reads the client's "msgType|bodySize|body&"
 // messages and answers run commands, and an INIT naming an appID, from <data>/vm.json ("programs": appID or file name -> answer;
@@ -350,6 +350,7 @@ namespace StandInServer
                         else if (words[0] == "START" && loggedIn) StartProgram(line.Substring(6));
                         else if (words[0] == "START") pendingProgram = line.Substring(6);
                         else if (words[0] == "CHAN" && agent && words.Length > 2) Channel(line.Substring(6 + words[1].Length));
+                        else if (words[0] == "KEYS" && loggedIn) server.Note(string.Format("keys to {0}:{1}", User, line.Substring(4)));
                         else if (words[0] == "BYE") break;
                     }
                 }

@@ -60,7 +60,7 @@ namespace Tests
         }
 
         /// <summary>Presses OK on the popup in the given ExecuteForm field once it shows, and returns its title.</summary>
-        static string ClosePopup(string field)
+        internal static string ClosePopup(string field)
         {
             Form popup = null;
             for (int i = 0; i < 100; i++)
