@@ -1258,16 +1258,18 @@ namespace Zalvinor.Quamevel.Control
                         break;
                     case MSG_TYPE.DFC_FILE_SEND_MULTIPLE:
                         countEvent = new CountdownEvent(receiveVirtualChannelData.fileChannelInfoList.Count);
+                        // The type is compared by value: the enum's name for PDF_PRINT or PDF_CONVERT may be any of its aliases.
+                        Enum.TryParse(receiveVirtualChannelData.fileChannelType, true, out FileChannelType channelType);
 
                         Parallel.ForEach(receiveVirtualChannelData.fileChannelInfoList, fileChannelInfo =>
                         {
-                            if (receiveVirtualChannelData.fileChannelType.Equals(FileChannelType.PDF_PRINT.ToString(), StringComparison.CurrentCultureIgnoreCase))
+                            if (channelType == FileChannelType.PDF_PRINT)
                             {
                                 fileChannelInfo.Path = $"{ResourcesUtil.GetSystemDriveLabel()}{fileChannelInfo.Path}";
                                 File_Send(fileChannelInfo, FileChannelType.PDF_PRINT);
                                 fileInfoQueue.Enqueue(fileChannelInfo.Path);
                             }
-                            else if (receiveVirtualChannelData.fileChannelType.Equals(FileChannelType.PDF_CONVERT.ToString(), StringComparison.CurrentCultureIgnoreCase))
+                            else if (channelType == FileChannelType.PDF_CONVERT)
                             {
                                 fileChannelInfo.Path = $"{ResourcesUtil.GetSystemDriveLabel()}{fileChannelInfo.Path}";
                                 File_Send(fileChannelInfo, FileChannelType.PDF_CONVERT);

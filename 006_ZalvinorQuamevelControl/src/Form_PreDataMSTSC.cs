@@ -43,6 +43,7 @@ namespace Zalvinor.Quamevel.Control
         private object vcTimerObject = new object();
         private object closeObject = new object();
         private CountdownEvent countEvent;
+        private CountdownEvent finallyEvent;
         private bool closeState = false;
 
         private AxMSTSCLib.AxMsRdpClient5NotSafeForScripting rdpClient61;
@@ -340,7 +341,7 @@ namespace Zalvinor.Quamevel.Control
                         rdpClient61.Server = SERVER_IP;
                         rdpClient61.UserName = this.connectionInfo.ADInfo.id_PreData;
                         rdpClient61.AdvancedSettings6.ClearTextPassword = this.connectionInfo.ADInfo.password_PreData;
-                        rdpClient61.AdvancedSettings6.RDPPort = this.connectionInfo.MSTSCPort;
+                        rdpClient61.AdvancedSettings6.RDPPort = this.connectionInfo.PreDataPort;
 
                         rdpClient61.AdvancedSettings6.SmartSizing = true;
                         rdpClient61.DesktopWidth = SystemInformation.VirtualScreen.Width;
@@ -397,7 +398,7 @@ namespace Zalvinor.Quamevel.Control
                         rdpClient70.Server = SERVER_IP;
                         rdpClient70.UserName = this.connectionInfo.ADInfo.id_PreData;
                         rdpClient70.AdvancedSettings6.ClearTextPassword = this.connectionInfo.ADInfo.password_PreData;
-                        rdpClient70.AdvancedSettings6.RDPPort = this.connectionInfo.MSTSCPort;
+                        rdpClient70.AdvancedSettings6.RDPPort = this.connectionInfo.PreDataPort;
 
                         rdpClient70.AdvancedSettings6.SmartSizing = true;
                         rdpClient70.DesktopWidth = SystemInformation.VirtualScreen.Width;
@@ -454,7 +455,7 @@ namespace Zalvinor.Quamevel.Control
                         rdpClient71.Server = SERVER_IP;
                         rdpClient71.UserName = this.connectionInfo.ADInfo.id_PreData;
                         rdpClient71.AdvancedSettings7.ClearTextPassword = this.connectionInfo.ADInfo.password_PreData;
-                        rdpClient71.AdvancedSettings7.RDPPort = this.connectionInfo.MSTSCPort;
+                        rdpClient71.AdvancedSettings7.RDPPort = this.connectionInfo.PreDataPort;
 
                         rdpClient71.AdvancedSettings7.SmartSizing = true;
                         rdpClient71.DesktopWidth = SystemInformation.VirtualScreen.Width;
@@ -511,7 +512,7 @@ namespace Zalvinor.Quamevel.Control
                         rdpClient80.Server = SERVER_IP;
                         rdpClient80.UserName = this.connectionInfo.ADInfo.id_PreData;
                         rdpClient80.AdvancedSettings8.ClearTextPassword = this.connectionInfo.ADInfo.password_PreData;
-                        rdpClient80.AdvancedSettings8.RDPPort = this.connectionInfo.MSTSCPort;
+                        rdpClient80.AdvancedSettings8.RDPPort = this.connectionInfo.PreDataPort;
 
                         rdpClient80.AdvancedSettings8.SmartSizing = true;
                         rdpClient80.DesktopWidth = SystemInformation.VirtualScreen.Width;
@@ -569,7 +570,7 @@ namespace Zalvinor.Quamevel.Control
                         rdpClient81.Server = SERVER_IP;
                         rdpClient81.UserName = this.connectionInfo.ADInfo.id_PreData;
                         rdpClient81.AdvancedSettings9.ClearTextPassword = this.connectionInfo.ADInfo.password_PreData;
-                        rdpClient81.AdvancedSettings9.RDPPort = this.connectionInfo.MSTSCPort;
+                        rdpClient81.AdvancedSettings9.RDPPort = this.connectionInfo.PreDataPort;
 
                         rdpClient81.AdvancedSettings9.SmartSizing = true;
                         rdpClient81.DesktopWidth = SystemInformation.VirtualScreen.Width;
@@ -627,7 +628,7 @@ namespace Zalvinor.Quamevel.Control
                         rdpClient10.Server = SERVER_IP;
                         rdpClient10.UserName = this.connectionInfo.ADInfo.id_PreData;
                         rdpClient10.AdvancedSettings9.ClearTextPassword = this.connectionInfo.ADInfo.password_PreData;
-                        rdpClient10.AdvancedSettings9.RDPPort = this.connectionInfo.MSTSCPort;
+                        rdpClient10.AdvancedSettings9.RDPPort = this.connectionInfo.PreDataPort;
 
                         rdpClient10.AdvancedSettings9.SmartSizing = true;
                         rdpClient10.DesktopWidth = SystemInformation.VirtualScreen.Width;
@@ -684,7 +685,7 @@ namespace Zalvinor.Quamevel.Control
                         rdpClient61.Server = SERVER_IP;
                         rdpClient61.UserName = this.connectionInfo.ADInfo.id_PreData;
                         rdpClient61.AdvancedSettings6.ClearTextPassword = this.connectionInfo.ADInfo.password_PreData;
-                        rdpClient61.AdvancedSettings6.RDPPort = this.connectionInfo.MSTSCPort;
+                        rdpClient61.AdvancedSettings6.RDPPort = this.connectionInfo.PreDataPort;
 
                         rdpClient61.AdvancedSettings6.SmartSizing = true;
                         rdpClient61.DesktopWidth = SystemInformation.VirtualScreen.Width;
@@ -1302,7 +1303,7 @@ namespace Zalvinor.Quamevel.Control
                         SendVirtualChannelInit();
                         SendNPKIPath(System.Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "Low\\NPKI");
                         SendExternalDevice();
-                        this.connectionInfo.IsVirtualChannelConnection = true;
+                        this.connectionInfo.IsPreDataVirtualChannelConnection = true;
 
                         ExecuteForm.CloseAnnocerForm();
                         break;
@@ -1471,16 +1472,18 @@ namespace Zalvinor.Quamevel.Control
                         }
                     case MSG_TYPE.FILE_CHANNEL:
                         countEvent = new CountdownEvent(receiveVirtualChannelData.fileChannelInfoList.Count);
+                        // The type is compared by value: the enum's name for DRF or RDF may be any of its aliases.
+                        Enum.TryParse(receiveVirtualChannelData.fileChannelType, true, out FileChannelType channelType);
 
                         Parallel.ForEach(receiveVirtualChannelData.fileChannelInfoList, fileChannelInfo => 
                         {
-                            if (receiveVirtualChannelData.fileChannelType.Equals(FileChannelType.DRF.ToString(), StringComparison.CurrentCultureIgnoreCase))
+                            if (channelType == FileChannelType.DRF)
                             {
                                 fileChannelInfo.Path = string.Format("{0}{1}", ResourcesUtil.GetSystemDriveLabel(), fileChannelInfo.Path);
                                 File_Send(fileChannelInfo, FileChannelType.DRF);
                                 fileInfoQueue.Enqueue(fileChannelInfo.Path);
                             }
-                            else if (receiveVirtualChannelData.fileChannelType.Equals(FileChannelType.RDF.ToString(), StringComparison.CurrentCultureIgnoreCase))
+                            else if (channelType == FileChannelType.RDF)
                             {
                                 fileChannelInfo.Path = string.Format("{0}{1}", ResourcesUtil.GetSystemDriveLabel(), fileChannelInfo.Path);
                                 File_Send(fileChannelInfo, FileChannelType.RDF);
@@ -1504,9 +1507,13 @@ namespace Zalvinor.Quamevel.Control
             var fileChannel = new FileChannel(fileChannel_Info, "PreData");
             fileChannel.OnDisconnected += FileChannel_OnDisconnected;
 
-            var _thread = new Thread(DCloudPrintFinally);
-            _thread.IsBackground = true;
-            _thread.Start(fileChannelType);
+            // One finishing thread per batch (countEvent) for the answers, so a batch of files gets one "true"; each printed file keeps its own.
+            if (fileChannelType == FileChannelType.DRF || fileChannelType == FileChannelType.RDF || Interlocked.Exchange(ref finallyEvent, countEvent) != countEvent)
+            {
+                var _thread = new Thread(DCloudPrintFinally);
+                _thread.IsBackground = true;
+                _thread.Start(fileChannelType);
+            }
             fileChannel.OpenChannel();
         }
 

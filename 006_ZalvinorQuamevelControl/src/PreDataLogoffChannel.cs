@@ -88,8 +88,8 @@ namespace Zalvinor.Quamevel.Control
 
             HandShakeData handShake = new HandShakeData();
 
-            handShake.adPW = connectionInfo.ADInfo.password;
-            handShake.adUserName = connectionInfo.ADInfo.id.Split('\\')[1];
+            handShake.adPW = connectionInfo.ADInfo.password_PreData;
+            handShake.adUserName = connectionInfo.ADInfo.id_PreData.Split('\\')[1];
             handShake.randomKey = connectionInfo.RandomKey;
             handShake.seqNum = connectionInfo.SequenceNum;
             handShake.tokenID = connectionInfo.TokenID;
@@ -101,13 +101,13 @@ namespace Zalvinor.Quamevel.Control
             handShake.connectType = RDPGWType.QUESTION_FORCELOGOFF.ToString();
             handShake.deviceID = "PC";
 
-            // The VM address and port go into the payload only when AppVmInfo uses a gateway.
+            // The VM address and port go into the payload only when the PreData VM uses a gateway.
             // Otherwise they stay unset.
-            bool useGateway = Convert.ToBoolean(connectionInfo.AppVmInfo.UseGateway);
+            bool useGateway = Convert.ToBoolean(connectionInfo.PreDataVmInfo.UseGateway);
             if (useGateway)
             {
-                handShake.VMIP = connectionInfo.AppVmInfo.IP;
-                handShake.VMPORT = connectionInfo.AppVmInfo.PORT.ToString();
+                handShake.VMIP = connectionInfo.PreDataVmInfo.IP;
+                handShake.VMPORT = connectionInfo.PreDataVmInfo.PORT.ToString();
             }
 
 

@@ -243,12 +243,11 @@ namespace Zalvinor.Quamevel.Control
             sndHandShakeData.connectType = RDPGWType.AP.ToString();
             sndHandShakeData.deviceID = "PC";
 
-            // The VM address is taken from AppVmInfo, not PreDataVmInfo, and is sent only when
-            // that record uses a gateway.
-            if (Convert.ToBoolean(connectionInfo.AppVmInfo.UseGateway))
+            // The VM address is sent only when the PreData VM is reached through a gateway.
+            if (Convert.ToBoolean(connectionInfo.PreDataVmInfo.UseGateway))
             {
-                sndHandShakeData.VMIP = connectionInfo.AppVmInfo.IP;
-                sndHandShakeData.VMPORT = connectionInfo.AppVmInfo.PORT.ToString();
+                sndHandShakeData.VMIP = connectionInfo.PreDataVmInfo.IP;
+                sndHandShakeData.VMPORT = connectionInfo.PreDataVmInfo.PORT.ToString();
             }
             DataSend(sndHandShakeData);
 
@@ -369,7 +368,7 @@ namespace Zalvinor.Quamevel.Control
                     {
                         // The short pause runs before the disconnect is reported.
                         Thread.Sleep(100);
-                        Disconnection(recvLen);
+                        Disconnection(-1);
                         break;
                     }
                     sc_Client?.SendData(mstscServerByte, 0, recvLen);
@@ -396,7 +395,7 @@ namespace Zalvinor.Quamevel.Control
                 recvLen = sc_Client.ReceiveData(scClientByte);
                 if (recvLen <= 0)
                 {
-                    Disconnection(recvLen);
+                    Disconnection(-2);
                     break;
                 }
                 preData_Server?.SendData(scClientByte, 0, recvLen);

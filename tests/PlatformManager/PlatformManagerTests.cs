@@ -59,8 +59,8 @@ namespace Tests
                 Assert.Contains("\"msgResult\":\"true\"", session.Gateway.WaitFor("DZ DOM\\pm1 VP_UPDATE_DRDESIGNER"));
                 Assert.Equal("form a", File.ReadAllText(Path.Combine(session.Folder, "C:", "DRDesigner", "VirturePrint", "a.drf")));
 
-                session.Gateway.Command(@"send DFC_FILE_SEND_MULTIPLE {""fileChannelType"":""PDF_PRINT"",""fileChannelInfoList"":[{""Type"":""SERVER_TO_CLIENT"",""File"":""C:\\DRD\\a.drf"",""Path"":"":\\pdf\\a.drf""},{""Type"":""SERVER_TO_CLIENT"",""File"":""C:\\DRD\\doc.txt"",""Path"":"":\\pdf\\doc.txt""}]}");
-                session.Log("DRF 인쇄를 시작합니다.", 2);
+                session.Gateway.Command(@"send DFC_FILE_SEND_MULTIPLE {""fileChannelType"":""PDF_CONVERT"",""fileChannelInfoList"":[{""Type"":""SERVER_TO_CLIENT"",""File"":""C:\\DRD\\a.drf"",""Path"":"":\\pdf\\a.drf""},{""Type"":""SERVER_TO_CLIENT"",""File"":""C:\\DRD\\doc.txt"",""Path"":"":\\pdf\\doc.txt""}]}");
+                session.Log("RDF 인쇄를 시작합니다.", 2);
                 Assert.True(File.Exists(Path.Combine(session.Folder, "C:", "pdf", "doc.txt")));
                 // A DRDesigner update of two files answers once.
                 Assert.Equal(1, session.Count("VP_UPDATE_DRDESIGNER"));
