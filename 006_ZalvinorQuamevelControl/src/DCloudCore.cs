@@ -381,7 +381,7 @@ namespace Zalvinor.Quamevel.Control
                     {
                         // An existing ConnectionInfo, for example one created by a running
                         // CloudApp session, is reused rather than replaced.
-                        if (connectionInfo == null)
+                        if (ConnectionInfo.Instance() == null)
                         {
                             connectionInfo = ConnectionInfo.Instance(randomKey, sequenceNumber, tokenID, url, userID, autoConnection, companyNo,
                                 employeeNo, hashKey);
@@ -458,7 +458,7 @@ namespace Zalvinor.Quamevel.Control
                     {
                         // PreData reuses a live ConnectionInfo and creates one only when none
                         // exists.
-                        if (connectionInfo == null)
+                        if (ConnectionInfo.Instance() == null)
                         {
                             ConnectionInfo.Close();
                             connectionInfo = ConnectionInfo.Instance(randomKey, sequenceNumber, tokenID, url, userID, autoConnection, companyNo,

@@ -91,6 +91,10 @@ namespace Tests
                 using (var reader = new StreamReader(stream)) return reader.ReadToEnd();
             }
 
+            /// <summary>Lets the host's wait popup, closed as the session came up, end its thread: Mono ignores a form's Close while
+            /// another thread's modal dialog is the active form, so a session ended at once would not close.</summary>
+            public void Settle() => Thread.Sleep(1000);
+
             public void Until(Func<bool> condition, string what)
             {
                 for (int i = 0; i < 200 && !condition(); i++) Thread.Sleep(100);
@@ -217,11 +221,13 @@ namespace Tests
             using (var session = new Session())
             {
                 session.Init();
+                session.Settle();
                 session.Gateway.Command("bye 5");
                 session.Log("closeType : AnotherPcConnectionDisconnect");
                 Assert.Equal("False", session.Call("IsInitSuccess"));
 
                 session.Init();
+                session.Settle();
                 session.Gateway.Command("bye 1");
                 Assert.Contains("SecureChannel_OnDisconnected : 1007", session.Log("closeType : SessionClose"));
             }

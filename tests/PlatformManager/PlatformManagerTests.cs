@@ -30,9 +30,14 @@ namespace Tests
                 session.Until(() => session.Count("VM runs app-1: PROCESS_COMPLETE") == 2, "launched on the running session");
                 session.Log("플랫폼 관리자 실행을 완료했습니다.", 2);
 
+                session.Settle();
                 session.Gateway.Command("bye 1");
                 Assert.Contains("PlatformManagerSecureChannel_OnDisconnected : 1007", session.Log("closeType : SessionClose"));
                 Assert.Equal("False", session.Call("IsPlatformManagerConnected"));
+
+                // Once ended (the session's ConnectionInfo closed), it starts again.
+                Assert.Equal("true", Init(session, "app-1"));
+                session.Until(() => session.Call("IsPlatformManagerConnected") == "True", "started again");
             }
         }
 
