@@ -25,6 +25,13 @@ namespace Tests
 }";
         internal const string Vm = @"{ ""programs"": { ""app-1"": ""PROCESS_COMPLETE"", ""app-2"": ""NOT_INSTALL"", ""app-3"": ""UNAUTHORIZED"", ""app-4"": ""PROCESS_FAIL"", ""app-5"": ""NONE"", ""report.xlsx"": ""PROCESS_COMPLETE"" } }";
 
+        /// <summary>The platform with the named session's VM behind the gateway, which listens on the VM's port too.</summary>
+        internal static string ThroughGateway(string platform, string vm)
+        {
+            return Regex.Replace(platform, "(\"" + vm + "\": \\[? ?\\{[^}]*\"UseGateway\": )0", "${1}1")
+                .Replace("\"securityInfo\"", "\"gatewayInfo\": [ { \"ip\": \"127.0.0.1\", \"port\": VMPORT } ], \"securityInfo\"");
+        }
+
         /// <summary>The stand-in server with its gateway and VM, and one host process, in a temporary folder that is also the host's home and working folder.</summary>
         internal sealed class Session : IDisposable
         {

@@ -80,11 +80,7 @@ namespace Tests
         [Fact]
         public void TheGatewayRelaysToThePlatformManagerVmAndARefusedHandshakeCloses1000()
         {
-            int gatewayPort = HostProcess.FreePort();
-            string platform = CloudAppTests.Platform
-                .Replace(@"""PlatformManager"": { ""IP"": ""127.0.0.1"", ""PORT"": VMPORT, ""UseGateway"": 0 }", @"""PlatformManager"": { ""IP"": ""127.0.0.1"", ""PORT"": VMPORT, ""UseGateway"": 1 }")
-                .Replace(@"""securityInfo""", @"""gatewayInfo"": [ { ""ip"": ""127.0.0.1"", ""port"": " + gatewayPort + @" } ], ""securityInfo""");
-            using (var session = new Session(CloudAppTests.Vm, platform))
+            using (var session = new Session(CloudAppTests.Vm, CloudAppTests.ThroughGateway(CloudAppTests.Platform, "PlatformManager")))
             {
                 Init(session, "app-1");
                 Assert.NotNull(session.Gateway.WaitFor("gateway relays to 127.0.0.1:"));

@@ -13,8 +13,6 @@ namespace Tests
     {
         // The VM answers PreData's run request (INIT naming appID 100) with PRE_SMARTA_RUN_OK.
         const string Vm = "{ \"programs\": { \"100\": \"PROCESS_COMPLETE\" } }";
-        // The past-data VM's policy is the second securityInfo entry.
-        static readonly string Platform = CloudAppTests.Platform.Replace("\"securityInfo\": [", "\"securityInfo\": [ { \"ClipSetUp\": \"Y\", \"PrintSetUp\": \"N\", \"StorageSetUp\": \"N\" },");
 
         static string InitPreData(CloudAppTests.Session session)
         {
@@ -24,7 +22,7 @@ namespace Tests
         /// <summary>A session whose SmartA runs on the VM.</summary>
         static CloudAppTests.Session Running(string platform = null)
         {
-            var session = new CloudAppTests.Session(Vm, platform ?? Platform);
+            var session = new CloudAppTests.Session(Vm, platform ?? CloudAppTests.Platform);
             Assert.Equal("true", InitPreData(session));
             session.Until(() => session.Call("IsPreDataConnected") == "True", "PRE_SMARTA_RUN_OK");
             return session;
@@ -89,7 +87,7 @@ namespace Tests
         [Fact]
         public void ASessionHeldByAnotherUserAsksThePortalAndWarns()
         {
-            using (var session = new CloudAppTests.Session(Vm, Platform.Replace("\"securityInfo\"", "\"exSmartaUsers\": { \"1000\": \"kim\" }, \"securityInfo\"")))
+            using (var session = new CloudAppTests.Session(Vm, CloudAppTests.Platform.Replace("\"securityInfo\"", "\"exSmartaUsers\": { \"1000\": \"kim\" }, \"securityInfo\"")))
             {
                 int before = Windows("같은 아이디로 다른 PC에서 접속하여");
                 Assert.Equal("true", InitPreData(session));
@@ -189,7 +187,7 @@ namespace Tests
         [Fact]
         public void RefusedHandshakeWarnsAndCloses()
         {
-            using (var session = new CloudAppTests.Session("{ \"refuse\": [ \"old1\" ] }", Platform))
+            using (var session = new CloudAppTests.Session("{ \"refuse\": [ \"old1\" ] }", CloudAppTests.Platform))
             {
                 int before = Windows("E038");
                 Assert.Equal("true", InitPreData(session));
@@ -202,10 +200,7 @@ namespace Tests
         [Fact]
         public void ThroughAGatewayTheSessionReachesThePastDataVmAndUserLogOffLogsOldDataUserOff()
         {
-            string platform = Platform
-                .Replace("\"PreData\": { \"IP\": \"127.0.0.1\", \"PORT\": VMPORT, \"UseGateway\": 0 }", "\"PreData\": { \"IP\": \"127.0.0.1\", \"PORT\": VMPORT, \"UseGateway\": 1 }")
-                .Replace("\"securityInfo\"", "\"gatewayInfo\": [ { \"ip\": \"127.0.0.1\", \"port\": VMPORT } ], \"securityInfo\"");
-            using (var session = Running(platform))
+            using (var session = Running(CloudAppTests.ThroughGateway(CloudAppTests.Platform, "PreData")))
             {
                 Assert.NotNull(session.Gateway.WaitFor("gateway relays to 127.0.0.1:"));
                 Assert.Equal("(done)", session.Call("Disconnection false false PreData_UserLogOff PreDataSmartA"));

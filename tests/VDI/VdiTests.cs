@@ -149,9 +149,7 @@ namespace Tests
         public void ToolbarCloseEndsTheSessionAndRunVdiOpensAgain()
         {
             // The VDI VM behind the gateway (UseGateway 1): the handshake names the VM and the gateway relays to it.
-            string platform = Platform.Replace(@"""PORT"": VMPORT, ""UseGateway"": 0 } ]", @"""PORT"": VMPORT, ""UseGateway"": 1 } ]")
-                .Replace(@"""securityInfo"":", @"""gatewayInfo"": [ { ""ip"": ""127.0.0.1"", ""port"": VMPORT } ], ""securityInfo"":");
-            using (var desktop = new Desktop(platform: platform))
+            using (var desktop = new Desktop(platform: CloudAppTests.ThroughGateway(Platform, "VDI")))
             {
                 Assert.Equal("true", desktop.Core.RunVDI("127.0.0.1"));
                 Assert.NotNull(desktop.Session.Gateway.WaitFor("gateway relays to 127.0.0.1:"));
