@@ -140,9 +140,8 @@ namespace Zalvinor.Quamevel.Library
                     {
                         // File name example: "apps/foo.png" becomes "foo.ico" under <system
                         // drive>:\Melralia\DCloud\icon\<serverDomain>\. FileStream does not create
-                        // that folder. OpenOrCreate does not truncate, so a longer existing file
-                        // keeps its bytes past the new content.
-                        using (FileStream output = new FileStream(String.Format(@"{2}:\Melralia\DCloud\icon\{0}\{1}.ico", serverDomain, appFileName.Substring(appFileName.LastIndexOf("/") + 1).Replace(".png", ""), ResourcesUtil.GetSystemDriveLabel()), FileMode.OpenOrCreate))
+                        // that folder. Create truncates an existing file, which holds the new icon alone.
+                        using (FileStream output = new FileStream(String.Format(@"{2}:\Melralia\DCloud\icon\{0}\{1}.ico", serverDomain, appFileName.Substring(appFileName.LastIndexOf("/") + 1).Replace(".png", ""), ResourcesUtil.GetSystemDriveLabel()), FileMode.Create))
                         {
 
                             // Two separate copies are needed because the HTTP stream reads forward

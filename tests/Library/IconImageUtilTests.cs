@@ -72,6 +72,8 @@ namespace Tests
         [Fact]
         public void IconIsFetchedConvertedWithItsOverlayAndListed()
         {
+            // An older, longer icon of the app is replaced whole (the Create helper checks the length).
+            File.WriteAllBytes(string.Format(@"{0}:\Melralia\DCloud\icon\test.local\notepad.ico", ResourcesUtil.GetSystemDriveLabel()), new byte[100000]);
             var (ico, listed, isDefault) = Create("notepad", "icon_cloud.png");
             Assert.Equal(new Size(48, 48), ico.Size);
             Assert.Equal(Color.Red.ToArgb(), ico.GetPixel(10, 10).ToArgb());
