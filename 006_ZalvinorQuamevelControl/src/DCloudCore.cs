@@ -159,9 +159,9 @@ namespace Zalvinor.Quamevel.Control
                 }
                 catch (Exception ex)
                 {
-                    connectionInfo.quamevelLog.logger.Error($"초기화 오류 발생 : {ex.Message}");
-                    WebServicesUtil.RequestLogSystem(connectionInfo.ServerURL, connectionInfo.UserID,
-                        connectionInfo.TokenID, "E021", $"초기화 오류 발생 : {ex.ToString()}", connectionInfo.HashKey);
+                    connectionInfo?.quamevelLog.logger.Error($"초기화 오류 발생 : {ex.Message}");
+                    WebServicesUtil.RequestLogSystem(connectionInfo?.ServerURL, connectionInfo?.UserID,
+                        connectionInfo?.TokenID, "E021", $"초기화 오류 발생 : {ex.ToString()}", connectionInfo?.HashKey);
                     result = JsonUtil.resultData("E021", Library.Properties.Resources.CloudApp_Init_Failed);
                 }
             }
@@ -224,9 +224,9 @@ namespace Zalvinor.Quamevel.Control
                 }
                 catch (Exception ex)
                 {
-                    connectionInfo.quamevelLog.logger.Error($"재접속 오류 발생 : {ex.Message}");
-                    WebServicesUtil.RequestLogSystem(connectionInfo.ServerURL, connectionInfo.UserID,
-                        connectionInfo.TokenID, "E021", $"초기화 오류 발생 : {ex.ToString()}", connectionInfo.HashKey);
+                    connectionInfo?.quamevelLog.logger.Error($"재접속 오류 발생 : {ex.Message}");
+                    WebServicesUtil.RequestLogSystem(connectionInfo?.ServerURL, connectionInfo?.UserID,
+                        connectionInfo?.TokenID, "E021", $"초기화 오류 발생 : {ex.ToString()}", connectionInfo?.HashKey);
                     result = JsonUtil.resultData("E021", Library.Properties.Resources.CloudApp_Init_Failed);
                 }
             }
@@ -529,11 +529,11 @@ namespace Zalvinor.Quamevel.Control
                 connectionInfo.LogSystemSend("ConnectionPreData 시작");
 
                 // The PreData form starts only when the helper reports the literal "true".
-                // isPreDataInitSuccess is set only after RunPreDataMstsc returns.
+                // RunPreDataMstsc returns when the form has closed, so the flag is set before it.
                 if (dcloudHelper.SetCloudAppConnectionInfo("PreData", "").Equals("true"))
                 {
-                    RunPreDataMstsc();
                     isPreDataInitSuccess = true;
+                    RunPreDataMstsc();
                 }
             }
             catch (Exception ex)
@@ -650,9 +650,9 @@ namespace Zalvinor.Quamevel.Control
             }
             catch (Exception ex)
             {
-                connectionInfo.quamevelLog.logger.Error(ex.ToString().ToString());
-                WebServicesUtil.RequestLogSystem(connectionInfo.ServerURL, connectionInfo.UserID,
-                    connectionInfo.TokenID, "E026", $"VDI 실행 오류 발생 : {ex.ToString()}", connectionInfo.HashKey);
+                connectionInfo?.quamevelLog.logger.Error(ex.ToString().ToString());
+                WebServicesUtil.RequestLogSystem(connectionInfo?.ServerURL, connectionInfo?.UserID,
+                    connectionInfo?.TokenID, "E026", $"VDI 실행 오류 발생 : {ex.ToString()}", connectionInfo?.HashKey);
                 result = JsonUtil.resultData("E026", Library.Properties.Resources.VDI_DoNot_Run + Library.Properties.Resources.VDI_Run_Failed);
             }
 
@@ -801,8 +801,8 @@ namespace Zalvinor.Quamevel.Control
                     PlatformManagerConnectionStatusClear(mainAgent);
 
                     // The PreData handler is detached only when PreData itself requested the
-                    // close.
-                    if (mainAgent.Equals("PreDataSmartA", StringComparison.CurrentCultureIgnoreCase))
+                    // close, and while its form is open (its FormClosed clears the starter).
+                    if (form_PreDataMSTSCStarter != null && mainAgent.Equals("PreDataSmartA", StringComparison.CurrentCultureIgnoreCase))
                     {
                         form_PreDataMSTSCStarter.DisconnectionEvent -= Form_PreDataMSTSCStarter_DisconnectionEvent;
                     }
@@ -869,10 +869,12 @@ namespace Zalvinor.Quamevel.Control
 
         private void PreDataLogoffChannel_OnConnected(object sender)
         {
+            DcloudHelper_CloseEvent(2);
         }
 
         private void LogoffChannel_OnConnected(object sender)
         {
+            DcloudHelper_CloseEvent(1);
         }
 
         public string GetIPMacAddress()
@@ -943,7 +945,7 @@ namespace Zalvinor.Quamevel.Control
             }
             catch(Exception ex)
             {
-                connectionInfo.quamevelLog.logger.Error(ex.ToString().ToString());
+                connectionInfo?.quamevelLog.logger.Error(ex.ToString().ToString());
                 result = "error";
             }
 
@@ -1126,6 +1128,7 @@ namespace Zalvinor.Quamevel.Control
         {
             form_PreDataMSTSCStarter = new Form_PreDataMSTSCStarter();
             form_PreDataMSTSCStarter.DisconnectionEvent += Form_PreDataMSTSCStarter_DisconnectionEvent;
+            form_PreDataMSTSCStarter.form_PreDataMSTSC.FormClosed += Form_PreDataMSTSCStarter_FormClosed;
             form_PreDataMSTSCStarter.Start_PreDataMSTSC();
         }
 
@@ -1452,6 +1455,7 @@ namespace Zalvinor.Quamevel.Control
         private void Form_PreDataMSTSCStarter_FormClosed(object sender, FormClosedEventArgs e)
         {
             connectionInfo.IsPreDataSmartARun = false;
+            isPreDataInitSuccess = false;
             form_PreDataMSTSCStarter = null;
         }
 
@@ -1586,7 +1590,8 @@ namespace Zalvinor.Quamevel.Control
 
                         vdiStarter?.Dispose();
                         form_PreDataMSTSCStarter?.Dispose();
-                        dcloudHelper.SessionTimerStop();
+                        // Disconnection may have dropped the helper already, before the log-off channel connected.
+                        dcloudHelper?.SessionTimerStop();
                         dcloudHelper = null;
 
                         ConnectionInfo.Close();

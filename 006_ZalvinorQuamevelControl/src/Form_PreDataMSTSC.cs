@@ -259,6 +259,10 @@ namespace Zalvinor.Quamevel.Control
                         closeState = true;
                         RDPDisConnection();
                         preSecureChannel.CloseChannel(0);
+                        // The form closes before the warnings of DisconnectionEvent open, and after the wait popup:
+                        // Mono will not close a form while another thread's modal dialog is active.
+                        ExecuteForm.CloseAnnocerForm();
+                        this.Close();
                         DisconnectionEvent?.Invoke(dis_Code);
                     }
                 }
@@ -1398,8 +1402,8 @@ namespace Zalvinor.Quamevel.Control
                     case MSG_TYPE.TIMEOUT:
                         //Timeout으로 인한 연결 종료
                         VC_ReceiveTimerStop();
-                        ExecuteForm.Run_WaringForm("E034", Resources.Session_Expired);
                         PreSecureChannel_OnDisconnected(this, -9);
+                        ExecuteForm.Run_WaringForm("E034", Resources.Session_Expired);
                         break;
                     case MSG_TYPE.REMOTE_INFO:
                         {

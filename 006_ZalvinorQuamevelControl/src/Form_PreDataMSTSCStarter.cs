@@ -31,6 +31,10 @@ namespace Zalvinor.Quamevel.Control
         {
             this.form_PreDataMSTSC.ServerConncetion();
             this.form_PreDataMSTSC.ShowDialog(this);
+            // The session has ended: the starter's window goes too, on the thread that made it (DoEvents hands Mono's
+            // last window requests to the X server).
+            this.Dispose();
+            Application.DoEvents();
         }
 
         /// <summary>
@@ -45,6 +49,8 @@ namespace Zalvinor.Quamevel.Control
                     this.form_PreDataMSTSC.MSTSCStop();
                     this.form_PreDataMSTSC.Close();
 
+                    // Close runs on the form's thread (Mono posts it there): disposed before, the form would wait for ever.
+                    System.Threading.Thread.Sleep(1000);
                     this.form_PreDataMSTSC.Dispose();
                     this.form_PreDataMSTSC = null;
                 }

@@ -23,8 +23,9 @@ namespace Zalvinor.Quamevel.Control
         {
             Text = "VDI";
             BackColor = Color.Black;
-            StartPosition = FormStartPosition.CenterScreen;
-            ClientSize = new Size(1280, 1024);
+            // 열리는 화면(마우스가 있는 화면)의 작업 영역 크기로 열고, 그 크기를 데스크톱 크기로 보낸다.
+            StartPosition = FormStartPosition.Manual;
+            Bounds = Screen.FromPoint(Cursor.Position).WorkingArea;
         }
 
         /// <summary>
@@ -109,8 +110,8 @@ namespace Zalvinor.Quamevel.Control
                 rdpClient.AdvancedSettings9.RedirectClipboard = "Y".Equals(connectionInfo.VDIVMSecurityInfo.ClipSetUp, StringComparison.CurrentCultureIgnoreCase);
                 rdpClient.AdvancedSettings9.RedirectPrinters = "Y".Equals(connectionInfo.VDIVMSecurityInfo.PrintSetUp, StringComparison.CurrentCultureIgnoreCase);
                 rdpClient.AdvancedSettings9.RedirectDrives = "Y".Equals(connectionInfo.VDIVMSecurityInfo.StorageSetUp, StringComparison.CurrentCultureIgnoreCase);
-                rdpClient.DesktopWidth = ClientSize.Width;
-                rdpClient.DesktopHeight = ClientSize.Height;
+                rdpClient.DesktopWidth = Width;
+                rdpClient.DesktopHeight = Height;
                 rdpClient.ColorDepth = 32;
                 rdpClient.Connect();
             });

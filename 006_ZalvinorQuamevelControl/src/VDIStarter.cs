@@ -31,6 +31,7 @@ namespace Zalvinor.Quamevel.Control
                     this.form_VDI.MSTSCStop();
                     this.form_VDI.Close();
 
+                    System.Threading.Thread.Sleep(1000);
                     this.form_VDI.Dispose();
                     this.form_VDI = null;
                 }

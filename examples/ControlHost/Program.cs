@@ -18,6 +18,8 @@ namespace ControlHost
         private static int Main()
         {
             var core = new DCloudCore();
+            // As the desktop host does: DCloudCore tells it that the session ended (after a forced log-off).
+            core.DisconnectionEvent += () => Console.WriteLine("DisconnectionEvent: the session has ended");
             string line;
             while ((line = Console.ReadLine()) != null)
             {

@@ -58,6 +58,8 @@ namespace Tests
             /// <summary>One line to the host; its answer.</summary>
             public string Call(string line) => host.Call(line);
 
+            public string Output => host.Output;
+
             /// <summary>Init, as the portal page calls it, until the VM has the client's INIT.</summary>
             public string Init()
             {
@@ -275,6 +277,7 @@ namespace Tests
                 Assert.NotNull(session.Gateway.WaitFor("forced log-off of cloud1 (user1)"));
                 Assert.NotNull(session.Gateway.WaitFor("RDP session of DOM\\cloud1 ended"));
                 Assert.Equal("False", session.Call("IsInitSuccess"));
+                session.Until(() => session.Output.Contains("DisconnectionEvent"), "the host is told");
             }
         }
     }

@@ -135,6 +135,11 @@ namespace Tests
             using (var host = new Host())
             {
                 Assert.Equal("False", host.Call("IsIDChecked user1 127.0.0.1 1000"));
+                // Before any session: each call answers its error, none throws into the host.
+                Assert.Equal("error", host.Call("GetLastInputTime"));
+                Assert.Equal("E026", Host.Code(host.Call("RunVDI 127.0.0.1")));
+                Assert.Equal("E021", Host.Code(host.Call("ReConnection rk-1 1 tok-1 " + host.Url + " user1 N 1000 42 hash-1")));
+                Assert.Equal("E021", Host.Code(host.Call("Init rk-1 1 tok-1 notaurl user1 N 1000 42 hash-1")));
                 Assert.Equal("true", host.Init());
                 host.AcceptVm(out TcpClient client);
                 using (client)
@@ -143,7 +148,6 @@ namespace Tests
                     Assert.Equal("False", host.Call("IsIDChecked user1 127.0.0.1 2000"));
                     Assert.Equal("True", host.Call("IsIDChecked_Old tok-1 127.0.0.1 1000"));
                     Assert.Equal("False", host.Call("IsIDChecked_Old user1 127.0.0.1 1000"));
-                    Assert.Equal("error", host.Call("GetLastInputTime"));
                     Assert.Matches("^[0-9.]*\\|[0-9A-F-]*$", host.Call("GetIPMacAddress"));
                     Assert.Equal("True", host.Call("IsProcessRun ControlHost"));
                     Assert.Equal("False", host.Call("IsProcessRun no-such-program"));

@@ -14,6 +14,9 @@ namespace Tests
         readonly Process process;
         readonly BlockingCollection<string> answers = new BlockingCollection<string>();
 
+        /// <summary>All the host printed, answers and the rest (DisconnectionEvent).</summary>
+        public string Output { get; private set; } = "";
+
         public HostProcess(string folder)
         {
             var start = new ProcessStartInfo("mono", "\"" + Path.Combine(TestUtil.BinFolder, "ControlHost.exe") + "\"")
@@ -24,6 +27,7 @@ namespace Tests
             start.EnvironmentVariables["HOME"] = folder;
             process = Process.Start(start);
             process.OutputDataReceived += (s, e) => { if (e.Data != null && e.Data.StartsWith("=> ")) answers.Add(e.Data.Substring(3)); };
+            process.OutputDataReceived += (s, e) => Output += e.Data + "\n";
             process.BeginOutputReadLine();
         }
 

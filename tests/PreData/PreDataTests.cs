@@ -169,6 +169,7 @@ namespace Tests
                     Assert.NotNull(session.Gateway.WaitFor("RDP session of DOM\\old1 ended"));
                     Assert.Equal("False", session.Call("IsPreDataConnected"));
                     if (end[0] == "send TIMEOUT") Popup(session, "E034", before);
+                    session.Until(() => Windows("Form_PreDataMSTSC") == 0, "past-data form closed");
                 }
         }
 
@@ -194,6 +195,7 @@ namespace Tests
                 Assert.NotNull(session.Gateway.WaitFor("handshake refused: E005"));
                 session.Log("closeType : SecureChannelConnectFailed");
                 Popup(session, "E038", before);
+                session.Until(() => Windows("Form_PreDataMSTSC") == 0, "past-data form closed");
             }
         }
 
@@ -206,6 +208,9 @@ namespace Tests
                 Assert.Equal("(done)", session.Call("Disconnection false false PreData_UserLogOff PreDataSmartA"));
                 Assert.NotNull(session.Gateway.WaitFor("forced log-off of old1 (user1)"));
                 Assert.NotNull(session.Gateway.WaitFor("RDP session of DOM\\old1 ended"));
+                session.Until(() => Windows("Form_PreDataMSTSC") == 0, "past-data form closed");
+                Assert.Equal("true", InitPreData(session));
+                session.Until(() => session.Count("VM runs 100: PROCESS_COMPLETE") == 2, "SmartA run again");
             }
         }
     }

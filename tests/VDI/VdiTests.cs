@@ -92,6 +92,13 @@ namespace Tests
                 session.Until(() => session.Count("RDP login of DOM\\vdi1") == 2, "second login");
                 bool again = false;
                 session.Until(() => again || (again = session.Call("RunVDI 127.0.0.1") == "true"), "host's VDI form closed");
+
+                // The forced log-off ends the host's VDI form with the session: after the next Init, VDI runs again.
+                Assert.Equal("(done)", session.Call("Disconnection false false DCloudClient_UserLogOff CloudApp"));
+                session.Until(() => session.Output.Contains("DisconnectionEvent"), "session ended");
+                session.Init();
+                session.Log("BalloonTip CallBack", 2);
+                Assert.Equal("true", session.Call("RunVDI 127.0.0.1"));
             }
         }
 
@@ -103,8 +110,13 @@ namespace Tests
                 Assert.Equal("true", desktop.Core.RunVDI("127.0.0.1"));
                 Assert.NotNull(desktop.Session.Gateway.WaitFor("RDP login of DOM\\vdi1"));
                 desktop.Session.Until(() => desktop.Form?.IsHandleCreated == true, "VDI form shown");
-                // The VM's security setting of platform.json (clipboard Y, printer Y, drive N) reaches the RDP control.
-                var settings = desktop.OnForm(f => ((AxMSTSCLib.AxMsRdpClientBase)TestUtil.Get<Control>(f, "rdpClient")).AdvancedSettings9);
+                // The form takes its screen's working area, the desktop size it asks for; the VM's security setting of
+                // platform.json (clipboard Y, printer Y, drive N) reaches the RDP control.
+                var rdp = desktop.OnForm(f => (AxMSTSCLib.AxMsRdpClientBase)TestUtil.Get<Control>(f, "rdpClient"));
+                Rectangle area = desktop.OnForm(f => Screen.FromControl(f).WorkingArea);
+                Assert.Equal(area, desktop.OnForm(f => f.Bounds));
+                Assert.Equal(area.Size, new Size(rdp.DesktopWidth, rdp.DesktopHeight));
+                var settings = rdp.AdvancedSettings9;
                 Assert.True(settings.RedirectClipboard && settings.RedirectPrinters && !settings.RedirectDrives);
 
                 Form_VDIToolbar toolbar = desktop.OnForm(f => TestUtil.Get<Form_VDIToolbar>(f, "form_VDIToolbar"));
