@@ -73,6 +73,17 @@ namespace Zalvinor.Quamevel.Library
             this.TopMost = true;
         }
 
+        /// <summary>
+        /// 두 줄 생성자.
+        /// </summary>
+        /// <param name="msg1">첫째줄 메시지.</param>
+        /// <param name="msg2">둘째줄 메시지.</param>
+        public Form_Confirm2(string msg1, string msg2, string serverDomain) : this(msg1, serverDomain)
+        {
+            this.label_Msg2.Text = msg2;
+            this.label_Msg2.Location = new System.Drawing.Point((this.ClientSize.Width - this.label_Msg2.Size.Width) / 2, this.label_Msg2.Location.Y);
+        }
+
         private System.Drawing.Point mousePoint = new System.Drawing.Point(0, 0);
         private void Form_Confirm2_MouseDown(object sender, System.Windows.Forms.MouseEventArgs e)
         {

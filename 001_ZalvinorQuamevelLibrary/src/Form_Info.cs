@@ -132,6 +132,20 @@ namespace Zalvinor.Quamevel.Library
         public Form_Info(string title, string msg, string serverDomain) : this(msg, serverDomain)
         {
             this.Text = title;
+            // A warning shows the message it is given, a sentence a line, and under it its code; an empty
+            // message keeps the texts above.
+            if (!string.IsNullOrEmpty(msg))
+            {
+                string[] sentences = new System.Text.RegularExpressions.Regex(@"(?<=\.) ").Split(msg.Trim(), 2);
+                var lines = new System.Collections.Generic.List<string>(sentences) { title, "" };
+                this.label_Title.Text = lines[0];
+                this.label_Msg1.Text = lines[1];
+                this.label_Msg2.Text = lines[2];
+                foreach (System.Windows.Forms.Label label in new[] { this.label_Title, this.label_Msg1, this.label_Msg2 })
+                {
+                    label.Left = (this.ClientSize.Width - label.Width) / 2;
+                }
+            }
         }
 
         private System.Drawing.Point mousePoint = new System.Drawing.Point(0, 0);

@@ -247,19 +247,19 @@ namespace Zalvinor.Quamevel.Control
                 }
 
                 // closeCode holds the last disconnect reason recorded by the forms or by SendData.
-                // 1016 and 1014 get their own popup text, and every other code gets the default
-                // popup.
+                // 1016 and 1014 get their own popup text, and every other code the lost connection's.
+                // The second line stays empty: the popup asks nothing.
                 if (closeCode == 1016)
                 {
-                    form_Reconnection = new Form_Confirm2("디스플레이 변경이 감지되어서 다시 접속중입니다.", connectionInfo?.ServerDomain);
+                    form_Reconnection = new Form_Confirm2("디스플레이 변경이 감지되어서 다시 접속중입니다.", "", connectionInfo?.ServerDomain);
                 }
                 else if (closeCode == 1014)
                 {
-                    form_Reconnection = new Form_Confirm2("앱 실행 명령 전송에 실패해서 다시 접속중입니다.", connectionInfo?.ServerDomain);
+                    form_Reconnection = new Form_Confirm2("앱 실행 명령 전송에 실패해서 다시 접속중입니다.", "", connectionInfo?.ServerDomain);
                 }
                 else
                 {
-                    form_Reconnection = new Form_Confirm2(connectionInfo?.ServerDomain);
+                    form_Reconnection = new Form_Confirm2("네트워크 연결이 끊어져서 다시 접속중입니다.", "", connectionInfo?.ServerDomain);
                 }
 
                 Thread popupThread = new Thread(() =>
@@ -289,7 +289,7 @@ namespace Zalvinor.Quamevel.Control
                         connectionInfo.LogSystemSend("인터넷 연결 확인 완료. 세션만료 체크 시작");
 
                         // The cancel handler is attached only once the network is back. From then
-                        // on, closing the popup disconnects the CloudApp session.
+                        // on, its 취소 disconnects the CloudApp session.
                         form_Reconnection.ConnectionCloseEvent += Form_Reconnection_ConnectionCloseEvent;
                         string result = dcloudHelper.IsSessionStatus("CloudApp");
 
@@ -350,7 +350,11 @@ namespace Zalvinor.Quamevel.Control
 
         private void Form_Reconnection_ConnectionCloseEvent()
         {
-            Disconnection("false", "false", "ReConnectionCancel", "CloudApp_FormClosing");
+            // 확인 only closes the popup while the client reconnects; 취소 ends the session.
+            if (form_Reconnection?.IsCancel ?? false)
+            {
+                Disconnection("false", "false", "ReConnectionCancel", "CloudApp_FormClosing");
+            }
         }
 
         /// <summary>

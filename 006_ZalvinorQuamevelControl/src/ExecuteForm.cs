@@ -33,6 +33,9 @@ namespace Zalvinor.Quamevel.Control
                         form_Connection.TopMost = false;
                         form_Connection.CloseForm();
                         form_Connection.Close();
+                        // Mono ignores Close on a popup that a later popup's ShowDialog has disabled (an info opened
+                        // over it); its DialogResult ends it, and lets it enable the forms it disabled.
+                        form_Connection.DialogResult = DialogResult.Cancel;
                     }));
                     form_Connection = null;
                 }
@@ -63,6 +66,9 @@ namespace Zalvinor.Quamevel.Control
                 if(form_Connection == null && form_ReconnectionStatus == null)
                 {
                     form_Connection = new Form_Status(connectionInfo?.ServerDomain);
+                    // The call goes on once the popup shows: closed before it has a window, it would stay.
+                    ManualResetEvent shown = new ManualResetEvent(false);
+                    form_Connection.Shown += (sender, e) => shown.Set();
                     Thread thXing = new Thread(new ThreadStart(() => 
                     {
                         form_Connection.TopMost = true;
@@ -72,6 +78,7 @@ namespace Zalvinor.Quamevel.Control
                     thXing.SetApartmentState(ApartmentState.STA);
                     thXing.IsBackground = false;
                     thXing.Start();
+                    shown.WaitOne(5000);
                 }
                 mutexFormRun.ReleaseMutex();
             }

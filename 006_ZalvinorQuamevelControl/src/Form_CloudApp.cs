@@ -271,6 +271,9 @@ namespace Zalvinor.Quamevel.Control
                         closeState = true;
                         MSTSCStop();
                         this.Close();
+                        // Mono ignores Close while a popup's ShowDialog has this form disabled or is the active
+                        // dialog (a warning left open): the form's own DialogResult ends its ShowDialog all the same.
+                        if (this.IsHandleCreated) this.BeginInvoke((MethodInvoker)(() => this.DialogResult = DialogResult.Cancel));
                         connectionInfo.quamevelLog.logger.Info("Form_CloudApp 종료");
                         connectionInfo.LogSystemSend("Form_CloudApp 종료");
                     }
@@ -1076,7 +1079,10 @@ namespace Zalvinor.Quamevel.Control
             connectionInfo.DisconnectionCount = 0;
             if (DCloudCore.form_Reconnection != null)
             {
-                DCloudCore.form_Reconnection.Close();
+                // Ended on its own thread by its DialogResult: Mono ignores Close on the popup, which this
+                // form's ShowDialog has disabled.
+                Form_Confirm2 popup = DCloudCore.form_Reconnection;
+                if (popup.IsHandleCreated) popup.BeginInvoke((MethodInvoker)(() => popup.DialogResult = DialogResult.Cancel));
                 DCloudCore.form_Reconnection = null;
             }
         }
@@ -1221,9 +1227,12 @@ namespace Zalvinor.Quamevel.Control
                         // anyway): Mono will not close a form while another thread's modal dialog is active.
                         ExecuteForm.CloseAnnocerForm();
                         base.Close();
+                        // A warning left open would still keep the form: its DialogResult ends it (SecureChannel_OnDisconnected).
+                        if (this.IsHandleCreated) this.BeginInvoke((MethodInvoker)(() => this.DialogResult = DialogResult.Cancel));
                     }
-                    else
+                    else if (connectionInfo.VCDictionary.Count == 0)
                     {
+                        // Only when no command waits for its answer: a later one stays queued for its resend (1014).
                         connectionInfo.RunAppQueue.Clear();
                     }
                 }

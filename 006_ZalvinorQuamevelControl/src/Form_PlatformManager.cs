@@ -228,6 +228,9 @@ namespace Zalvinor.Quamevel.Control
                         DisconnectionEvent(dis_Code);
 
                         this.Close();
+                        // Mono ignores Close while a popup's ShowDialog has this form disabled or is the active
+                        // dialog (a warning left open): the form's own DialogResult ends its ShowDialog all the same.
+                        if (this.IsHandleCreated) this.BeginInvoke((MethodInvoker)(() => this.DialogResult = DialogResult.Cancel));
                     }
                 }
             }

@@ -260,9 +260,11 @@ namespace Zalvinor.Quamevel.Control
                         RDPDisConnection();
                         preSecureChannel.CloseChannel(0);
                         // The form closes before the warnings of DisconnectionEvent open, and after the wait popup:
-                        // Mono will not close a form while another thread's modal dialog is active.
+                        // Mono will not close a form while another thread's modal dialog is active. A warning already
+                        // open (the past-data holder's) would still keep it: its DialogResult ends it.
                         ExecuteForm.CloseAnnocerForm();
                         this.Close();
+                        if (this.IsHandleCreated) this.BeginInvoke((MethodInvoker)(() => this.DialogResult = DialogResult.Cancel));
                         DisconnectionEvent?.Invoke(dis_Code);
                     }
                 }

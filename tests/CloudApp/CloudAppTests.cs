@@ -168,6 +168,11 @@ namespace Tests
             using (var session = new Session())
             {
                 session.Init();
+                // Runs answered just before: an info over the wait popup (left open), and one whose timer ends while
+                // app-5 waits.
+                session.Run("app-3");
+                session.Run("app-1");
+                session.Log("App 실행을 완료했습니다.");
                 session.Run("app-5");
                 Assert.Contains("vcGuid", session.Log("Form_CloudApp 실행명령 전송에 실패하였습니다."));
                 session.Log("closeType : VirtualChannelMsgSendFail");
@@ -249,9 +254,13 @@ namespace Tests
             {
                 session.Init();
                 session.Gateway.Command("drop");
+                // The popup says the client reconnects and asks nothing; it goes with the new login.
+                session.Until(() => PreDataTests.Windows("네트워크 연결이 끊어져서 다시 접속중입니다.") == 1, "reconnection popup");
+                Assert.Equal(0, PreDataTests.Windows("과거데이터 조회에 접속 하시겠습니까?"));
                 Assert.NotNull(session.Gateway.WaitFor("handshake AP of cloud1 done, seqNum 3"));
                 session.Until(() => session.Count("DZ DOM\\cloud1 INIT") == 2, "reconnected (1002)");
                 session.Log("재접속 Start");
+                session.Until(() => PreDataTests.Windows("네트워크 연결이 끊어져서 다시 접속중입니다.") == 0, "reconnection popup closed");
             }
         }
 

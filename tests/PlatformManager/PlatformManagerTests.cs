@@ -1,5 +1,8 @@
 using System.IO;
+using System.Threading;
+using System.Windows.Forms;
 using Xunit;
+using Zalvinor.Quamevel.Control;
 using Session = Tests.CloudAppTests.Session;
 
 namespace Tests
@@ -30,6 +33,9 @@ namespace Tests
                 session.Until(() => session.Count("VM runs app-1: PROCESS_COMPLETE") == 2, "launched on the running session");
                 session.Log("플랫폼 관리자 실행을 완료했습니다.", 2);
 
+                // A warning left open (the VM fails app-4) does not keep the form as the session ends.
+                Init(session, "app-4");
+                Assert.NotNull(session.Gateway.WaitFor("VM runs app-4: PROCESS_FAIL"));
                 session.Settle();
                 session.Gateway.Command("bye 1");
                 Assert.Contains("PlatformManagerSecureChannel_OnDisconnected : 1007", session.Log("closeType : SessionClose"));
@@ -39,6 +45,21 @@ namespace Tests
                 Assert.Equal("true", Init(session, "app-1"));
                 session.Until(() => session.Call("IsPlatformManagerConnected") == "True", "started again");
             }
+        }
+
+        [Fact]
+        public void AConnectingPopupClosedAtOnceGoes()
+        {
+            // As InitPlatformManager closes it when the platform refuses the token (E034): closed before it had a
+            // window, the popup stayed.
+            ExecuteForm.Run_StatusForm();
+            Form popup = TestUtil.Get<Form>(typeof(ExecuteForm), "form_Connection");
+            var core = new DCloudCore();
+            core.CloseMessageBox();
+            Thread.Sleep(1000);
+            bool stayed = popup.Visible;
+            core.CloseMessageBox();
+            Assert.False(stayed);
         }
 
         [Fact]

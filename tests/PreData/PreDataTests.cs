@@ -38,7 +38,7 @@ namespace Tests
         [DllImport("libX11.so.6")] static extern int XFree(IntPtr data);
 
         /// <summary>How many windows of the display (the host's too) bear the name; the popups' titles and texts are window names (_NET_WM_NAME).</summary>
-        static int Windows(string name)
+        internal static int Windows(string name)
         {
             IntPtr display = XOpenDisplay(IntPtr.Zero);
             try { return Windows(display, XDefaultRootWindow(display), XInternAtom(display, "_NET_WM_NAME", false), name); }
@@ -89,11 +89,13 @@ namespace Tests
         {
             using (var session = new CloudAppTests.Session(Vm, CloudAppTests.Platform.Replace("\"securityInfo\"", "\"exSmartaUsers\": { \"1000\": \"kim\" }, \"securityInfo\"")))
             {
-                int before = Windows("같은 아이디로 다른 PC에서 접속하여");
                 Assert.Equal("true", InitPreData(session));
                 Assert.NotNull(session.Gateway.WaitFor("past-data session of old1 is held by kim"));
                 Assert.DoesNotContain("PreDataSecureChannel.GetExSmartAUserStatus", session.Log("GetExSmartAUserStatus 호출완료"));
-                Popup(session, "같은 아이디로 다른 PC에서 접속하여", before);
+                // The warning shows the message it is given, a sentence a line.
+                Popup(session, "kim 사용자가 접속중입니다.", 0);
+                Assert.Equal(1, Windows("접속을 종료한 후 사용할 수 있습니다."));
+                session.Until(() => Windows("Form_PreDataMSTSC") == 0, "past-data form closed under the warning");
                 Assert.Equal("False", session.Call("IsPreDataConnected"));
                 Assert.Equal(0, session.Count("RDP login"));
             }
@@ -147,7 +149,7 @@ namespace Tests
             // A host of its own for each popup: popups open on several threads at once can crash Mono's libgdiplus.
             foreach (string[] error in new[] { new[] { "VM_HASHKEY_ERR", "프로그램이 배포되지 않아 실행할 수 없습니다." },
                 new[] { "VM_SET_NONE", "E037" }, new[] { "VM_PRINT_AUTHERR", "관리자에 의해 인쇄 사용이 제한되었습니다." },
-                new[] { "CLINET_EXE_ERR", "같은 아이디로 다른 PC에서 접속하여" } })
+                new[] { "CLINET_EXE_ERR", "프로그램 실행 중 오류가 발생했습니다." } })
                 using (var session = Running())
                 {
                     int before = Windows(error[1]);
