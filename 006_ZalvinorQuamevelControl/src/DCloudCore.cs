@@ -873,12 +873,14 @@ namespace Zalvinor.Quamevel.Control
 
         private void PreDataLogoffChannel_OnConnected(object sender)
         {
-            DcloudHelper_CloseEvent(2);
+            // After Disconnection's own teardown: the channel may connect before it ends.
+            lock (disconnectionObj) DcloudHelper_CloseEvent(2);
         }
 
         private void LogoffChannel_OnConnected(object sender)
         {
-            DcloudHelper_CloseEvent(1);
+            // After Disconnection's own teardown: the channel may connect before it ends.
+            lock (disconnectionObj) DcloudHelper_CloseEvent(1);
         }
 
         public string GetIPMacAddress()
