@@ -20,12 +20,12 @@ namespace Tests
             return ConnectionInfo.Instance("rk-1", "1", "tok-1", url, User, "N", "1000", "42", "hash-1");
         }
 
-        static void CleanLogs()
+        internal static void CleanLogs(string user = User)
         {
             ConnectionInfo.Close();
             string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "Zalvinor", "Quamevel", "SS", "RemoteApp");
             if (Directory.Exists(folder))
-                foreach (string log in Directory.GetFiles(folder, User + "_*.log")) File.Delete(log);
+                foreach (string log in Directory.GetFiles(folder, user + "_*.log")) File.Delete(log);
         }
 
         [Fact]

@@ -1,6 +1,5 @@
 using System;
 using System.Drawing;
-using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
@@ -58,11 +57,8 @@ namespace Tests
                 Session.Until(() => Form == null, "VDI form closed");
                 Set("dcloudHelper", null);
                 Set("connectionInfo", null);
-                ConnectionInfo.Close();
                 Session.Dispose();
-                string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "Zalvinor", "Quamevel", "SS", "RemoteApp");
-                if (Directory.Exists(folder))
-                    foreach (string log in Directory.GetFiles(folder, User + "_*.log")) File.Delete(log);
+                ControlCoreTests.CleanLogs(User);
             }
         }
 
