@@ -239,6 +239,8 @@ namespace Tests
                 session.Gateway.Command("bye 5");
                 session.Log("closeType : AnotherPcConnectionDisconnect");
                 Assert.Equal("False", session.Call("IsInitSuccess"));
+                // As a user would, the next Init comes once Disconnection has ended: its end closes the shared ConnectionInfo.
+                session.Log("종료 완료");
 
                 session.Init();
                 session.Settle();
@@ -253,10 +255,12 @@ namespace Tests
             using (var session = new Session())
             {
                 session.Init();
+                // Counted before: the form tests' own popups, run in the test process, keep their windows until it ends.
+                int asked = PreDataTests.Windows("과거데이터 조회에 접속 하시겠습니까?");
                 session.Gateway.Command("drop");
                 // The popup says the client reconnects and asks nothing; it goes with the new login.
                 session.Until(() => PreDataTests.Windows("네트워크 연결이 끊어져서 다시 접속중입니다.") == 1, "reconnection popup");
-                Assert.Equal(0, PreDataTests.Windows("과거데이터 조회에 접속 하시겠습니까?"));
+                Assert.Equal(asked, PreDataTests.Windows("과거데이터 조회에 접속 하시겠습니까?"));
                 Assert.NotNull(session.Gateway.WaitFor("handshake AP of cloud1 done, seqNum 3"));
                 session.Until(() => session.Count("DZ DOM\\cloud1 INIT") == 2, "reconnected (1002)");
                 session.Log("재접속 Start");

@@ -17,6 +17,8 @@ namespace Tests
         /// <summary>All the host printed, answers and the rest (DisconnectionEvent).</summary>
         public string Output { get; private set; } = "";
 
+        static HostProcess() => PreDataTests.PointerToCorner();
+
         public HostProcess(string folder)
         {
             var start = new ProcessStartInfo("mono", "\"" + Path.Combine(TestUtil.BinFolder, "ControlHost.exe") + "\"")

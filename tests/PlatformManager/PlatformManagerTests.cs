@@ -40,6 +40,7 @@ namespace Tests
                 session.Gateway.Command("bye 1");
                 Assert.Contains("PlatformManagerSecureChannel_OnDisconnected : 1007", session.Log("closeType : SessionClose"));
                 Assert.Equal("False", session.Call("IsPlatformManagerConnected"));
+                session.Log("종료 완료");
 
                 // Once ended (the session's ConnectionInfo closed), it starts again.
                 Assert.Equal("true", Init(session, "app-1"));

@@ -36,10 +36,30 @@ namespace Tests
         [DllImport("libX11.so.6")] static extern int XGetWindowProperty(IntPtr display, IntPtr window, IntPtr property, IntPtr offset, IntPtr length, bool delete,
             IntPtr type, out IntPtr actualType, out int format, out IntPtr items, out IntPtr bytesAfter, out IntPtr data);
         [DllImport("libX11.so.6")] static extern int XFree(IntPtr data);
+        [DllImport("libX11.so.6")] static extern IntPtr XSetErrorHandler(XErrorHandler handler);
+        [DllImport("libX11.so.6")] static extern int XDisplayHeight(IntPtr display, int screen);
+        [DllImport("libX11.so.6")] static extern int XWarpPointer(IntPtr display, IntPtr source, IntPtr destination, int sourceX, int sourceY, uint sourceWidth, uint sourceHeight, int x, int y);
+        [DllImport("libX11.so.6")] static extern int XSync(IntPtr display, bool discard);
+        delegate int XErrorHandler(IntPtr display, IntPtr error);
+
+        // A window can close between XQueryTree and XGetWindowProperty (BadWindow); Xlib's default handler would end the test process.
+        static readonly XErrorHandler ignoreErrors = (display, error) => 0;
+
+        /// <summary>Puts the display's pointer in its bottom-left corner, where only full-screen forms reach. Mono's X11 driver keeps one
+        /// hover timer for all the forms' threads, started and stopped as windows open under the pointer and leave it; two threads doing so
+        /// at once end a form's message loop ("Collection was modified" in XplatUIX11.NextTimeout). Xvfb starts with it in the middle, and
+        /// puts it back there when its last client leaves, so this connection stays open.</summary>
+        internal static void PointerToCorner()
+        {
+            IntPtr display = XOpenDisplay(IntPtr.Zero);
+            XWarpPointer(display, IntPtr.Zero, XDefaultRootWindow(display), 0, 0, 0, 0, 0, XDisplayHeight(display, 0) - 1);
+            XSync(display, false);
+        }
 
         /// <summary>How many windows of the display (the host's too) bear the name; the popups' titles and texts are window names (_NET_WM_NAME).</summary>
         internal static int Windows(string name)
         {
+            XSetErrorHandler(ignoreErrors);
             IntPtr display = XOpenDisplay(IntPtr.Zero);
             try { return Windows(display, XDefaultRootWindow(display), XInternAtom(display, "_NET_WM_NAME", false), name); }
             finally { XCloseDisplay(display); }
