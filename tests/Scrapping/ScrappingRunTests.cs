@@ -35,8 +35,10 @@ namespace Tests
             {
                 agent.KillChildren();
             }
-            System.Threading.Thread.Sleep(300);
-            Assert.Equal(Answer("false"), agent.Post("{\"Method\"*\"CheckScrappingProcess\"}"));
+            // Under load the killed updater takes more than a moment to end.
+            string answer = null;
+            for (int i = 0; i < 100 && (answer = agent.Post("{\"Method\"*\"CheckScrappingProcess\"}")) != Answer("false"); i++) System.Threading.Thread.Sleep(100);
+            Assert.Equal(Answer("false"), answer);
         }
 
         [Fact]
