@@ -45,6 +45,8 @@ namespace Tests
         // A window can close between XQueryTree and XGetWindowProperty (BadWindow); Xlib's default handler would end the test process.
         static readonly XErrorHandler ignoreErrors = (display, error) => 0;
 
+        static PreDataTests() => XSetErrorHandler(ignoreErrors);
+
         /// <summary>Puts the display's pointer in its bottom-left corner, where only full-screen forms reach. Mono's X11 driver keeps one
         /// hover timer for all the forms' threads, started and stopped as windows open under the pointer and leave it; two threads doing so
         /// at once end a form's message loop ("Collection was modified" in XplatUIX11.NextTimeout). Xvfb starts with it in the middle, and
@@ -59,7 +61,6 @@ namespace Tests
         /// <summary>How many windows of the display (the host's too) bear the name; the popups' titles and texts are window names (_NET_WM_NAME).</summary>
         internal static int Windows(string name)
         {
-            XSetErrorHandler(ignoreErrors);
             IntPtr display = XOpenDisplay(IntPtr.Zero);
             try { return Windows(display, XDefaultRootWindow(display), XInternAtom(display, "_NET_WM_NAME", false), name); }
             finally { XCloseDisplay(display); }
