@@ -771,6 +771,7 @@ namespace Zalvinor.Quamevel.Control
 
         public void Disconnection(string isIEClose, string isLogRemove, string closeType, string mainAgent)
         {
+            ManualResetEvent logoffEnded = null;
             lock (disconnectionObj)
             {
                 try
@@ -820,14 +821,10 @@ namespace Zalvinor.Quamevel.Control
                     switch (closeType)
                     {
                         case "DCloudClient_UserLogOff":
-                            var logoffChannel = new LogoffChannel();
-                            logoffChannel.OnConnected += LogoffChannel_OnConnected;
-                            logoffChannel.OpenChannel();
+                            logoffEnded = OpenLogoffChannel(new LogoffChannel(), LogoffChannel_OnConnected);
                             break;
                         case "PreData_UserLogOff":
-                            var preDataLogoffChannel = new PreDataLogoffChannel();
-                            preDataLogoffChannel.OnConnected += PreDataLogoffChannel_OnConnected;
-                            preDataLogoffChannel.OpenChannel();
+                            logoffEnded = OpenLogoffChannel(new PreDataLogoffChannel(), PreDataLogoffChannel_OnConnected);
                             break;
                         default:
                             break;
@@ -869,6 +866,21 @@ namespace Zalvinor.Quamevel.Control
                     }
                 }
             }
+            // The log-off's teardown (and DisconnectionEvent) ends this session before the caller's next Init builds its own.
+            logoffEnded?.WaitOne(20000);
+        }
+
+        /// <summary>
+        /// Opens a log-off channel; the event returned is set once its connect has been handled, or has failed.
+        /// </summary>
+        private ManualResetEvent OpenLogoffChannel(DCloudChannel channel, DCloudChannel.OnConnectHandler onConnected)
+        {
+            var ended = new ManualResetEvent(false);
+            channel.OnConnected += onConnected;
+            channel.OnConnected += sender => ended.Set();
+            channel.OnDisconnected += (sender, disCode) => ended.Set();
+            channel.OpenChannel();
+            return ended;
         }
 
         private void PreDataLogoffChannel_OnConnected(object sender)

@@ -53,7 +53,7 @@ namespace Zalvinor.Quamevel.Control
                 // The handshake must be sent before CloseChannel, which nulls logoff_Client. A
                 // socket that failed to connect is reported with code -3. If anything throws,
                 // neither Connected nor Disconnected is reported.
-                if (logoff_Client.WorkSocket.Connected)
+                if (logoff_Client.WorkSocket?.Connected == true)
                 {
                     HandShakeChannel();
                     base.Connected();

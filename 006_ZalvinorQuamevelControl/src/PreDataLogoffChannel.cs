@@ -54,7 +54,7 @@ namespace Zalvinor.Quamevel.Control
                 // The handshake must be sent before CloseChannel, which nulls logoff_Client. A
                 // socket that failed to connect is reported with code -3. Errors are only traced,
                 // and neither Connected nor Disconnected follows them.
-                if (logoff_Client.WorkSocket.Connected)
+                if (logoff_Client.WorkSocket?.Connected == true)
                 {
                     HandShakeChannel();
                     base.Connected();

@@ -9,12 +9,15 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using StandInServer;
 using Xunit;
+using Xunit.Abstractions;
 
 namespace Tests
 {
     /// <summary>006's CloudApp session from the host example, against the stand-in platform, gateway and VM.</summary>
     public class CloudAppTests
     {
+        public CloudAppTests(ITestOutputHelper output) => HostProcess.TestOutput = output;
+
         internal const string Platform = @"{
   ""sessions"": { ""tok-1"": { ""randomKey"": ""rk-1"", ""companyNo"": ""1000"", ""employeeNo"": ""42"", ""userID"": ""user1"", ""account"": ""u"" } },
   ""accounts"": { ""u"": { ""id"": ""DOM\\cloud1"", ""password"": ""pw-1"", ""id_PlatformManager"": ""DOM\\pm1"", ""password_PlatformManager"": ""pw-pm"",
@@ -285,12 +288,15 @@ namespace Tests
             using (var session = new Session())
             {
                 session.Init();
-                Assert.Equal("(done)", session.Call("Disconnection false false DCloudClient_UserLogOff CloudApp"));
+                // With an Init sent at once, as a host's script does: the log-off has ended the session and told the host before
+                // Disconnection answers, and the Init builds a session of its own, which stays up.
+                Assert.Equal("true", session.Call("Disconnection false false DCloudClient_UserLogOff CloudApp\nInit rk-1 1 tok-1 " + session.Url + " user1 N 1000 42 hash-1"));
+                Assert.Contains("DisconnectionEvent: the session has ended\n=> (done)\n", session.Output);
                 Assert.NotNull(session.Gateway.WaitFor("DZ DOM\\cloud1 DISCONNECTION"));
                 Assert.NotNull(session.Gateway.WaitFor("forced log-off of cloud1 (user1)"));
                 Assert.NotNull(session.Gateway.WaitFor("RDP session of DOM\\cloud1 ended"));
-                Assert.Equal("False", session.Call("IsInitSuccess"));
-                session.Until(() => session.Output.Contains("DisconnectionEvent"), "the host is told");
+                session.Until(() => session.Count("DZ DOM\\cloud1 INIT") == 2, "INIT of the new session");
+                session.Until(() => session.Call("IsInitSuccess") == "True", "IsInitSuccess");
             }
         }
     }

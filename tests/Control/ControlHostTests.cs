@@ -10,12 +10,15 @@ using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using StandInServer;
 using Xunit;
+using Xunit.Abstractions;
 
 namespace Tests
 {
     /// <summary>006's jobs as the desktop host runs them: the ControlHost example drives DCloudCore against the stand-in server.</summary>
     public class ControlHostTests
     {
+        public ControlHostTests(ITestOutputHelper output) => HostProcess.TestOutput = output;
+
         const string Platform = @"{
   ""sessions"": {
     ""tok-1"": { ""randomKey"": ""rk-1"", ""companyNo"": ""1000"", ""employeeNo"": ""42"", ""userID"": ""user1"", ""account"": ""user1"", ""secondCertification"": ""T"" },

@@ -2,6 +2,7 @@ using System.IO;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
+using Xunit.Abstractions;
 using Zalvinor.Quamevel.Control;
 using Session = Tests.CloudAppTests.Session;
 
@@ -10,6 +11,8 @@ namespace Tests
     /// <summary>006's Platform Manager session from the host example, against the stand-in platform, gateway and VM.</summary>
     public class PlatformManagerTests
     {
+        public PlatformManagerTests(ITestOutputHelper output) => HostProcess.TestOutput = output;
+
         static string Init(Session session, string appID)
         {
             return session.Call(string.Format("InitPlatformManager rk-1 1 tok-1 {0} user1 N 1000 42 hash-1 {1}", session.Url, appID));

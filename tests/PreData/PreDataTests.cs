@@ -5,12 +5,15 @@ using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
 using Xunit;
+using Xunit.Abstractions;
 
 namespace Tests
 {
     /// <summary>006's past-data (PreData) session from the host example, against the stand-in platform, gateway and VM.</summary>
     public class PreDataTests
     {
+        public PreDataTests(ITestOutputHelper output) => HostProcess.TestOutput = output;
+
         // The VM answers PreData's run request (INIT naming appID 100) with PRE_SMARTA_RUN_OK.
         const string Vm = "{ \"programs\": { \"100\": \"PROCESS_COMPLETE\" } }";
 

@@ -3,6 +3,7 @@ using System.Drawing;
 using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
+using Xunit.Abstractions;
 using Zalvinor.Quamevel.Control;
 using Zalvinor.Quamevel.Library;
 
@@ -11,6 +12,8 @@ namespace Tests
     /// <summary>006's VDI desktop (RunVDI, Form_VDI and its toolbar) against the gateway/VM stand-in.</summary>
     public class VdiTests
     {
+        public VdiTests(ITestOutputHelper output) => HostProcess.TestOutput = output;
+
         const string User = "test-vdi";
 
         /// <summary>CloudAppTests' platform with a second portal session (this process's) for the same AD accounts.</summary>
