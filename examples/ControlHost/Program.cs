@@ -7,6 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Text;
 using Zalvinor.Quamevel.Control;
 
@@ -28,9 +29,14 @@ namespace ControlHost
                 if (words[0] == "quit") break;
                 Console.WriteLine("=> " + Call(core, words[0], words.Skip(1).ToArray()));
             }
-            Environment.Exit(0);
+            // Not Environment.Exit: Mono 6.8 suspends every other thread there first, and deadlocks now and then with one that is
+            // being handed a contended lock (DCloudCore's log-system requests, sent one at a time), so that the host never ends.
+            _exit(0);
             return 0;
         }
+
+        [DllImport("libc")]
+        private static extern void _exit(int status);
 
         private static string Call(DCloudCore core, string name, string[] args)
         {
