@@ -37,12 +37,13 @@ namespace DSAPI
             {
                 BinaryClientFormatterSinkProvider clientProvider = null;
                 BinaryServerFormatterSinkProvider serverProvider = new BinaryServerFormatterSinkProvider();
-                serverProvider.TypeFilterLevel = TypeFilterLevel.Full;
+                serverProvider.TypeFilterLevel = TypeFilterLevel.Low;
 
                 IDictionary props = new Hashtable();
                 props["portName"] = PORT_NAME;
                 props["port"] = 1932;
-                props["typeFilterLevel"] = TypeFilterLevel.Full;
+                props["name"] = PORT_NAME;
+                props["typeFilterLevel"] = TypeFilterLevel.Low;
 
                 try
                 {
