@@ -259,22 +259,7 @@ namespace Zalvinor.Quamevel.Scrapping
                             // 1. JSon 파싱
                             JsonObject jobject = JsonUtil.DeserializeJson<JsonObject>(DecryptValue.Replace("\"*\"", "\":\"").Replace("\"*{", "\":{").Replace("\"*[", "\":[").Replace("\"*", "\":")); 
 
-                            // 2. DB 접속 데이터 복호화
-                            for (int i = 0; i < jobject.Params.ScrappingList.Count; i++)
-                            {
-                                if (!string.IsNullOrEmpty(jobject.Params.ScrappingList[i].login_password))
-                                {
-                                    jobject.Params.ScrappingList[i].login_password = QuamevelScrappingUtil.AES_decrypt_Scrapping(jobject.Params.ScrappingList[i].login_password);
-                                }
-                                if (!string.IsNullOrEmpty(jobject.Params.ScrappingList[i].certification_password))
-                                {
-                                    jobject.Params.ScrappingList[i].certification_password = QuamevelScrappingUtil.AES_decrypt_Scrapping(jobject.Params.ScrappingList[i].certification_password);
-                                }
-                                if (!string.IsNullOrEmpty(jobject.Params.ScrappingList[i].cb_password))
-                                {
-                                    jobject.Params.ScrappingList[i].cb_password = QuamevelScrappingUtil.AES_decrypt_Scrapping(jobject.Params.ScrappingList[i].cb_password);
-                                }
-                            }
+                            // 2. The credentials stay encrypted on the command line: DSDM decrypts them as it reads the request.
 
                             // 3. Argument 값 생성
                             string Arguments = QuoteArgument("{\"Gubun\":" + JsonConvert.ToString(jobject.Params.Gubun ?? string.Empty) + ",\"ScrappingList\":" + JsonUtil.SerializeJSon(jobject.Params.ScrappingList) + "}");
@@ -306,22 +291,7 @@ namespace Zalvinor.Quamevel.Scrapping
                             {
                                 EB_COUNT = jobject.Params.ScrappingList.Count;
 
-                                // 2. DB 접속 데이터 복호화
-                                for (int i = 0; i < jobject.Params.ScrappingList.Count; i++)
-                                {
-                                    if (!string.IsNullOrEmpty(jobject.Params.ScrappingList[i].login_password))
-                                    {
-                                        jobject.Params.ScrappingList[i].login_password = QuamevelScrappingUtil.AES_decrypt_Scrapping(jobject.Params.ScrappingList[i].login_password);
-                                    }
-                                    if (!string.IsNullOrEmpty(jobject.Params.ScrappingList[i].certification_password))
-                                    {
-                                        jobject.Params.ScrappingList[i].certification_password = QuamevelScrappingUtil.AES_decrypt_Scrapping(jobject.Params.ScrappingList[i].certification_password);
-                                    }
-                                    if (!string.IsNullOrEmpty(jobject.Params.ScrappingList[i].cb_password))
-                                    {
-                                        jobject.Params.ScrappingList[i].cb_password = QuamevelScrappingUtil.AES_decrypt_Scrapping(jobject.Params.ScrappingList[i].cb_password);
-                                    }
-                                }
+                                // 2. The credentials stay encrypted on the command line: DSDM decrypts them as it reads the request.
 
                                 // 3. Argument 값 생성
                                 string Arguments = QuoteArgument("{\"Gubun\":\"EB\", \"ScrappingList\":" + JsonUtil.SerializeJSon(jobject.Params.ScrappingList) + "}");

@@ -25,7 +25,7 @@ namespace Tests
                 string[] args = agent.WaitForChild("DSDM.Updater.exe");
                 JObject request = JObject.Parse(args[0]);
                 Assert.Equal("S", (string)request["Gubun"]);
-                Assert.Equal("pw*1", (string)request["ScrappingList"][0]["login_password"]);
+                Assert.Equal(ScrappingAgent.Scrapping("pw*1"), (string)request["ScrappingList"][0]["login_password"]); // DSDM decrypts it
                 Assert.Equal("id*1", (string)request["ScrappingList"][0]["login_id"]);
                 Assert.Equal("g1", (string)request["ScrappingList"][0]["grouping_id"]);
                 Assert.Equal(new[] { "tok1", "http://127.0.0.1:8080/", "hk1" }, args.Skip(1));
