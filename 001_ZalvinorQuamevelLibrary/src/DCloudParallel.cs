@@ -22,6 +22,7 @@ namespace Zalvinor.Quamevel.Library
             }
 
             var resets = new List<ManualResetEvent>();
+            var errors = new List<Exception>();
             for (int i = 0; i < actions.Length; i++)
             {
                 // The event is declared inside the loop, so each work item captures and signals
@@ -33,21 +34,36 @@ namespace Zalvinor.Quamevel.Library
                 ThreadPool.QueueUserWorkItem((index) =>
                 {
                     var taskIndex = (int)index;
-                    actions[taskIndex]();
-                    reset.Set();
+                    try
+                    {
+                        actions[taskIndex]();
+                    }
+                    catch (Exception ex)
+                    {
+                        lock (errors) errors.Add(ex);
+                    }
+                    finally
+                    {
+                        reset.Set();
+                    }
                 }, i);
             }
 
-            // On an STA thread, WaitAll with more than one handle throws. In that case only the
-            // first finished action is awaited, and the others may still be running on return.
-            // Either wait throws for more than 64 actions.
+            // On an STA thread, WaitAll with more than one handle throws. In that case each
+            // action is awaited in turn. WaitAll throws for more than 64 actions.
+            // An action's exception is thrown to the caller once all have ended.
             if (Thread.CurrentThread.GetApartmentState() == ApartmentState.STA)
             {
-                WaitHandle.WaitAny(resets.ToArray());
+                foreach (var reset in resets) reset.WaitOne();
             }
             else
             {
                 WaitHandle.WaitAll(resets.ToArray());
+            }
+            foreach (var reset in resets) reset.Dispose();
+            if (errors.Count > 0)
+            {
+                throw new AggregateException(errors);
             }
         }
     }

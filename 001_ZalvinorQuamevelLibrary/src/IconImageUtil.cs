@@ -124,11 +124,12 @@ namespace Zalvinor.Quamevel.Library
                     isIconDefault = false;
                     response = (HttpWebResponse)request.GetResponse();
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
                     // GetResponse throws on 4xx/5xx as well as on network errors, so any failure
                     // falls back to the common default icon. If that request also fails, the
-                    // exception reaches the outer catch.
+                    // exception reaches the outer catch. An error's response is closed, freeing its connection.
+                    (ex as WebException)?.Response?.Close();
                     request = WebRequest.Create(String.Format("{0}/images/apps/icon64_common_def.png", serverURL));
                     response = (HttpWebResponse)request.GetResponse();
                     isIconDefault = true;
@@ -173,12 +174,14 @@ namespace Zalvinor.Quamevel.Library
             byte[] buffer = new byte[16 * 1024];
             int read;
             // Every chunk goes to both buffers, so both end up holding identical bytes of the
-            // whole image.
+            // whole image; each is read from its start.
             while ((read = input.Read(buffer, 0, buffer.Length)) > 0)
             {
                 imageStream.Write(buffer, 0, read);
                 iconStream.Write(buffer, 0, read);
             }
+            imageStream.Position = 0;
+            iconStream.Position = 0;
 
             // The ImageList entry is 32x32 with a 16x16 overlay at (16,16), so the overlay fills
             // the bottom-right quarter.
@@ -216,6 +219,7 @@ namespace Zalvinor.Quamevel.Library
                     width = height = size;
                 }
                 Bitmap iconBitmap = new Bitmap(inputBitmap, new Size(width, height));
+                inputBitmap.Dispose();
 
                 if (imagePath != "")
                 {
@@ -226,6 +230,8 @@ namespace Zalvinor.Quamevel.Library
                     Image img = Image.FromStream(Assembly.GetAssembly(typeof(Properties.Resources)).GetManifestResourceStream(
                             String.Format("Zalvinor.Quamevel.Library.Resources.{0}", imagePath)));
                     g.DrawImage(img, 30, 30, 18, 18);
+                    img.Dispose();
+                    g.Dispose();
                 }
 
                 if (iconBitmap != null)
@@ -233,6 +239,7 @@ namespace Zalvinor.Quamevel.Library
                     using (var memory = new MemoryStream())
                     {
                         iconBitmap.Save(memory, System.Drawing.Imaging.ImageFormat.Png);
+                        iconBitmap.Dispose();
 
                         // The writer is only flushed, never disposed, so output stays open and
                         // remains owned by the caller.
@@ -301,6 +308,7 @@ namespace Zalvinor.Quamevel.Library
                     width = height = size;
                 }
                 Bitmap iconBitmap = new Bitmap(inputBitmap, new Size(width, height));
+                inputBitmap.Dispose();
 
                 if (imagePath != "")
                 {
@@ -308,6 +316,8 @@ namespace Zalvinor.Quamevel.Library
                     Image img = Image.FromStream(Assembly.GetAssembly(typeof(Properties.Resources)).GetManifestResourceStream(
                             String.Format("Zalvinor.Quamevel.Library.Resources.{0}", imagePath)));
                     g.DrawImage(img, 16, 16, 16, 16);
+                    img.Dispose();
+                    g.Dispose();
                 }
 
                 // ImageList stores the image at its own ImageSize, so the 32x32 size used here

@@ -54,23 +54,18 @@ namespace Tests
         }
 
         [Fact]
-        public void ParallelWaitsForAllOffStaAndForTheFirstOnSta()
+        public void ParallelWaitsForAllActionsAndThrowsTheirErrors()
         {
-            int done = 0;
-            OnThread(ApartmentState.MTA, () =>
-            {
-                DCloudParallel.Invoke(() => Interlocked.Increment(ref done), () => { Thread.Sleep(100); Interlocked.Increment(ref done); });
-                Assert.Equal(2, done);
-            });
+            foreach (ApartmentState apartment in new[] { ApartmentState.MTA, ApartmentState.STA })
+                OnThread(apartment, () =>
+                {
+                    int done = 0;
+                    DCloudParallel.Invoke(() => Interlocked.Increment(ref done), () => { Thread.Sleep(100); Interlocked.Increment(ref done); });
+                    Assert.Equal(2, done);
+                });
 
-            var gate = new ManualResetEvent(false);
-            bool slowDone = false;
-            OnThread(ApartmentState.STA, () =>
-            {
-                DCloudParallel.Invoke(() => { }, () => { gate.WaitOne(); slowDone = true; });
-                Assert.False(slowDone);
-            });
-            gate.Set();
+            var error = Assert.Throws<AggregateException>(() => DCloudParallel.Invoke(() => { }, () => throw new IOException("send failed")));
+            Assert.Equal("send failed", error.InnerException.Message);
         }
 
         [Fact]
