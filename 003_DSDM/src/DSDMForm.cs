@@ -740,7 +740,7 @@ namespace DSDM
                         result.scrap_count = int.Parse(dt.Rows[0]["scrap_count"].ToString());
                     }
 
-                    LogWriter.Add(string.Format($"수집결과 조회 [에러여부:{result.error_yn}][수집건수:{result.scrap_count.ToString("#,0")}][에러메시지:{result.error_message}]"));
+                    LogWriter.Add($"수집결과 조회 [에러여부:{result.error_yn}][수집건수:{result.scrap_count.ToString("#,0")}][에러메시지:{result.error_message}]");
                 }
                 catch (Exception ex)
                 {

@@ -14,6 +14,7 @@ using System.Net;
 using System.Security.Cryptography;
 using System.Text;
 using System.Web.Script.Serialization;
+using System.Xml.Linq;
 
 namespace StandInServer
 {
@@ -101,10 +102,11 @@ namespace StandInServer
                 { "scrap_count", rows.Count }, { "db_count", db }, { "overlap_count", overlap }, { "load_count", rows.Count - overlap } });
         }
 
+        /// <summary>The text of the SOAP body's element named tag; a body that is not well-formed XML throws (500).</summary>
         static string Between(string body, string tag)
         {
-            int start = body.IndexOf("<" + tag + ">"), end = body.IndexOf("</" + tag + ">");
-            return start < 0 || end < start ? "" : body.Substring(start + tag.Length + 2, end - start - tag.Length - 2);
+            XElement element = XDocument.Parse(body).Descendants().FirstOrDefault(e => e.Name.LocalName == tag);
+            return element == null ? "" : element.Value;
         }
 
         static string FileName(string text)

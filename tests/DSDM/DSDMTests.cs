@@ -76,8 +76,8 @@ namespace Tests
         [Fact]
         public void Run_LoadsEachJobsRowsInBatchesSendsItsStatusesAndEmptiesTheTables()
         {
-            // S1: 1096 rows (2 batches); S2: exactly 1000 rows (1 batch) and as many items (712_P); S3: DSSM's error (no period)
-            Run(Request("BACK", Job("S1", "731", "20200101", "20221231"), Job("S2", "712", "20210101", "20230927", ",\"flag2\":\"TRUE\""), Job("S3", "731", "20240110", "20240101")), "S1", "S2", "S3");
+            // S1: 1096 rows (2 batches), XML's special characters in its request; S2: exactly 1000 rows (1 batch) and as many items (712_P); S3: DSSM's error (no period)
+            Run(Request("BACK", Job("S1", "731", "20200101", "20221231", ",\"certification_name\":\"R&D <A>\""), Job("S2", "712", "20210101", "20230927", ",\"flag2\":\"TRUE\""), Job("S3", "731", "20240110", "20240101")), "S1", "S2", "S3");
 
             var loads = Received("ScrapingLoad").Select(f => Path.GetFileName(f).Substring(30)).ToList();
             Assert.Equal(new[] { "S1_731.json", "S1_731.json", "S2_712.json", "S2_712_P.json" }, loads);

@@ -15,7 +15,7 @@ namespace DSDM.Class
         private static readonly byte[] AgentKey = Encoding.UTF8.GetBytes("AES_DEFAULT_KEY_PLACEHOLDER_0032");
 
         /// <summary>
-        /// Text that is not such a cipher (empty, or already decrypted on the way) is returned as it is.
+        /// Text that is not such a cipher (empty, or plain) is returned as it is.
         /// </summary>
         public static string Decrypt(string input)
         {

@@ -22,8 +22,7 @@ namespace DSDM.Class
         public static string AgentName { set; get; }
 
         /// <summary>
-        /// inputString and outputString go into the SOAP body unescaped, so characters such as &lt;
-        /// or &amp; in them change the XML the service receives.
+        /// inputString and outputString go into the SOAP body XML-escaped.
         /// </summary>
         public static string RequestScrapingLoad(string inputString, string outputString)
         {
@@ -44,8 +43,8 @@ namespace DSDM.Class
                 parameter += "<soap:Envelope xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\" xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\">";
                 parameter += "  <soap:Body>";
                 parameter += "    <ScrapingLoad xmlns=\"http://tempuri.org/\">";
-                parameter += "      <inputString>" + inputString + "</inputString>";
-                parameter += "      <outputString>" + outputString + "</outputString>";
+                parameter += "      <inputString>" + System.Security.SecurityElement.Escape(inputString) + "</inputString>";
+                parameter += "      <outputString>" + System.Security.SecurityElement.Escape(outputString) + "</outputString>";
                 parameter += "    </ScrapingLoad>";
                 parameter += "  </soap:Body>";
                 parameter += "</soap:Envelope>";
@@ -117,8 +116,8 @@ namespace DSDM.Class
 
                 if (status == "E")
                 {
-                    // JSON is built by concatenation, so a quote in error_message produces invalid
-                    // JSON. collect_date is today's local date in yyyyMMdd.
+                    // JSON is built by concatenation; error_message is escaped as a JSON string.
+                    // collect_date is today's local date in yyyyMMdd.
                     result_data = "{\"scrap_count\":" + result.scrap_count;
                     result_data += ",\"db_count\":" + result.db_count;
                     result_data += ",\"overlap_count\":" + result.overlap_count;
@@ -127,7 +126,7 @@ namespace DSDM.Class
                     result_data += ",\"prev_end_date\":\"" + result.input.end_date + "\"";
                     result_data += ",\"error_yn\":\"" + result.error_yn + "\"";
                     result_data += ",\"error_code\":\"" + result.error_code + "\"";
-                    result_data += ",\"error_message\":\"" + result.error_message + "\"";
+                    result_data += ",\"error_message\":\"" + System.Web.HttpUtility.JavaScriptStringEncode(result.error_message) + "\"";
                     result_data += ",\"collect_date\":\"" + DateTime.Now.ToString("yyyyMMdd") + "\"}";
                 }
 
@@ -142,7 +141,7 @@ namespace DSDM.Class
                 parameter += "      <grouping_id>" + grouping_id + "</grouping_id>";
                 parameter += "      <company_code>" + company_code + "</company_code>";
                 parameter += "      <scrap_no>" + scrap_no + "</scrap_no>";
-                parameter += "      <updateString>" + result_data + "</updateString>";
+                parameter += "      <updateString>" + System.Security.SecurityElement.Escape(result_data) + "</updateString>";
                 parameter += "    </ScrapingUpdate>";
                 parameter += "  </soap:Body>";
                 parameter += "</soap:Envelope>";

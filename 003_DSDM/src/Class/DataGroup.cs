@@ -361,9 +361,8 @@ namespace DSDM.Class
             }
 
             /// <summary>
-            /// The encrypted properties are copied through their setters, which run Decrypt again
-            /// on the already decrypted text, so the clone's credential fields do not simply equal
-            /// the source's.
+            /// The encrypted properties are copied through their fields, not their setters, which
+            /// would run Decrypt again on the already decrypted text.
             /// </summary>
             public Object Clone()
             {
@@ -378,16 +377,16 @@ namespace DSDM.Class
                     , search_type = this.search_type
                     , certification_type = this.certification_type
                     , login_id = this.login_id
-                    , login_password = this.login_password
+                    , _login_password = this._login_password
                     , certification_name = this.certification_name
-                    , certification_password = this.certification_password
+                    , _certification_password = this._certification_password
                     , usb_pin_no = this.usb_pin_no
                     , deal_type = this.deal_type
-                    , cb_no = this.cb_no
+                    , _cb_no = this._cb_no
                     , start_date = this.start_date
                     , end_date = this.end_date
-                    , cb_password = this.cb_password
-                    , biz_no = this.biz_no
+                    , _cb_password = this._cb_password
+                    , _biz_no = this._biz_no
                     , flag1 = this.flag1
                     , flag2 = this.flag2
                     , flag3 = this.flag3
