@@ -11,8 +11,8 @@ namespace AutoInstall
         static object _lockThis = new object();
         private static Logger _instance = null;
         /// <summary>
-        /// Computed once at type load, so this date stays fixed for the life of the process. Only
-        /// the directory part is still used, by the constructor.
+        /// Computed once at type load, so this date stays fixed for the life of the process; it
+        /// names the default log, whose path Write recomputes with the current date.
         /// </summary>
         static string _LogFilePath = string.Format("{0}\\Log\\TALROVIO_{1}.log",
                   Path.GetDirectoryName(Assembly.GetCallingAssembly().Location)
@@ -142,10 +142,10 @@ namespace AutoInstall
 
         private void Write(string filename, string msg)
         {
-            // Every write recomputes the path from the current date, so the file rolls over at
-            // midnight and the filename argument is ignored. A caller-supplied path only decides
-            // which folder gets created.
-            filename = String.Format("{0}\\Log\\TALROVIO_{1}.log",
+            // The default log's path is recomputed from the current date at every write, so the
+            // file rolls over at midnight; a caller-supplied path is kept.
+            if (filename == _LogFilePath)
+                filename = String.Format("{0}\\Log\\TALROVIO_{1}.log",
                 Path.GetDirectoryName(Assembly.GetCallingAssembly().Location)
                     , DateTime.Now.ToString("yyyy-MM-dd"));
             DateTime nowDate = DateTime.Now;

@@ -153,6 +153,7 @@ namespace AutoInstall
 
             if (wHandle != 0)
             {
+              btnhandle = 0;
               if (sInput[i, 1] == "NTSMagicLineMBX Setup")
                 Logger.Instance.WriteLine("NTSMagicLineMBX 설치시 암호화모듈을 사용중이어서 설치실패");
 
@@ -185,8 +186,6 @@ namespace AutoInstall
                   }
                   break;
                 case "3":
-                  // btnhandle keeps the value from the previous row here, so a click below can
-                  // still go to that earlier handle.
                   if (!bAST)
                     break;
                   btnhandle = FindWindowEx(wHandle, 0, sInput[i, 2], sInput[i, 3]);
@@ -323,7 +322,9 @@ namespace AutoInstall
       {
         key = keyDomain.CreateSubKey(strUrl);
         key.SetValue(strDomain, 2, RegistryValueKind.DWord);
+        key.Close();
       }
+      keyDomain.Close();
     }
     #endregion 신뢰할 수 있는 사이트 등록 관련
 
@@ -822,8 +823,8 @@ namespace AutoInstall
               SendMessage(btn, BM_CLICK, 0, System.IntPtr.Zero);
 
               // Each program gets at most 180000 ms, which is 3 minutes, before it is killed, so
-              // one hung installer cannot block the rest.
-              pro.WaitForExit(180000);
+              // one hung installer cannot block the rest. The form keeps handling its messages meanwhile.
+              for (int waited = 0; !pro.WaitForExit(100) && waited < 180000; waited += 100) Application.DoEvents();
               if (pro.HasExited)
               {
                 label1.Text = strArrList[1] + " 파일 실행 완료";
@@ -862,7 +863,7 @@ namespace AutoInstall
               label1.Text = strArrList[1] + " 설치 시작";
               Logger.Instance.WriteLine(label1.Text);
 
-              pro.WaitForExit(180000);
+              for (int waited = 0; !pro.WaitForExit(100) && waited < 180000; waited += 100) Application.DoEvents();
               if (pro.HasExited)
               {
                 label1.Text = strArrList[1] + " 설치 완료";

@@ -71,6 +71,32 @@ namespace Tests
         }
 
         [Fact]
+        public void FormAnswersWhileAnInstallerRuns()
+        {
+            // INIS70 stands in as a script that takes 3 s; meanwhile the form still handles its messages.
+            string installer = Path.Combine(TestUtil.BinFolder, "INIS70.exe");
+            File.Move(installer, installer + ".away");
+            try
+            {
+                File.WriteAllText(installer, "#!/bin/sh\nsleep 3\n");
+                System.Diagnostics.Process.Start("chmod", "+x " + installer).WaitForExit();
+                AutoInstall.frmAutoInstall form = null;
+                var ui = new Thread(() => { form = new AutoInstall.frmAutoInstall(); form.SetParam(new[] { "I7" }); System.Windows.Forms.Application.Run(form); });
+                ui.SetApartmentState(ApartmentState.STA);
+                ui.Start();
+                for (int i = 0; i < 100 && (form == null || TestUtil.Get<System.Windows.Forms.Label>(form, "label1").Text != "INIS70 설치 시작"); i++) Thread.Sleep(100);
+
+                Assert.True(form.BeginInvoke((Action)(() => { })).AsyncWaitHandle.WaitOne(1500), "the form did not answer while the installer ran");
+                Assert.True(ui.Join(30000), "AutoInstall did not end");
+            }
+            finally
+            {
+                File.Delete(installer);
+                File.Move(installer + ".away", installer);
+            }
+        }
+
+        [Fact]
         public void SecondCopyIsRefusedAndLogged()
         {
             // Mono's named mutexes don't cross processes, so the running copy's mutex is held in this process.
