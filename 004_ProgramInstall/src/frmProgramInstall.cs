@@ -309,6 +309,7 @@ namespace ProgramInstall
                     // The return value is not checked. After four minutes the form carries on even
                     // if the installer is still running.
                     proc.WaitForExit(240000);
+                    proc.Dispose();
                 }
                 catch (Exception ex)
                 {
