@@ -271,13 +271,17 @@ namespace Zalvinor.Quamevel.Control
 						}
 
 						string refURL = URL.Substring(URL.IndexOf("://") + 3);
+						// A host alone ("host" or "host:8443") has an empty context root.
+						if (refURL.Contains("/") == false)
+						{
+							refURL += "/";
+						}
 
 						string port = string.Empty;
 						string contextRoot = string.Empty;
 
 						// With a port, "host:8443/app/x" gives port "8443", context root "app/x"
-						// and domain "host". A port must be followed by "/", or the Substring call
-						// throws.
+						// and domain "host".
 						if (refURL.Contains(":") == true)
 						{
 							port = refURL.Substring(refURL.IndexOf(":") + 1);
@@ -290,8 +294,7 @@ namespace Zalvinor.Quamevel.Control
 						else
 						{
 							// Without a port, "host/ctx" gives context root "ctx" and domain
-							// "host". The address must contain a "/" after the host, or the
-							// Substring call throws.
+							// "host".
 							contextRoot = refURL.Substring(refURL.IndexOf("/") + 1);
 							refURL = refURL.Substring(0, refURL.IndexOf("/"));
 						}

@@ -737,10 +737,9 @@ namespace Zalvinor.Quamevel.Control
                     EnableRaisingEvents = true
                 };
 
-                process.Start();
-                // The Exited handler is attached after Start, so it is not attached if Start
-                // throws.
+                // The Exited handler is attached before Start, so a program that ends at once is not missed.
                 process.Exited += new EventHandler(Process_Exited);
+                process.Start();
             }
             catch (Exception ex)
             {

@@ -16,6 +16,7 @@ namespace Zalvinor.Quamevel.Control
 
         private static readonly ConnectionInfo connectionInfo = ConnectionInfo.Instance();
         private static Mutex mutexFormRun = new Mutex();
+        private static readonly object warningLock = new object();
 
         /// <summary>
         /// form 닫기
@@ -65,15 +66,18 @@ namespace Zalvinor.Quamevel.Control
                 mutexFormRun.WaitOne();
                 if(form_Connection == null && form_ReconnectionStatus == null)
                 {
-                    form_Connection = new Form_Status(connectionInfo?.ServerDomain);
+                    Form_Status form = form_Connection = new Form_Status(connectionInfo?.ServerDomain);
                     // The call goes on once the popup shows: closed before it has a window, it would stay.
                     ManualResetEvent shown = new ManualResetEvent(false);
-                    form_Connection.Shown += (sender, e) => shown.Set();
+                    form.Shown += (sender, e) => shown.Set();
+                    // The thread shows its own popup, whatever the field holds by then, and clears the field once
+                    // the popup is closed, by CloseAnnocerForm or by its own button.
                     Thread thXing = new Thread(new ThreadStart(() => 
                     {
-                        form_Connection.TopMost = true;
-                        form_Connection.TopLevel = true;
-                        form_Connection.ShowDialog();
+                        form.TopMost = true;
+                        form.TopLevel = true;
+                        form.ShowDialog();
+                        Interlocked.CompareExchange(ref form_Connection, null, form);
                     }));
                     thXing.SetApartmentState(ApartmentState.STA);
                     thXing.IsBackground = false;
@@ -98,12 +102,13 @@ namespace Zalvinor.Quamevel.Control
                 mutexFormRun.WaitOne();
                 if(form_ReconnectionStatus == null && form_Connection == null)
                 {
-                    form_ReconnectionStatus = new Form_Confirm2(msg, connectionInfo?.ServerDomain);
+                    Form_Confirm2 form = form_ReconnectionStatus = new Form_Confirm2(msg, connectionInfo?.ServerDomain);
                     Thread thXing = new Thread(new ThreadStart(() => 
                     {
-                        form_ReconnectionStatus.TopMost = true;
-                        form_ReconnectionStatus.TopLevel = true;
-                        form_ReconnectionStatus.ShowDialog();
+                        form.TopMost = true;
+                        form.TopLevel = true;
+                        form.ShowDialog();
+                        Interlocked.CompareExchange(ref form_ReconnectionStatus, null, form);
                     }));
                     thXing.SetApartmentState(ApartmentState.STA);
                     thXing.IsBackground = false;
@@ -126,18 +131,22 @@ namespace Zalvinor.Quamevel.Control
             try
             {
                 CloseAnnocerForm();
-                if (form_Warning == null || form_Warning.IsClose == true)
+                // Two callers at once: one checks and makes the warning, the other then finds it open.
+                lock (warningLock)
                 {
-                    form_Warning = new Form_Info(title, msg, connectionInfo?.ServerDomain);
-                    Thread thXing = new Thread(new ThreadStart(() =>
+                    if (form_Warning == null || form_Warning.IsClose == true)
                     {
-                        form_Warning.TopMost = true;
-                        form_Warning.TopLevel = true;
-                        form_Warning.ShowDialog();
-                    }));
-                    thXing.SetApartmentState(ApartmentState.STA);
-                    thXing.IsBackground = false;
-                    thXing.Start();
+                        Form_Info form = form_Warning = new Form_Info(title, msg, connectionInfo?.ServerDomain);
+                        Thread thXing = new Thread(new ThreadStart(() =>
+                        {
+                            form.TopMost = true;
+                            form.TopLevel = true;
+                            form.ShowDialog();
+                        }));
+                        thXing.SetApartmentState(ApartmentState.STA);
+                        thXing.IsBackground = false;
+                        thXing.Start();
+                    }
                 }
             }
             catch (Exception)
@@ -155,10 +164,10 @@ namespace Zalvinor.Quamevel.Control
             {
                 if (form_Confirm == null || form_Confirm.IsClose == true)
                 {
-                    form_Confirm = new Form_Confirm2(msg, connectionInfo?.ServerDomain);
+                    Form_Confirm2 form = form_Confirm = new Form_Confirm2(msg, connectionInfo?.ServerDomain);
                     Thread thXing = new Thread(new ThreadStart(() =>
                     {
-                        form_Confirm.ShowDialog();
+                        form.ShowDialog();
                     }));
                     thXing.SetApartmentState(ApartmentState.STA);
                     thXing.IsBackground = false;
@@ -180,10 +189,10 @@ namespace Zalvinor.Quamevel.Control
             {
                 if (form_Info == null || form_Info.IsClose == true)
                 {
-                    form_Info = new Form_Info(msg, connectionInfo?.ServerDomain);
+                    Form_Info form = form_Info = new Form_Info(msg, connectionInfo?.ServerDomain);
                     Thread thXing = new Thread(new ThreadStart(() =>
                     {
-                        form_Info.ShowDialog();
+                        form.ShowDialog();
                     }));
                     thXing.SetApartmentState(ApartmentState.STA);
                     thXing.IsBackground = false;

@@ -104,9 +104,11 @@ namespace Zalvinor.Quamevel.Control
                 // restart nor speed up the fade.
                 if (fadeInTimer == null)
                 {
+                    // The ticks run on the toolbar's own thread, as its Size and Opacity must be changed there.
                     fadeInTimer = new System.Timers.Timer()
                     {
-                        Interval = 10
+                        Interval = 10,
+                        SynchronizingObject = this
                     };
                     fadeInTimer.Elapsed += FadeInTimer_Elapsed;
                     fadeInTimer.Start();
@@ -130,7 +132,7 @@ namespace Zalvinor.Quamevel.Control
             {
                 if (fadeInTimer != null)
                 {
-                    fadeInTimer.Stop();
+                    fadeInTimer.Dispose();
                 }
 
                 isFadeOut = false;
@@ -192,7 +194,7 @@ namespace Zalvinor.Quamevel.Control
         {
             if (fadeInTimer != null)
             {
-                fadeInTimer.Stop();
+                fadeInTimer.Dispose();
             }
 
             isFadeOut = false;

@@ -61,7 +61,7 @@ namespace Zalvinor.Quamevel.Control
         #endregion
 
         [DllImport("winspool.drv", CharSet = CharSet.Auto)]
-        public static extern bool OpenPrinter([MarshalAs(UnmanagedType.LPTStr)] string printerName, out IntPtr printerHandle, PrinterDefaults printerDefaults);
+        public static extern bool OpenPrinter([MarshalAs(UnmanagedType.LPTStr)] string printerName, out IntPtr printerHandle, ref PrinterDefaults printerDefaults);
 
         [DllImport("winspool.drv", SetLastError = true, CharSet = CharSet.Auto)]
         public static extern bool GetPrinter(IntPtr printerHandle, int level, IntPtr printerData, int bufferSize, ref int printerDataSize);
@@ -243,14 +243,15 @@ namespace Zalvinor.Quamevel.Control
                 };
                 ////////////////////// 프린터 상태 완료
 
-                if (printerInfo.Status == PRINTER_STATUS_ERROR ||
-                    printerInfo.Status == PRINTER_STATUS_NOT_AVAILABLE ||
-                    printerInfo.Status == PRINTER_STATUS_OFFLINE ||
-                    printerInfo.Status == PRINTER_STATUS_SERVER_OFFLINE ||
-                    printerInfo.Status == PRINTER_STATUS_SERVER_UNKNOWN ||
-                    printerInfo.Status == PRINTER_STATUS_OUT_OF_MEMORY ||
-                    printerInfo.Status == PRINTER_STATUS_POWER_SAVE ||  // 절전모드 상태 일때
-                    printerInfo.Status == PRINTER_STATUS_USER_INTERVENTION ||
+                // Status is a set of flags: any one of these, whatever else is set with it, leaves the printer out.
+                if ((printerInfo.Status & PRINTER_STATUS_ERROR) != 0 ||
+                    (printerInfo.Status & PRINTER_STATUS_NOT_AVAILABLE) != 0 ||
+                    (printerInfo.Status & PRINTER_STATUS_OFFLINE) != 0 ||
+                    (printerInfo.Status & PRINTER_STATUS_SERVER_OFFLINE) != 0 ||
+                    (printerInfo.Status & PRINTER_STATUS_SERVER_UNKNOWN) != 0 ||
+                    (printerInfo.Status & PRINTER_STATUS_OUT_OF_MEMORY) != 0 ||
+                    (printerInfo.Status & PRINTER_STATUS_POWER_SAVE) != 0 ||  // 절전모드 상태 일때
+                    (printerInfo.Status & PRINTER_STATUS_USER_INTERVENTION) != 0 ||
                     printNM.Contains("ezPDF"))
                 {
                     resPrint = true;
@@ -276,10 +277,12 @@ namespace Zalvinor.Quamevel.Control
                     }
                 }
 
-                paperSizeList = paperSizeList.Substring(1);
+                // Each entry begins with its separator (",,," for Paper, "," for PaperNumber), dropped before the first one;
+                // with no entry both lines stay empty.
+                paperSizeList = paperSizeList.Length > 0 ? paperSizeList.Substring(3) : paperSizeList;
                 printInfoText.AppendLine("Paper=" + paperSizeList);
 
-                paperNumber = paperNumber.Substring(1);
+                paperNumber = paperNumber.Length > 0 ? paperNumber.Substring(1) : paperNumber;
                 printInfoText.AppendLine("PaperNumber=" + paperNumber);
 
                 resPrint = true;
@@ -306,7 +309,7 @@ namespace Zalvinor.Quamevel.Control
 
             try
             {
-                if (!OpenPrinter(printerUncName, out printerHandle, printerDefaults))
+                if (!OpenPrinter(printerUncName, out printerHandle, ref printerDefaults))
                 {
                     throw new System.ComponentModel.Win32Exception(Marshal.GetLastWin32Error());
                 }

@@ -49,8 +49,12 @@ namespace Tests
                 Assert.True(WebServicesUtil.isSSL);
 
                 Assert.Equal(CLIENT_TYPE.CLOUD_CENTER, Session("http://cloudcenter.example:80/ctx").ClientType);
-                Assert.Null(Session("cloudcenter.example"));
-                Assert.Null(Session("cloudcenter.example:8080"));
+                // A host alone, with or without a port, has an empty context root.
+                Assert.Equal(CLIENT_TYPE.CLOUD_CENTER, Session("cloudcenter.example").ClientType);
+                info = Session("cloudcenter.example:8080");
+                Assert.Equal("cloudcenter.example", info.ServerDomain);
+                Assert.Equal("8080", TestUtil.Get<string>(info, "serverPort"));
+                Assert.Equal("", TestUtil.Get<string>(info, "contextRoot"));
             }
             finally
             {

@@ -142,7 +142,8 @@ namespace Tests
                 Assert.Equal("error", host.Call("GetLastInputTime"));
                 Assert.Equal("E026", Host.Code(host.Call("RunVDI 127.0.0.1")));
                 Assert.Equal("E021", Host.Code(host.Call("ReConnection rk-1 1 tok-1 " + host.Url + " user1 N 1000 42 hash-1")));
-                Assert.Equal("E021", Host.Code(host.Call("Init rk-1 1 tok-1 notaurl user1 N 1000 42 hash-1")));
+                // A host alone is a server address: one that can't be reached answers E033.
+                Assert.Equal("E033", Host.Code(host.Call("Init rk-1 1 tok-1 notaurl user1 N 1000 42 hash-1")));
                 Assert.Equal("true", host.Init());
                 host.AcceptVm(out TcpClient client);
                 using (client)

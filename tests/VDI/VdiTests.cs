@@ -153,6 +153,16 @@ namespace Tests
                 desktop.OnForm(f => f.WindowState = FormWindowState.Normal);
                 desktop.OnForm(f => TestUtil.Call(TestUtil.Get<Label>(toolbar, "label_Title"), "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 2, 0, 0, 0)));
                 Assert.Equal(FormWindowState.Maximized, asked());
+
+                // The mouse leaves the toolbar: it fades, each step on its own thread (the timer's thread did them), and
+                // comes back when the mouse enters.
+                bool offThread = false;
+                toolbar.Invalidated += (s, e) => offThread |= toolbar.InvokeRequired;
+                desktop.OnForm(f => TestUtil.Call(toolbar, "Form_VDIToolbar_MouseLeave", toolbar, EventArgs.Empty));
+                desktop.Session.Until(() => desktop.OnForm(f => toolbar.Opacity) < 0.5, "toolbar faded");
+                desktop.OnForm(f => TestUtil.Call(toolbar, "Form_VDIToolbar_MouseEnter", toolbar, EventArgs.Empty));
+                Assert.False(offThread);
+                Assert.Equal(1.0, desktop.OnForm(f => toolbar.Opacity));
             }
         }
 
