@@ -91,7 +91,8 @@ namespace Tests
 
         static string WaitForFile(string path)
         {
-            for (int i = 0; i < 100 && !File.Exists(path); i++) System.Threading.Thread.Sleep(100);
+            // Until it holds something: a file being written exists before its content (seen under load: "" read).
+            for (int i = 0; i < 100 && !(File.Exists(path) && new FileInfo(path).Length > 0); i++) System.Threading.Thread.Sleep(100);
             Assert.True(File.Exists(path), path);
             return File.ReadAllText(path);
         }
