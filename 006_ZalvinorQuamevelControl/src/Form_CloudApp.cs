@@ -15,6 +15,8 @@ using System.IO;
 using System.Drawing;
 using Zalvinor.Quamevel.Log;
 using System.Threading.Tasks;
+using System.Collections.Concurrent;
+using System.Text.RegularExpressions;
 
 namespace Zalvinor.Quamevel.Control
 {
@@ -50,7 +52,7 @@ namespace Zalvinor.Quamevel.Control
         #endregion
 
         #region 변수
-        private Queue<string> fileInfoQueue = new Queue<string>();
+        private ConcurrentQueue<string> fileInfoQueue = new ConcurrentQueue<string>();
         private Queue<RemoteHandleInfo> remoteHandleQueue = new Queue<RemoteHandleInfo>();
         private object vcTimerObj = new object();
         private readonly object vcObject = new object();
@@ -64,7 +66,9 @@ namespace Zalvinor.Quamevel.Control
         private RDP_PROTOCOL mstscVer = ResourcesUtil.MSTSC_VersionCheck();
         private ConnectionInfo connectionInfo;
         private DCloudChannel secureChannel;
-        private VirtualChannelData sendVirtualChannelData;
+        // One a thread: the file-channel and USB threads send while the UI thread does.
+        [ThreadStatic]
+        private static VirtualChannelData sendVirtualChannelData;
         private CountdownEvent countEvent;
         private CountdownEvent finallyEvent;
         private System.Threading.Timer balloonTipTimer;
@@ -367,7 +371,7 @@ namespace Zalvinor.Quamevel.Control
                     ocx.UseMultimon = true;
                     ocx.DisableConnectionBar = true;
                     ocx.RedirectDynamicDevices = true;
-                    ocx.RedirectDynamicDrives = true;
+                    ocx.RedirectDynamicDrives = connectionInfo.AppVMSecurityInfo.StorageSetUp.Equals("Y", StringComparison.CurrentCultureIgnoreCase);
                     rdpClient71.Size = SystemInformation.VirtualScreen.Size;
                     rdpClient71.AdvancedSettings7.PerformanceFlags = 0x00000080;
                     rdpClient71.AdvancedSettings7.PerformanceFlags |= 0x00000010;
@@ -418,7 +422,7 @@ namespace Zalvinor.Quamevel.Control
                     ocx.UseMultimon = true;
                     ocx.DisableConnectionBar = true;
                     ocx.RedirectDynamicDevices = true;
-                    ocx.RedirectDynamicDrives = true;
+                    ocx.RedirectDynamicDrives = connectionInfo.AppVMSecurityInfo.StorageSetUp.Equals("Y", StringComparison.CurrentCultureIgnoreCase);
                     rdpClient80.Size = SystemInformation.VirtualScreen.Size;
                     rdpClient80.AdvancedSettings8.PerformanceFlags = 0x00000080;
                     rdpClient80.AdvancedSettings8.PerformanceFlags |= 0x00000010;
@@ -470,7 +474,7 @@ namespace Zalvinor.Quamevel.Control
                     ocx.UseMultimon = true;
                     ocx.DisableConnectionBar = true;
                     ocx.RedirectDynamicDevices = true;
-                    ocx.RedirectDynamicDrives = true;
+                    ocx.RedirectDynamicDrives = connectionInfo.AppVMSecurityInfo.StorageSetUp.Equals("Y", StringComparison.CurrentCultureIgnoreCase);
                     rdpClient81.Size = SystemInformation.VirtualScreen.Size;
                     rdpClient81.AdvancedSettings9.PerformanceFlags = 0x00000080;
                     rdpClient81.AdvancedSettings9.PerformanceFlags |= 0x00000010;
@@ -523,7 +527,7 @@ namespace Zalvinor.Quamevel.Control
                     ocx.UseMultimon = true;
                     ocx.DisableConnectionBar = true;
                     ocx.RedirectDynamicDevices = true;
-                    ocx.RedirectDynamicDrives = true;
+                    ocx.RedirectDynamicDrives = connectionInfo.AppVMSecurityInfo.StorageSetUp.Equals("Y", StringComparison.CurrentCultureIgnoreCase);
                     rdpClient10.Size = SystemInformation.VirtualScreen.Size;
                     rdpClient10.AdvancedSettings9.PerformanceFlags = 0x00000080;
                     rdpClient10.AdvancedSettings9.PerformanceFlags |= 0x00000010;
@@ -577,7 +581,7 @@ namespace Zalvinor.Quamevel.Control
                     ocx.UseMultimon = true;
                     ocx.DisableConnectionBar = true;
                     ocx.RedirectDynamicDevices = true;
-                    ocx.RedirectDynamicDrives = true;
+                    ocx.RedirectDynamicDrives = connectionInfo.AppVMSecurityInfo.StorageSetUp.Equals("Y", StringComparison.CurrentCultureIgnoreCase);
                     rdpClient71.Size = SystemInformation.VirtualScreen.Size;
                     rdpClient71.AdvancedSettings7.PerformanceFlags = 0x00000080;
                     rdpClient71.AdvancedSettings7.PerformanceFlags |= 0x00000010;
@@ -1141,7 +1145,7 @@ namespace Zalvinor.Quamevel.Control
                 VirtualChannelData virtualChannelData = JsonUtil.DeserializeJson<VirtualChannelData>(vcData);
                 virtualChannelData.vcGuid = vcGuid;
                 vcData = JsonUtil.SerializeJSon(virtualChannelData);
-                lock (vcObject)
+                lock (vcTimerObj)
                 {
                     connectionInfo.VCDictionary.Add(vcGuid, msg_type.ToString());
                 }
@@ -1416,7 +1420,7 @@ namespace Zalvinor.Quamevel.Control
                         break;
                     case MSG_TYPE.FILE_TRANSFER:
                         {
-                            ProcessUtil.ProcessStart(receiveVirtualChannelData.msgPath, receiveVirtualChannelData.msgParameter + receiveVirtualChannelData.msgPrintFile, true);
+                            ProcessUtil.ProcessStart(receiveVirtualChannelData.msgPath, QuoteArgument(receiveVirtualChannelData.msgParameter + receiveVirtualChannelData.msgPrintFile), true);
                             connectionInfo.quamevelLog.logger.Info(string.Format("sendFileExcutePath : {0} / param : {1}", receiveVirtualChannelData.msgPath, receiveVirtualChannelData.msgParameter));
                             connectionInfo.LogSystemSend(string.Format("sendFileExcutePath : {0} / param : {1}", receiveVirtualChannelData.msgPath, receiveVirtualChannelData.msgParameter));
                         }
@@ -1536,7 +1540,8 @@ namespace Zalvinor.Quamevel.Control
                                     Path = string.Format(@"{0}:\DRDesigner\VirturePrint\{1}", ResourcesUtil.GetSystemDriveLabel(), fileName),
                                     Remove = false,
                                 };
-                                fileChannelInfoList.Add(fileChannelInfo);
+                                if (IsInFolder(fileChannelInfo.Path, string.Format(@"{0}:\DRDesigner\VirturePrint", ResourcesUtil.GetSystemDriveLabel())))
+                                    fileChannelInfoList.Add(fileChannelInfo);
                             }
 
                             connectionInfo.quamevelLog.logger.Info(string.Format("drDesigner 파일수 : {0}", fileChannelInfoList.Count));
@@ -1574,28 +1579,47 @@ namespace Zalvinor.Quamevel.Control
             }
         }
 
+        /// <summary>
+        /// The value as one command-line argument (none when empty): quoted, with a run of backslashes before a quote or at the end
+        /// doubled, so that its spaces and quotes split nothing.
+        /// </summary>
+        internal static string QuoteArgument(string value)
+        {
+            return string.IsNullOrEmpty(value) ? value : "\"" + Regex.Replace(Regex.Replace(value, @"(\\*)""", @"$1$1\"""), @"(\\+)$", "$1$1") + "\"";
+        }
+
+        /// <summary>
+        /// Whether the path stays inside the folder: a file name from the VM with .. segments climbs out of it. Its \ are read
+        /// as the system's separator, as ProcessUtil does (Mono's is /).
+        /// </summary>
+        internal static bool IsInFolder(string path, string folder)
+        {
+            Func<string, string> fullPath = name => Path.GetFullPath(name.Replace('\\', Path.DirectorySeparatorChar));
+            return fullPath(path).StartsWith(fullPath(folder) + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase);
+        }
 
         private void File_Send(FileChannelInfo fileChannel_Info, FileChannelType fileChannelType)
         {
             FileChannel fileChannel = new FileChannel(fileChannel_Info);
-            fileChannel.OnDisconnected += new DCloudChannel.OnDisconnectHandler(FileChannel_OnDisconnected);
-            // One finishing thread per batch (countEvent), so a batch of files gets one answer.
-            if (Interlocked.Exchange(ref finallyEvent, countEvent) != countEvent)
+            // The request's own countdown: a later request replaces countEvent, not the one its files signal and its answer waits for.
+            CountdownEvent batch = countEvent;
+            fileChannel.OnDisconnected += (sender, dis_Code) => FileChannel_OnDisconnected(batch);
+            // One finishing thread per batch, so a batch of files gets one answer.
+            if (Interlocked.Exchange(ref finallyEvent, batch) != batch)
             {
-                Thread OnDisconnected_Thread = new Thread(new ParameterizedThreadStart(DCloudPrintFinally));
+                Thread OnDisconnected_Thread = new Thread(() => DCloudPrintFinally(fileChannelType, batch));
                 OnDisconnected_Thread.IsBackground = false;
-                object obj = fileChannelType;
-                OnDisconnected_Thread.Start(obj);
+                OnDisconnected_Thread.Start();
             }
 
             fileChannel.OpenChannel();
         }
 
-        private void FileChannel_OnDisconnected(object sender, int dis_Code)
+        private void FileChannel_OnDisconnected(CountdownEvent batch)
         {
             try
             {
-                countEvent.Signal();
+                batch.Signal();
             }
             catch (Exception e)
             {
@@ -1603,10 +1627,10 @@ namespace Zalvinor.Quamevel.Control
             }
         }
 
-        private void DCloudPrintFinally(object fileChannelType)
+        private void DCloudPrintFinally(FileChannelType fileChannelType, CountdownEvent batch)
         {
-            countEvent?.Wait();
-            switch ((FileChannelType)fileChannelType)
+            batch.Wait();
+            switch (fileChannelType)
             {
                 case FileChannelType.VIRTUAL_PRINTER_DR:
                     connectionInfo.quamevelLog.logger.Info("drDesigner 업데이트가 완료되었습니다.");
@@ -1621,7 +1645,8 @@ namespace Zalvinor.Quamevel.Control
                     try
                     {
                         Thread.Sleep(100);
-                        ProcessUtil.ProcessStart(string.Format(@"{0}:\DRDesigner\VirturePrint\ViewerStarter.exe", ResourcesUtil.GetSystemDriveLabel()), fileInfoQueue.Dequeue(), false);
+                        fileInfoQueue.TryDequeue(out string drfFile);
+                        ProcessUtil.ProcessStart(string.Format(@"{0}:\DRDesigner\VirturePrint\ViewerStarter.exe", ResourcesUtil.GetSystemDriveLabel()), drfFile, false);
                     }
                     catch (Exception e)
                     {
@@ -1633,7 +1658,8 @@ namespace Zalvinor.Quamevel.Control
                     connectionInfo.LogSystemSend("RDF 인쇄를 시작합니다.");
                     try
                     {
-                        ProcessUtil.ProcessStart(string.Format(@"{0}:\LorraBex\DUZONiPLUS\Virtualprinter\PDFPrinter.exe", ResourcesUtil.GetSystemDriveLabel()), fileInfoQueue.Dequeue(), false);
+                        fileInfoQueue.TryDequeue(out string rptFile);
+                        ProcessUtil.ProcessStart(string.Format(@"{0}:\LorraBex\DUZONiPLUS\Virtualprinter\PDFPrinter.exe", ResourcesUtil.GetSystemDriveLabel()), rptFile, false);
                     }
                     catch (Exception e)
                     {
@@ -1641,7 +1667,7 @@ namespace Zalvinor.Quamevel.Control
                     }
                     break;
                 case FileChannelType.VIRTUAL_PRINTER:
-                    string printFile = fileInfoQueue.Dequeue();
+                    fileInfoQueue.TryDequeue(out string printFile);
                     VirtualPrinter virtualPrinter = new VirtualPrinter();
                     virtualPrinter.filepath = printFile;
                     Thread printThread = new Thread(new ThreadStart(virtualPrinter.PrintStart));

@@ -13,6 +13,7 @@ using System.Threading.Tasks;
 using System.Web;
 using Newtonsoft.Json;
 using System.Collections;
+using System.Collections.Concurrent;
 using System.Management;
 using Zalvinor.Quamevel.Library.Classes;
 using Zalvinor.Quamevel.Library;
@@ -31,14 +32,17 @@ namespace Zalvinor.Quamevel.Control
 
         private ConnectionInfo connectionInfo = null;
         private DCloudChannel platformManagerSecureChannel = null;
-        private VirtualChannelData sendVirtualChannelData = null;
+        // One a thread: the file-channel threads send while the UI thread does.
+        [ThreadStatic]
+        private static VirtualChannelData sendVirtualChannelData;
         private IMsRdpClientNonScriptable5 ocx = null;
         private CountdownEvent countEvent = null;
         private CountdownEvent finallyEvent = null;
         private Queue<RemoteHandleInfo> remoteHandleQueue = new Queue<RemoteHandleInfo>();
 
         private System.Timers.Timer vcReceiveTimer = null;
-        private Queue<string> fileInfoQueue = new Queue<string>();
+        private ConcurrentQueue<string> fileInfoQueue = new ConcurrentQueue<string>();
+        private string driveLabel = string.Empty;
         private Dictionary<IntPtr, string> captionByHandle = new Dictionary<IntPtr, string>();
         private object vcTimerObj = new object();
 
@@ -267,7 +271,7 @@ namespace Zalvinor.Quamevel.Control
                     ocx.UseMultimon = true;
                     ocx.DisableConnectionBar = true;
                     ocx.RedirectDynamicDevices = true; //현재 지원하는 장치 리디멕션없이 통과
-                    ocx.RedirectDynamicDrives = true; //로컬 드라이브 리디렉션
+                    ocx.RedirectDynamicDrives = connectionInfo.PlatformManagerVmSecurityInfo.StorageSetUp.Equals("Y", StringComparison.CurrentCultureIgnoreCase); //로컬 드라이브 리디렉션
 
                     this.rdpClient71.Size = SystemInformation.VirtualScreen.Size;
                     this.rdpClient71.AdvancedSettings7.PerformanceFlags = (int)0x80;
@@ -325,7 +329,7 @@ namespace Zalvinor.Quamevel.Control
                     ocx.UseMultimon = true;
                     ocx.DisableConnectionBar = true;
                     ocx.RedirectDynamicDevices = true; //현재 지원하는 장치 리디멕션없이 통과
-                    ocx.RedirectDynamicDrives = true; //로컬 드라이브 리디렉션
+                    ocx.RedirectDynamicDrives = connectionInfo.PlatformManagerVmSecurityInfo.StorageSetUp.Equals("Y", StringComparison.CurrentCultureIgnoreCase); //로컬 드라이브 리디렉션
 
                     this.rdpClient80.Size = SystemInformation.VirtualScreen.Size;
                     this.rdpClient80.AdvancedSettings8.PerformanceFlags = (int)0x80;
@@ -383,7 +387,7 @@ namespace Zalvinor.Quamevel.Control
                     ocx.UseMultimon = true;
                     ocx.DisableConnectionBar = true;
                     ocx.RedirectDynamicDevices = true; //현재 지원하는 장치 리디멕션없이 통과
-                    ocx.RedirectDynamicDrives = true; //로컬 드라이브 리디렉션
+                    ocx.RedirectDynamicDrives = connectionInfo.PlatformManagerVmSecurityInfo.StorageSetUp.Equals("Y", StringComparison.CurrentCultureIgnoreCase); //로컬 드라이브 리디렉션
 
                     this.rdpClient81.Size = SystemInformation.VirtualScreen.Size;
                     this.rdpClient81.AdvancedSettings9.PerformanceFlags = (int)0x80;
@@ -441,7 +445,7 @@ namespace Zalvinor.Quamevel.Control
                     ocx.UseMultimon = true;
                     ocx.DisableConnectionBar = true;
                     ocx.RedirectDynamicDevices = true; //현재 지원하는 장치 리디멕션없이 통과
-                    ocx.RedirectDynamicDrives = true; //로컬 드라이브 리디렉션
+                    ocx.RedirectDynamicDrives = connectionInfo.PlatformManagerVmSecurityInfo.StorageSetUp.Equals("Y", StringComparison.CurrentCultureIgnoreCase); //로컬 드라이브 리디렉션
 
                     this.rdpClient71.Size = SystemInformation.VirtualScreen.Size;
                     this.rdpClient71.AdvancedSettings7.PerformanceFlags = (int)0x80;
@@ -502,12 +506,14 @@ namespace Zalvinor.Quamevel.Control
             try
             {
                 closeState = true;
-                this.sendVirtualChannelData = new VirtualChannelData();
+                sendVirtualChannelData = new VirtualChannelData();
                 SendData(MSG_TYPE.QUAMEVEL_HELPER_CLOSE, SerializeVCData());
                 this.platformManagerSecureChannel.OnConnected -= PlatformManagerSecureChannel_OnConnected;
                 this.platformManagerSecureChannel.OnDisconnected -= PlatformManagerSecureChannel_OnDisconnected;
-                ServerConncetion();
+                // RDPDisConnection drops the RDP control: a new one is made before the new channel's MSTSCStart uses it.
                 RDPDisConnection();
+                Init();
+                ServerConncetion();
             }
             catch (Exception e)
             {
@@ -523,7 +529,7 @@ namespace Zalvinor.Quamevel.Control
                 connectionInfo.LogSystemSend("PlatformManagerMSTSCStop");
                 closeState = true;
                 
-                this.sendVirtualChannelData = new VirtualChannelData();
+                sendVirtualChannelData = new VirtualChannelData();
                 SendData(MSG_TYPE.QUAMEVEL_HELPER_CLOSE, SerializeVCData());
 
                 if (platformManagerSecureChannel != null)
@@ -989,7 +995,7 @@ namespace Zalvinor.Quamevel.Control
             // desktopPath / documentPath / ip / mac / online key / seq key / token key / user key 
             // ID : userID / PW : adPW
 
-            this.sendVirtualChannelData = new VirtualChannelData()
+            sendVirtualChannelData = new VirtualChannelData()
             {
                 desktopPath = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory),
                 documentPath = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments),
@@ -1019,8 +1025,8 @@ namespace Zalvinor.Quamevel.Control
         /// </summary>
         public void SendPrinterInfo(string printerInfo)
         {
-            this.sendVirtualChannelData = new VirtualChannelData();
-            this.sendVirtualChannelData.printInfo = printerInfo;
+            sendVirtualChannelData = new VirtualChannelData();
+            sendVirtualChannelData.printInfo = printerInfo;
             SendData(MSG_TYPE.PRINT_INFO, SerializeVCData());
         }
 
@@ -1029,8 +1035,8 @@ namespace Zalvinor.Quamevel.Control
         /// </summary>
         private void SendNPKIPath(string path)
         {
-            this.sendVirtualChannelData = new VirtualChannelData();
-            this.sendVirtualChannelData.npki = path;
+            sendVirtualChannelData = new VirtualChannelData();
+            sendVirtualChannelData.npki = path;
             SendData(MSG_TYPE.NPKI, SerializeVCData());
 
         }
@@ -1039,7 +1045,6 @@ namespace Zalvinor.Quamevel.Control
         {
             try
             {
-                string driveLabel = string.Empty;
                 bool contain = false;
                 List<string> removeableDrive = GetExternalDisk();
                 //외장 HDD, USB 일때 PlatformManager쪽으로 리다이렉션 처리후 정보 전송
@@ -1141,7 +1146,7 @@ namespace Zalvinor.Quamevel.Control
                         var appPath = receiveVirtualChannelData.msgPath;
                         // Header * Body URL 합침
                         var param = $"{receiveVirtualChannelData.msgParameter}{receiveVirtualChannelData.msgPrintFile}";
-                        ProcessUtil.ProcessStart(appPath, param, true);
+                        ProcessUtil.ProcessStart(appPath, Form_CloudApp.QuoteArgument(param), true);
 
                         connectionInfo.quamevelLog.logger.Info($"sendFileExcutePath : {appPath} / param : {receiveVirtualChannelData.msgParameter}");
                         connectionInfo.LogSystemSend($"sendFileExcutePath : {appPath} / param : {receiveVirtualChannelData.msgParameter}");
@@ -1249,7 +1254,8 @@ namespace Zalvinor.Quamevel.Control
                                 Path = $"{ResourcesUtil.GetSystemDriveLabel()}:\\DRDesigner\\VirturePrint\\{fileName}",
                                 Remove = false
                             };
-                            fileChannelInfoList.Add(tinfo);
+                            if (Form_CloudApp.IsInFolder(tinfo.Path, $"{ResourcesUtil.GetSystemDriveLabel()}:\\DRDesigner\\VirturePrint"))
+                                fileChannelInfoList.Add(tinfo);
                         }
                         connectionInfo.quamevelLog.logger.Info($"drDesigner 파일수 : {fileChannelInfoList.Count}");
                         connectionInfo.LogSystemSend($"drDesigner 파일수 : {fileChannelInfoList.Count}");
@@ -1269,14 +1275,14 @@ namespace Zalvinor.Quamevel.Control
                             if (channelType == FileChannelType.PDF_PRINT)
                             {
                                 fileChannelInfo.Path = $"{ResourcesUtil.GetSystemDriveLabel()}{fileChannelInfo.Path}";
-                                File_Send(fileChannelInfo, FileChannelType.PDF_PRINT);
                                 fileInfoQueue.Enqueue(fileChannelInfo.Path);
+                                File_Send(fileChannelInfo, FileChannelType.PDF_PRINT);
                             }
                             else if (channelType == FileChannelType.PDF_CONVERT)
                             {
                                 fileChannelInfo.Path = $"{ResourcesUtil.GetSystemDriveLabel()}{fileChannelInfo.Path}";
-                                File_Send(fileChannelInfo, FileChannelType.PDF_CONVERT);
                                 fileInfoQueue.Enqueue($"{receiveVirtualChannelData.msgParameter}{fileChannelInfo.Path}\\\"");
+                                File_Send(fileChannelInfo, FileChannelType.PDF_CONVERT);
                             }
                         });
                         break;
@@ -1293,29 +1299,31 @@ namespace Zalvinor.Quamevel.Control
         private void File_Send(FileChannelInfo fileChannel_Info, FileChannelType fileChannelType)
         {
             FileChannel fileChannel = new FileChannel(fileChannel_Info, "PlatformManager");
-            fileChannel.OnDisconnected += FileChannel_OnDisconnected;
+            // The request's own countdown: a later request replaces countEvent, not the one its files signal and its threads wait for.
+            CountdownEvent batch = countEvent;
+            fileChannel.OnDisconnected += (sender, dis_Code) => FileChannel_OnDisconnected(batch);
             // A DRDesigner update answers once for all its files (one countEvent a batch).
-            if (fileChannelType != FileChannelType.FILE_UPDATE || Interlocked.Exchange(ref finallyEvent, countEvent) != countEvent)
-                new System.Threading.Thread(new ParameterizedThreadStart(DCloudPrintFinally)) { IsBackground = false }.Start(fileChannelType);
+            if (fileChannelType != FileChannelType.FILE_UPDATE || Interlocked.Exchange(ref finallyEvent, batch) != batch)
+                new System.Threading.Thread(() => DCloudPrintFinally(fileChannelType, batch)) { IsBackground = false }.Start();
             fileChannel.OpenChannel();
         }
 
-        private void FileChannel_OnDisconnected(object sender, int dis_Code)
+        private void FileChannel_OnDisconnected(CountdownEvent batch)
         {
             try
             {
-                countEvent?.Signal();
+                batch.Signal();
             }
             catch (Exception)
             {
             }
         }
 
-        private void DCloudPrintFinally(object fileChannelType)
+        private void DCloudPrintFinally(FileChannelType fileChannelType, CountdownEvent batch)
         {
-            countEvent.Wait();
+            batch.Wait();
 
-            switch ((FileChannelType)fileChannelType)
+            switch (fileChannelType)
             {
                 case FileChannelType.FILE_UPDATE:
                     connectionInfo.quamevelLog.logger.Info($"drDesigner 업데이트가 완료되었습니다.");
@@ -1330,7 +1338,8 @@ namespace Zalvinor.Quamevel.Control
                     try
                     {
                         Thread.Sleep(100);
-                        ProcessUtil.ProcessStart($@"{ResourcesUtil.GetSystemDriveLabel()}:\DRDesigner\VirturePrint\ViewerStarter.exe", fileInfoQueue.Dequeue(), false);
+                        fileInfoQueue.TryDequeue(out string drfFile);
+                        ProcessUtil.ProcessStart($@"{ResourcesUtil.GetSystemDriveLabel()}:\DRDesigner\VirturePrint\ViewerStarter.exe", drfFile, false);
                     }
                     catch (Exception e)
                     {
@@ -1342,7 +1351,8 @@ namespace Zalvinor.Quamevel.Control
                     connectionInfo.LogSystemSend("RDF 인쇄를 시작합니다.");
                     try
                     {
-                        ProcessUtil.ProcessStart($@"{ResourcesUtil.GetSystemDriveLabel()}:\MelraliaBizon\DUZONiPLUS\Virtualprinter\PDFPrinter.exe", fileInfoQueue.Dequeue(), false);
+                        fileInfoQueue.TryDequeue(out string rdfFile);
+                        ProcessUtil.ProcessStart($@"{ResourcesUtil.GetSystemDriveLabel()}:\MelraliaBizon\DUZONiPLUS\Virtualprinter\PDFPrinter.exe", rdfFile, false);
                     }
                     catch (Exception e)
                     {
@@ -1350,8 +1360,9 @@ namespace Zalvinor.Quamevel.Control
                     }
                     break;
                 case FileChannelType.VIRTUAL_PRINTER:
+                    fileInfoQueue.TryDequeue(out string printFile);
                     VirtualPrinter vp = new VirtualPrinter();
-                    vp.filepath = fileInfoQueue.Dequeue();
+                    vp.filepath = printFile;
                     System.Threading.Thread p = new System.Threading.Thread(new ThreadStart(vp.PrintStart));
                     p.SetApartmentState(System.Threading.ApartmentState.STA);
                     p.IsBackground = false;

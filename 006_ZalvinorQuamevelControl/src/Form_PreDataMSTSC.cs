@@ -5,6 +5,7 @@ using System.Windows.Forms;
 
 using System.Threading;
 using System.Threading.Tasks;
+using System.Collections.Concurrent;
 using System.Management;
 using System.Text;
 using System.Drawing;
@@ -31,12 +32,15 @@ namespace Zalvinor.Quamevel.Control
         private Type classType = typeof(Form_PreDataMSTSC);
         private ConnectionInfo connectionInfo = ConnectionInfo.Instance();
         private DCloudChannel preSecureChannel;
-        private VirtualChannelData sendVirtualChannelData;
+        // One a thread: the file-channel threads send while the UI thread does.
+        [ThreadStatic]
+        private static VirtualChannelData sendVirtualChannelData;
         private string osBit = string.Empty;
 
         private IMsRdpClientNonScriptable5 ocx;
         private Queue<RemoteHandleInfo> remoteHandleQueue = new Queue<RemoteHandleInfo>();
-        private Queue<string> fileInfoQueue = new Queue<string>();
+        private ConcurrentQueue<string> fileInfoQueue = new ConcurrentQueue<string>();
+        private string redirect_USB = string.Empty;
         private Dictionary<IntPtr, string> captionByHandle = new Dictionary<IntPtr, string>();
 
         private object vcObject = new object();
@@ -334,7 +338,7 @@ namespace Zalvinor.Quamevel.Control
                         ocx.UseMultimon = true;
                         ocx.DisableConnectionBar = true;
                         ocx.RedirectDynamicDevices = true;
-                        ocx.RedirectDynamicDrives = true;
+                        ocx.RedirectDynamicDrives = this.connectionInfo.PreDataVmSecurityInfo.StorageSetUp.Equals("Y", StringComparison.CurrentCultureIgnoreCase);
                         rdpClient61.Size = SystemInformation.VirtualScreen.Size;
 
                         rdpClient61.AdvancedSettings6.PerformanceFlags = 0x80;
@@ -391,7 +395,7 @@ namespace Zalvinor.Quamevel.Control
                         ocx.UseMultimon = true;
                         ocx.DisableConnectionBar = true;
                         ocx.RedirectDynamicDevices = true;
-                        ocx.RedirectDynamicDrives = true;
+                        ocx.RedirectDynamicDrives = this.connectionInfo.PreDataVmSecurityInfo.StorageSetUp.Equals("Y", StringComparison.CurrentCultureIgnoreCase);
                         rdpClient70.Size = SystemInformation.VirtualScreen.Size;
 
                         rdpClient70.AdvancedSettings6.PerformanceFlags = 0x80;
@@ -448,7 +452,7 @@ namespace Zalvinor.Quamevel.Control
                         ocx.UseMultimon = true;
                         ocx.DisableConnectionBar = true;
                         ocx.RedirectDynamicDevices = true;
-                        ocx.RedirectDynamicDrives = true;
+                        ocx.RedirectDynamicDrives = this.connectionInfo.PreDataVmSecurityInfo.StorageSetUp.Equals("Y", StringComparison.CurrentCultureIgnoreCase);
                         rdpClient71.Size = SystemInformation.VirtualScreen.Size;
 
                         rdpClient71.AdvancedSettings7.PerformanceFlags = 0x80;
@@ -505,7 +509,7 @@ namespace Zalvinor.Quamevel.Control
                         ocx.UseMultimon = true;
                         ocx.DisableConnectionBar = true;
                         ocx.RedirectDynamicDevices = true;
-                        ocx.RedirectDynamicDrives = true;
+                        ocx.RedirectDynamicDrives = this.connectionInfo.PreDataVmSecurityInfo.StorageSetUp.Equals("Y", StringComparison.CurrentCultureIgnoreCase);
                         rdpClient80.Size = SystemInformation.VirtualScreen.Size;
 
                         rdpClient80.AdvancedSettings8.PerformanceFlags = 0x80;
@@ -563,7 +567,7 @@ namespace Zalvinor.Quamevel.Control
                         ocx.UseMultimon = true;
                         ocx.DisableConnectionBar = true;
                         ocx.RedirectDynamicDevices = true;
-                        ocx.RedirectDynamicDrives = true;
+                        ocx.RedirectDynamicDrives = this.connectionInfo.PreDataVmSecurityInfo.StorageSetUp.Equals("Y", StringComparison.CurrentCultureIgnoreCase);
                         rdpClient81.Size = SystemInformation.VirtualScreen.Size;
 
                         rdpClient81.AdvancedSettings9.PerformanceFlags = 0x80;
@@ -621,7 +625,7 @@ namespace Zalvinor.Quamevel.Control
                         ocx.UseMultimon = true;
                         ocx.DisableConnectionBar = true;
                         ocx.RedirectDynamicDevices = true;
-                        ocx.RedirectDynamicDrives = true;
+                        ocx.RedirectDynamicDrives = this.connectionInfo.PreDataVmSecurityInfo.StorageSetUp.Equals("Y", StringComparison.CurrentCultureIgnoreCase);
                         rdpClient10.Size = SystemInformation.VirtualScreen.Size;
 
                         rdpClient10.AdvancedSettings9.PerformanceFlags = 0x80;
@@ -678,7 +682,7 @@ namespace Zalvinor.Quamevel.Control
                         ocx.UseMultimon = true;
                         ocx.DisableConnectionBar = true;
                         ocx.RedirectDynamicDevices = true;
-                        ocx.RedirectDynamicDrives = true;
+                        ocx.RedirectDynamicDrives = this.connectionInfo.PreDataVmSecurityInfo.StorageSetUp.Equals("Y", StringComparison.CurrentCultureIgnoreCase);
                         rdpClient61.Size = SystemInformation.VirtualScreen.Size;
 
                         rdpClient61.AdvancedSettings6.PerformanceFlags = 0x80;
@@ -1269,9 +1273,9 @@ namespace Zalvinor.Quamevel.Control
 
         private string SerializeVCData()
         {
-            this.sendVirtualChannelData.osType = ResourcesUtil.GetOSInfo();
-            string vcData = JsonUtil.SerializeJSon(this.sendVirtualChannelData);
-            this.sendVirtualChannelData = null;
+            sendVirtualChannelData.osType = ResourcesUtil.GetOSInfo();
+            string vcData = JsonUtil.SerializeJSon(sendVirtualChannelData);
+            sendVirtualChannelData = null;
             
             return vcData;
         }
@@ -1344,7 +1348,7 @@ namespace Zalvinor.Quamevel.Control
                         }
                         break;
                     case MSG_TYPE.CLIENT_EXE_RUN:
-                        ProcessUtil.ProcessStart(receiveVirtualChannelData.msgPath, receiveVirtualChannelData.msgParameter + receiveVirtualChannelData.msgPrintFile, true);
+                        ProcessUtil.ProcessStart(receiveVirtualChannelData.msgPath, Form_CloudApp.QuoteArgument(receiveVirtualChannelData.msgParameter + receiveVirtualChannelData.msgPrintFile), true);
                         this.connectionInfo.quamevelLog.logger.Info(String.Format("sendFileExcutePath : {0} / param : {1}", receiveVirtualChannelData.msgPath, receiveVirtualChannelData.msgParameter));
                         this.connectionInfo.LogSystemSend(String.Format("sendFileExcutePath : {0} / param : {1}", receiveVirtualChannelData.msgPath, receiveVirtualChannelData.msgParameter));
                         break;
@@ -1464,7 +1468,8 @@ namespace Zalvinor.Quamevel.Control
                                     Remove = false
                                 };
 
-                                fileChannelInfoList.Add(item);
+                                if (Form_CloudApp.IsInFolder(item.Path, vpDir))
+                                    fileChannelInfoList.Add(item);
                             }
 
                             this.connectionInfo.quamevelLog.logger.Info(string.Format("drDesigner 파일수 : {0}", fileChannelInfoList.Count));
@@ -1486,14 +1491,14 @@ namespace Zalvinor.Quamevel.Control
                             if (channelType == FileChannelType.DRF)
                             {
                                 fileChannelInfo.Path = string.Format("{0}{1}", ResourcesUtil.GetSystemDriveLabel(), fileChannelInfo.Path);
-                                File_Send(fileChannelInfo, FileChannelType.DRF);
                                 fileInfoQueue.Enqueue(fileChannelInfo.Path);
+                                File_Send(fileChannelInfo, FileChannelType.DRF);
                             }
                             else if (channelType == FileChannelType.RDF)
                             {
                                 fileChannelInfo.Path = string.Format("{0}{1}", ResourcesUtil.GetSystemDriveLabel(), fileChannelInfo.Path);
-                                File_Send(fileChannelInfo, FileChannelType.RDF);
                                 fileInfoQueue.Enqueue(string.Format("{0}{1}\\\"", receiveVirtualChannelData.msgParameter, fileChannelInfo.Path));
+                                File_Send(fileChannelInfo, FileChannelType.RDF);
                             }
                         });
                         
@@ -1511,23 +1516,25 @@ namespace Zalvinor.Quamevel.Control
         private void File_Send(FileChannelInfo fileChannel_Info, FileChannelType fileChannelType)
         {
             var fileChannel = new FileChannel(fileChannel_Info, "PreData");
-            fileChannel.OnDisconnected += FileChannel_OnDisconnected;
+            // The request's own countdown: a later request replaces countEvent, not the one its files signal and its threads wait for.
+            var batch = countEvent;
+            fileChannel.OnDisconnected += (sender, dis_Code) => FileChannel_OnDisconnected(batch);
 
-            // One finishing thread per batch (countEvent) for the answers, so a batch of files gets one "true"; each printed file keeps its own.
-            if (fileChannelType == FileChannelType.DRF || fileChannelType == FileChannelType.RDF || Interlocked.Exchange(ref finallyEvent, countEvent) != countEvent)
+            // One finishing thread per batch for the answers, so a batch of files gets one "true"; each printed file keeps its own.
+            if (fileChannelType == FileChannelType.DRF || fileChannelType == FileChannelType.RDF || Interlocked.Exchange(ref finallyEvent, batch) != batch)
             {
-                var _thread = new Thread(DCloudPrintFinally);
+                var _thread = new Thread(() => DCloudPrintFinally(fileChannelType, batch));
                 _thread.IsBackground = true;
-                _thread.Start(fileChannelType);
+                _thread.Start();
             }
             fileChannel.OpenChannel();
         }
 
-        private void FileChannel_OnDisconnected(object sender, int dis_Code)
+        private void FileChannel_OnDisconnected(CountdownEvent batch)
         {
             try
             {
-                countEvent?.Signal();
+                batch.Signal();
             }
             catch (Exception)
             {
@@ -1535,13 +1542,13 @@ namespace Zalvinor.Quamevel.Control
         }
 
         
-        private void DCloudPrintFinally(object fileChannelType)
+        private void DCloudPrintFinally(FileChannelType fileChannelType, CountdownEvent batch)
         {
-            countEvent.Wait();
+            batch.Wait();
             
 
 
-            switch ((FileChannelType)fileChannelType)
+            switch (fileChannelType)
             {
                 case FileChannelType.DRDesigner:
                     {
@@ -1577,7 +1584,8 @@ namespace Zalvinor.Quamevel.Control
                         try
                         {
                             Thread.Sleep(100);
-                            ProcessUtil.ProcessStart(string.Format("{0}:\\DRDesigner\\VirturePrint\\ViewerStarter.exe", ResourcesUtil.GetSystemDriveLabel()), fileInfoQueue.Dequeue(), false);
+                            fileInfoQueue.TryDequeue(out string drfFile);
+                            ProcessUtil.ProcessStart(string.Format("{0}:\\DRDesigner\\VirturePrint\\ViewerStarter.exe", ResourcesUtil.GetSystemDriveLabel()), drfFile, false);
                         }
                         catch (Exception e)
                         {
@@ -1591,7 +1599,8 @@ namespace Zalvinor.Quamevel.Control
                         this.connectionInfo.LogSystemSend("RDF 인쇄를 시작합니다.");
                         try
                         {
-                            ProcessUtil.ProcessStart(string.Format("{0}:\\MelraliaBizon\\DUZONiPLUS\\Virtualprinter\\PDFPrinter.exe", ResourcesUtil.GetSystemDriveLabel()), fileInfoQueue.Dequeue(), false);
+                            fileInfoQueue.TryDequeue(out string rdfFile);
+                            ProcessUtil.ProcessStart(string.Format("{0}:\\MelraliaBizon\\DUZONiPLUS\\Virtualprinter\\PDFPrinter.exe", ResourcesUtil.GetSystemDriveLabel()), rdfFile, false);
                         }
                         catch (Exception e)
                         {
@@ -1601,8 +1610,9 @@ namespace Zalvinor.Quamevel.Control
                     }
                 case FileChannelType.VirtualPrinter:
                     {
+                        fileInfoQueue.TryDequeue(out string printFile);
                         VirtualPrinter virtualPrinter = new VirtualPrinter();
-                        virtualPrinter.filepath = fileInfoQueue.Dequeue();
+                        virtualPrinter.filepath = printFile;
                         Thread printThread = new Thread(new ThreadStart(virtualPrinter.PrintStart));
                         printThread.SetApartmentState(ApartmentState.STA);
                         printThread.IsBackground = true;
@@ -1698,8 +1708,6 @@ namespace Zalvinor.Quamevel.Control
         {
             try
             {
-                string redirect_USB = string.Empty;
-
                 bool isContains = false;
 
                 List<string> externalDrives = GetExternalDisk();

@@ -200,7 +200,12 @@ namespace Tests
                 Assert.NotNull(session.Gateway.WaitFor(@"file sent C:\DRD\doc.txt (found), ack 1122"));
 
                 session.Gateway.Command(@"send VP_UPDATE_DRDESIGNER {""msgDRdesigner"":[""C:\\DRD"",""2026-12-01"",""a.drf""]}");
+                // With a request of no files sent at once, the update answers once its files are in (that request replaced the
+                // countdown the update waited for).
+                session.Gateway.Command(@"send FILECHANNEL_TOSERVER {""fileChannelInfoList"":[]}");
                 Assert.NotNull(session.Gateway.WaitFor("DZ DOM\\cloud1 VP_UPDATE_DRDESIGNER"));
+                string log = session.Log(@"VirturePrint\a.drf 받기");
+                Assert.True(log.LastIndexOf(@"VirturePrint\a.drf 받기") < log.LastIndexOf("drDesigner 업데이트가 완료되었습니다."), "answered before its file was in");
                 // The VM notes a file as sent once its side of the channel closes, which may come after the client's answer.
                 session.Until(() => session.Count(@"file sent C:\DRD\a.drf (found)") * session.Count(@"file sent C:\DRD\DRD_VP_UPDATE.txt (found)") == 1, "both files sent");
 
@@ -221,8 +226,9 @@ namespace Tests
             using (var session = new Session())
             {
                 session.Init();
-                session.Gateway.Command(@"send FILE_TRANSFER {""msgPath"":""/usr/bin/touch"",""msgParameter"":""" + session.Folder + @"/"",""msgPrintFile"":""ran.txt""}");
-                session.Until(() => File.Exists(Path.Combine(session.Folder, "ran.txt")), "program run");
+                // The joined parameter is one argument, a space and all.
+                session.Gateway.Command(@"send FILE_TRANSFER {""msgPath"":""/usr/bin/touch"",""msgParameter"":""" + session.Folder + @"/"",""msgPrintFile"":""ran file.txt""}");
+                session.Until(() => File.Exists(Path.Combine(session.Folder, "ran file.txt")), "program run");
 
                 session.Gateway.Command("send SESSION_EXPIRED");
                 session.Log("SecureChannel_OnDisconnected : 1009");

@@ -1,9 +1,12 @@
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 using Xunit.Abstractions;
 using Zalvinor.Quamevel.Control;
+using Zalvinor.Quamevel.Library.Classes;
 using Session = Tests.CloudAppTests.Session;
 
 namespace Tests
@@ -67,6 +70,32 @@ namespace Tests
         }
 
         [Fact]
+        public void DrivesPluggedInDuringTheSessionFollowTheStoragePolicy()
+        {
+            // The form in this process, its RDP control dialling a listener that stands for the relay.
+            var relay = new TcpListener(IPAddress.Loopback, 0);
+            relay.Start();
+            ConnectionInfo.Close();
+            ConnectionInfo info = ConnectionInfo.Instance("rk-1", "1", "tok-1", "http://127.0.0.1:9/ctx/", "test-pm", "N", "1000", "42", "hash-1");
+            info.ADInfo.id_PlatformManager = "DOM\\pm1";
+            info.PlatformManagerVmSecurityInfo = new Securityinfo { ClipSetUp = "Y", PrintSetUp = "Y", StorageSetUp = "N" };
+            info.PlatformManagerPort = ((IPEndPoint)relay.LocalEndpoint).Port;
+            var form = new Form_PlatformManager();
+            try
+            {
+                form.Init();
+                form.MSTSCStart();
+                Assert.False(TestUtil.Get<bool>(TestUtil.Get<object>(form, "ocx"), "RedirectDynamicDrives"));
+            }
+            finally
+            {
+                form.MSTSCStop();
+                relay.Stop();
+                ControlCoreTests.CleanLogs("test-pm");
+            }
+        }
+
+        [Fact]
         public void VmMessagesRunTheProgramFetchTheFilesAndEndTheSession()
         {
             using (var session = new Session())
@@ -79,8 +108,9 @@ namespace Tests
                 File.WriteAllText(Path.Combine(vmFolder, "a.drf"), "form a");
                 File.WriteAllText(Path.Combine(vmFolder, "doc.txt"), "to print");
 
-                session.Gateway.Command(@"send SAVE_FILE_RUN {""msgPath"":""/usr/bin/touch"",""msgParameter"":""" + session.Folder + @"/"",""msgPrintFile"":""ran.txt""}");
-                session.Until(() => File.Exists(Path.Combine(session.Folder, "ran.txt")), "program run");
+                // The joined parameter is one argument, a space and all.
+                session.Gateway.Command(@"send SAVE_FILE_RUN {""msgPath"":""/usr/bin/touch"",""msgParameter"":""" + session.Folder + @"/"",""msgPrintFile"":""ran file.txt""}");
+                session.Until(() => File.Exists(Path.Combine(session.Folder, "ran file.txt")), "program run");
 
                 session.Gateway.Command(@"send DFC_FILE_SEND {""msgParameter"":""C:\\DRD\\doc.txt""}");
                 session.Until(() => File.Exists(Path.Combine(session.Folder, "C:", "print_temp", "doc.txt")), "print file fetched");
@@ -94,6 +124,13 @@ namespace Tests
                 Assert.True(File.Exists(Path.Combine(session.Folder, "C:", "pdf", "doc.txt")));
                 // A DRDesigner update of two files answers once.
                 Assert.Equal(1, session.Count("VP_UPDATE_DRDESIGNER"));
+                // With a request of no files sent at once, the update answers once its files are in (that request replaced the
+                // countdown the update waited for).
+                session.Gateway.Command(@"send DRD_UPDATE_VERSION_RES {""msgDRdesigner"":[""C:\\DRD"",""2026-12-02"",""a.drf""]}");
+                session.Gateway.Command(@"send DFC_FILE_SEND_MULTIPLE {""fileChannelType"":""PDF_PRINT"",""fileChannelInfoList"":[]}");
+                session.Until(() => session.Count("VP_UPDATE_DRDESIGNER") == 2, "update answered");
+                string log = session.Log(@"VirturePrint\a.drf 받기", 2);
+                Assert.True(log.LastIndexOf(@"VirturePrint\a.drf 받기") < log.LastIndexOf("drDesigner 업데이트가 완료되었습니다."), "answered before its file was in");
 
                 session.Gateway.Command("send APPVM_SESSION_EXPIRED");
                 Assert.Contains("PlatformManagerSecureChannel_OnDisconnected : 1009", session.Log("closeType : SessionExpired"));

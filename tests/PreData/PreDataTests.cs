@@ -133,8 +133,9 @@ namespace Tests
                 // Nothing opens URLs here: the start fails and its error names the URL it was given.
                 session.Gateway.Command("send OPEN_WEBPAGE {\"msgURL\":\"https://example.invalid/a?x=1&amp;y=2\"}");
                 session.Log("FileName : https://example.invalid/a?x=1&y=2 ");
-                session.Gateway.Command("send CLIENT_EXE_RUN {\"msgPath\":\"/usr/bin/touch\",\"msgParameter\":\"" + session.Folder + "/\",\"msgPrintFile\":\"ran.txt\"}");
-                session.Until(() => File.Exists(Path.Combine(session.Folder, "ran.txt")), "program run");
+                // The joined parameter is one argument, a space and all.
+                session.Gateway.Command("send CLIENT_EXE_RUN {\"msgPath\":\"/usr/bin/touch\",\"msgParameter\":\"" + session.Folder + "/\",\"msgPrintFile\":\"ran file.txt\"}");
+                session.Until(() => File.Exists(Path.Combine(session.Folder, "ran file.txt")), "program run");
             }
         }
 
@@ -164,6 +165,14 @@ namespace Tests
                 session.Gateway.Command(@"send FILE_CHANNEL {""fileChannelType"":""DRF"",""fileChannelInfoList"":[{""Type"":""ServerToClient"",""File"":""C:\\DRD\\a.drf"",""Path"":"":\\forms\\a.drf""}]}");
                 session.Until(() => File.Exists(Path.ChangeExtension(viewer, ".args")), "viewer started");
                 Assert.Equal("form a", File.ReadAllText(Path.Combine(session.Folder, "C:", "forms", "a.drf")));
+
+                // With a request of no files sent at once, the update answers once its files are in (that request replaced the
+                // countdown the update waited for).
+                session.Gateway.Command(@"send DRDESIGNER_START {""msgDRdesigner"":[""C:\\DRD"",""2026-12-02"",""a.drf""]}");
+                session.Gateway.Command(@"send FILE_CHANNEL {""fileChannelType"":""DRF"",""fileChannelInfoList"":[]}");
+                session.Until(() => session.Count("DZ DOM\\old1 VP_UPDATE_DRDESIGNER") == 2, "update answered");
+                string log = session.Log(@"VirturePrint\a.drf 받기", 2);
+                Assert.True(log.LastIndexOf(@"VirturePrint\a.drf 받기") < log.LastIndexOf("drDesigner 업데이트가 완료되었습니다."), "answered before its file was in");
             }
         }
 
