@@ -228,6 +228,10 @@ namespace Zalvinor.Quamevel.Control
                                     relativeLength += fileByte.result_Length;
                                 }
                             }
+                            // A connection lost before the whole file (or its length) came gets no ack; what was
+                            // received is dropped below.
+                            if (fileByte.result_Length <= 0)
+                                throw new EndOfStreamException(string.Format("{0}: {1} of {2} bytes received", fileChannel_Info.Path, relativeLength, fileChannel_Info.FileLength));
                             byte[] ack = BitConverter.GetBytes(1122);
                             fileByte.result_Length = file_Client.SendData(ack, 0, 4);
                         }
@@ -249,6 +253,9 @@ namespace Zalvinor.Quamevel.Control
                 catch (Exception eo)
                 {
                     connectionInfo.quamevelLog.logger.Error(eo.ToString());
+                    if (eo is EndOfStreamException)
+                        File.Delete(fileChannel_Info.Path);
+                    CloseChannel(0);
                 }
             }
             else
@@ -310,6 +317,7 @@ namespace Zalvinor.Quamevel.Control
                 catch (Exception eo)
                 {
                     connectionInfo.quamevelLog.logger.Error(eo.ToString());
+                    CloseChannel(0);
                 }
             }
             else

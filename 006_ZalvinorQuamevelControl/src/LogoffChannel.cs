@@ -51,8 +51,8 @@ namespace Zalvinor.Quamevel.Control
             try
             {
                 // The handshake must be sent before CloseChannel, which nulls logoff_Client. A
-                // socket that failed to connect is reported with code -3. If anything throws,
-                // neither Connected nor Disconnected is reported.
+                // socket that failed to connect is reported with code -3, and so is a handshake
+                // that throws, once its socket is closed.
                 if (logoff_Client.WorkSocket?.Connected == true)
                 {
                     HandShakeChannel();
@@ -66,6 +66,8 @@ namespace Zalvinor.Quamevel.Control
             }
             catch(Exception ex)
             {
+                CloseChannel(0);
+                base.Disconnected(null, -3);
             }
         }
 

@@ -51,8 +51,8 @@ namespace Zalvinor.Quamevel.Control
             try
             {
                 // The handshake must be sent before CloseChannel, which nulls logoff_Client. A
-                // socket that failed to connect is reported with code -3. If anything throws,
-                // neither Connected nor Disconnected is reported.
+                // socket that failed to connect is reported with code -3, and so is a handshake
+                // that throws, once its socket is closed.
                 if (logoff_Client.WorkSocket.Connected)
                 {
                     HandShakeChannel();
@@ -66,6 +66,8 @@ namespace Zalvinor.Quamevel.Control
             }
             catch (Exception ex)
             {
+                CloseChannel(0);
+                base.Disconnected(null, -3);
             }
         }
 
@@ -99,13 +101,13 @@ namespace Zalvinor.Quamevel.Control
             handShake.connectType = RDPGWType.QUESTION_FORCELOGOFF.ToString();
             handShake.deviceID = "PC";
 
-            // The VM address and port go into the payload only when AppVmInfo uses a gateway.
-            // Otherwise they stay unset.
-            bool useGateway = Convert.ToBoolean(connectionInfo.AppVmInfo.UseGateway);
+            // The VM address and port go into the payload only when the PreData VM, which the socket
+            // dials, uses a gateway. Otherwise they stay unset.
+            bool useGateway = Convert.ToBoolean(connectionInfo.PreDataVmInfo.UseGateway);
             if (useGateway)
             {
-                handShake.VMIP = connectionInfo.AppVmInfo.IP;
-                handShake.VMPORT = connectionInfo.AppVmInfo.PORT.ToString();
+                handShake.VMIP = connectionInfo.PreDataVmInfo.IP;
+                handShake.VMPORT = connectionInfo.PreDataVmInfo.PORT.ToString();
             }
 
 

@@ -114,7 +114,6 @@ namespace Zalvinor.Quamevel.Control
                         sendDataThread.SetApartmentState(ApartmentState.STA);
                         sendDataThread.Start();
                         Connected();
-                        IsClose = false;
                     }
                     else
                     {
@@ -152,13 +151,12 @@ namespace Zalvinor.Quamevel.Control
         /// </summary>
         private bool DataReceive(ref Library.Classes.HandShakeData handShakeData)
         {
-            Byte[] receiveByte = new byte[4096];
-            int receiveByteLength = sc_Client.ReceiveData(receiveByte);
-            if (receiveByteLength <= 0)
+            string receiveJson = SecureChannel.ReceiveJson(sc_Client);
+            if (receiveJson == null)
                 return false;
 
             handShakeData = new Library.Classes.HandShakeData();
-            handShakeData = JsonUtil.DeserializeJson<Library.Classes.HandShakeData>(Encoding.UTF8.GetString(receiveByte));
+            handShakeData = JsonUtil.DeserializeJson<Library.Classes.HandShakeData>(receiveJson);
             return true;
         }
 

@@ -52,8 +52,8 @@ namespace Zalvinor.Quamevel.Control
             try
             {
                 // The handshake must be sent before CloseChannel, which nulls logoff_Client. A
-                // socket that failed to connect is reported with code -3. Errors are only traced,
-                // and neither Connected nor Disconnected follows them.
+                // socket that failed to connect is reported with code -3, and so is a handshake
+                // that throws, once it is traced and its socket closed.
                 if (logoff_Client.WorkSocket?.Connected == true)
                 {
                     HandShakeChannel();
@@ -68,6 +68,8 @@ namespace Zalvinor.Quamevel.Control
             catch(Exception ex)
             {
                 Trace.WriteLine(ex.ToString());
+                CloseChannel(0);
+                base.Disconnected(null, -3);
             }
         }
 

@@ -118,8 +118,12 @@ namespace Zalvinor.Quamevel.Control
                     Disconnection((int)ClientCloseCode.VmByHostNameBindFailed);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                // A handshake that throws (an account id without its domain part, a socket error) closes
+                // the channel and reports it, as a callback without a live socket does.
+                connectionInfo.quamevelLog.logger.Error(ex.ToString());
+                CloseChannel((int)ClientCloseCode.VmByHostNameBindFailed);
             }
         }
 
@@ -179,8 +183,17 @@ namespace Zalvinor.Quamevel.Control
             }
         }
 
+        /// <summary>
+        /// Raised once a channel: the pumps and a failed handshake read report a close that CloseChannel
+        /// would report again.
+        /// </summary>
         private void Disconnection(int closeCode)
         {
+            lock (closeObject)
+            {
+                if (IsClose) return;
+                IsClose = true;
+            }
             base.Disconnected(new EventArgs(), closeCode);
         }
 
@@ -194,27 +207,25 @@ namespace Zalvinor.Quamevel.Control
         }
 
         /// <summary>
-        /// One ReceiveData call is taken as one whole JSON message in a 4096-byte buffer; a longer
-        /// message would be cut short.
+        /// The reply is read until its JSON object is whole, however many reads it takes.
         /// </summary>
         private bool DataReceive(ref HandShakeData handShakeData)
         {
             bool isReceive = false;
-            byte[] receivedByte = new byte[4096];
+            string received = SecureChannel.ReceiveJson(sc_Client);
 
             //Gateway Server
-            if (sc_Client.ReceiveData(receivedByte) <= 0)
+            if (received == null)
             {
-                // A failed read closes the channel with code -2 before reporting false, so callers
-                // must not close again expecting events.
+                // A failed read closes the channel with code -2 before reporting false; the caller's
+                // close that follows raises no second event.
                 CloseChannel(-2);
                 isReceive = false;
             }
             else
             {
                 handShakeData = new HandShakeData();
-                // The whole buffer is decoded, including trailing zero bytes after the message.
-                handShakeData = JsonUtil.DeserializeJson<HandShakeData>(System.Text.Encoding.UTF8.GetString(receivedByte));
+                handShakeData = JsonUtil.DeserializeJson<HandShakeData>(received);
 
                 isReceive = true;
             }
@@ -373,8 +384,7 @@ namespace Zalvinor.Quamevel.Control
                     }
                     sc_Client?.SendData(mstscServerByte, 0, recvLen);
                 }
-                // CloseChannel here has no lock or closed flag, so both pump loops can run it and
-                // raise Disconnected twice.
+                // Both pump loops can run this; Disconnection raises the event once.
                 CloseChannel(-1);
             }
             catch (Exception) { }

@@ -106,9 +106,6 @@ namespace Zalvinor.Quamevel.Control
                         scClienThread.Start();
 
                         Connected();
-                        // The flag is cleared again after a successful connect so that a later
-                        // close still takes effect.
-                        IsClose = false;
                     }
                     else
                     {
@@ -150,17 +147,46 @@ namespace Zalvinor.Quamevel.Control
         private bool DataReceive(ref HandShakeData handShakeData)
         {
             bool isReceive = false;
-            byte[] receivedByte = new byte[4096];
+            string received = ReceiveJson(sc_Client);
 
-            if (sc_Client.ReceiveData(receivedByte) <= 0)
+            if (received == null)
             {
                 return isReceive;
             }
 
             handShakeData = new HandShakeData();
-            handShakeData = JsonUtil.DeserializeJson<HandShakeData>(System.Text.Encoding.UTF8.GetString(receivedByte));
+            handShakeData = JsonUtil.DeserializeJson<HandShakeData>(received);
 
             return true;
+        }
+
+        /// <summary>
+        /// One JSON reply of the gateway, read until its outer braces close: a reply can come in several
+        /// reads. Null when the connection ends or fails first.
+        /// </summary>
+        internal static string ReceiveJson(DCloudSocket socket)
+        {
+            var received = new System.IO.MemoryStream();
+            byte[] receivedByte = new byte[4096];
+            int depth = 0;
+            bool inString = false, escape = false;
+            do
+            {
+                int length = socket.ReceiveData(receivedByte);
+                if (length <= 0)
+                    return null;
+                received.Write(receivedByte, 0, length);
+                for (int i = 0; i < length; i++)
+                {
+                    byte b = receivedByte[i];
+                    if (escape) escape = false;
+                    else if (inString) { escape = b == '\\'; inString = b != '"'; }
+                    else if (b == '"') inString = true;
+                    else if (b == '{') depth++;
+                    else if (b == '}') depth--;
+                }
+            } while (depth > 0);
+            return System.Text.Encoding.UTF8.GetString(received.ToArray());
         }
 
         private string HandShakeChannel()
@@ -329,12 +355,13 @@ namespace Zalvinor.Quamevel.Control
                 if (!isConnected) break;
 
                 recvLen = mstsc_Server.ReceiveData(mstscServerByte);
-                // Zero or negative reads are skipped and do not end the loop; it ends only when
-                // the socket reports itself disconnected, and no close is issued.
-                if (recvLen > 0)
+                // A zero or negative read (the desktop client has gone) ends the loop, as the socket
+                // still reports itself connected; the close is left to the form's RDP disconnect.
+                if (recvLen <= 0)
                 {
-                    sc_Client?.SendData(mstscServerByte, 0, recvLen);
+                    break;
                 }
+                sc_Client?.SendData(mstscServerByte, 0, recvLen);
             }
             connectionInfo.quamevelLog.logger.Info($"mstsc_Server와 접속 끊김 이벤트 발생");
             connectionInfo.LogSystemSend("mstsc_Server와 접속 끊김 이벤트 발생");

@@ -30,6 +30,7 @@ namespace Zalvinor.Quamevel.Control
         {
             try
             {
+                IsClose = false;
                 if (connectionInfo.VDIVmInfo.UseGateway != 0)
                     sc_Client = new SC_Client(connectionInfo.VDIVMGatewayInfo[0].ip, Convert.ToInt32(connectionInfo.VDIVMGatewayInfo[0].port));
                 else
@@ -44,16 +45,20 @@ namespace Zalvinor.Quamevel.Control
 
         public override void CloseChannel(int dis_Code)
         {
-            // The lock only serialises closes; with no closed flag, every non-zero call raises
-            // Disconnected again.
+            // Both pump threads and a failed handshake can call this; the lock with IsClose makes
+            // the close and the event happen once.
             lock (closeObject)
             {
-                sc_Client?.Close();
-                vdi_Server?.Close();
-
-                if (dis_Code != 0)
+                if (!IsClose)
                 {
-                    this.Disconnection(dis_Code);
+                    IsClose = true;
+                    sc_Client?.Close();
+                    vdi_Server?.Close();
+
+                    if (dis_Code != 0)
+                    {
+                        this.Disconnection(dis_Code);
+                    }
                 }
             }
         }
@@ -108,20 +113,18 @@ namespace Zalvinor.Quamevel.Control
         private bool DataReceive(ref HandShakeData handShakeData)
         {
             bool isReceive = false;
-            byte[] receivedByte = new byte[4096];
+            string received = SecureChannel.ReceiveJson(sc_Client);
 
             //Gateway Server
-            if (sc_Client.ReceiveData(receivedByte) <= 0)
+            if (received == null)
             {
-                // A failed handshake read closes with ConnectFailed, and the caller then closes
-                // again with HandShake, so two events can fire.
-                this.CloseChannel((int)ClientCloseCode.ConnectFailed);
+                // A failed handshake read closes nothing here: the caller closes with HandShake.
                 isReceive = false;
             }
             else
             {
                 handShakeData = new HandShakeData();
-                handShakeData = JsonUtil.DeserializeJson<HandShakeData>(System.Text.Encoding.UTF8.GetString(receivedByte));
+                handShakeData = JsonUtil.DeserializeJson<HandShakeData>(received);
 
                 isReceive = true;
             }

@@ -10,6 +10,9 @@ using System.Threading;
 using StandInServer;
 using Xunit;
 using Xunit.Abstractions;
+using Zalvinor.Quamevel.Control;
+using Zalvinor.Quamevel.Library;
+using Zalvinor.Quamevel.Library.Classes;
 
 namespace Tests
 {
@@ -97,7 +100,7 @@ namespace Tests
                 return log;
             }
 
-            static string Read(string path)
+            internal static string Read(string path)
             {
                 using (var stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete))
                 using (var reader = new StreamReader(stream)) return reader.ReadToEnd();
@@ -303,6 +306,110 @@ namespace Tests
                 Assert.NotNull(session.Gateway.WaitFor("RDP session of DOM\\cloud1 ended"));
                 session.Until(() => session.Count("DZ DOM\\cloud1 INIT") == 2, "INIT of the new session");
                 session.Until(() => session.Call("IsInitSuccess") == "True", "IsInitSuccess");
+            }
+        }
+
+        /// <summary>This process's session for the channels, as the CloudApp lookups leave it (the platform's account u), the VM at the port given.</summary>
+        static ConnectionInfo InProcess(int vmPort)
+        {
+            ConnectionInfo.Close();
+            ConnectionInfo info = ConnectionInfo.Instance("rk-1", "1", "tok-1", "http://127.0.0.1:9/ctx/", "user1", "N", "1000", "42", "hash-1");
+            info.ADInfo.id = "DOM\\cloud1";
+            info.ADInfo.password = "pw-1";
+            info.AppVmInfo = new Vminfo { IP = "127.0.0.1", PORT = vmPort };
+            return info;
+        }
+
+        /// <summary>One connection on a port of its own, handed to the action.</summary>
+        static int Listen(Action<Socket> serve)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            new Thread(() => { using (Socket socket = listener.AcceptSocket()) { listener.Stop(); try { serve(socket); } catch (Exception) { } } }) { IsBackground = true }.Start();
+            return ((IPEndPoint)listener.LocalEndpoint).Port;
+        }
+
+        [Fact]
+        public void SecureChannelTakesRepliesInPiecesAndItsRelayEndsWithTheDesktopClient()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "channel-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            int vmPort = HostProcess.FreePort();
+            File.WriteAllText(Path.Combine(folder, "platform.json"), Platform.Replace("VMPORT", vmPort.ToString()));
+            var gateway = new GatewayServer(folder);
+            gateway.Start();
+            // Between the client and the gateway, a network that delivers each of the gateway's replies in two pieces.
+            int relay = Listen(client =>
+            {
+                Socket vm = new TcpClient("127.0.0.1", vmPort).Client;
+                new Thread(() => { var up = new byte[8192]; for (int n; (n = client.Receive(up)) > 0;) vm.Send(up, n, SocketFlags.None); }) { IsBackground = true }.Start();
+                var down = new byte[8192];
+                for (int n; (n = vm.Receive(down)) > 0;)
+                {
+                    client.Send(down, n / 2, SocketFlags.None);
+                    Thread.Sleep(200);
+                    client.Send(down, n / 2, n - n / 2, SocketFlags.None);
+                }
+            });
+            ConnectionInfo info = InProcess(relay);
+            var channel = (DCloudChannel)Activator.CreateInstance(typeof(FileChannel).Assembly.GetType("Zalvinor.Quamevel.Control.SecureChannel"), true);
+            try
+            {
+                var connected = new ManualResetEventSlim();
+                int closed = 0;
+                channel.OnConnected += sender => connected.Set();
+                channel.OnDisconnected += (sender, code) => closed = code;
+                channel.OpenChannel();
+                Assert.True(connected.Wait(15000), "handshake done; closed with " + closed);
+                Assert.NotNull(gateway.WaitFor("handshake AP of cloud1 done, seqNum 2"));
+
+                // The desktop client connects to the relay and leaves: its pump ends (it read nothing for ever, at full CPU).
+                new TcpClient("127.0.0.1", info.MSTSCPort).Close();
+                string logs = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "Zalvinor", "Quamevel", "SS", "RemoteApp");
+                Func<bool> ended = () => Directory.GetFiles(logs, "user1_*.log").Any(log => Session.Read(log).Contains("mstsc_Server와 접속 끊김 이벤트 발생"));
+                for (int i = 0; i < 50 && !ended(); i++) Thread.Sleep(100);
+                Assert.True(ended(), "desktop client's pump ended");
+            }
+            finally
+            {
+                channel.CloseChannel(0);
+                gateway.Stop();
+                ControlCoreTests.CleanLogs("user1");
+                try { Directory.Delete(folder, true); } catch (Exception) { }
+            }
+        }
+
+        [Fact]
+        public void FileChannelKeepsNoCutFileAndEndsOnEachError()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "files-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            // The VM takes the handshake and the request, answers with the bytes given and closes.
+            Func<FileChannelInfo, byte[], bool> ends = (file, answer) =>
+            {
+                InProcess(Listen(vm => { Thread.Sleep(500); vm.Receive(new byte[65536]); vm.Send(answer); Thread.Sleep(500); }));
+                var ended = new ManualResetEventSlim();
+                var channel = new FileChannel(file);
+                channel.OnDisconnected += (sender, code) => ended.Set();
+                channel.OpenChannel();
+                return ended.Wait(10000);
+            };
+            string cut = Path.Combine(folder, "cut.txt"), busy = Path.Combine(folder, "busy.txt");
+            File.WriteAllText(busy, "held");
+            try
+            {
+                // The connection is lost after 10 of the file's 100 bytes: no file is left.
+                Assert.True(ends(new FileChannelInfo { Type = "ServerToClient", File = @"C:\a.txt", Path = cut }, new byte[] { 1, 100, 0, 0, 0 }.Concat(new byte[10]).ToArray()));
+                Assert.False(File.Exists(cut));
+                // The file can't be written (its folder's name is a file's); the file to send is held by another program.
+                Assert.True(ends(new FileChannelInfo { Type = "ServerToClient", File = @"C:\a.txt", Path = Path.Combine(busy, "b.txt") }, new byte[] { 1, 5, 0, 0, 0, 1, 2, 3, 4, 5 }), "write error");
+                using (new FileStream(busy, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+                    Assert.True(ends(new FileChannelInfo { Type = "ClientToServer", File = busy, Path = @"C:\up\busy.txt" }, new byte[0]), "read error");
+            }
+            finally
+            {
+                ControlCoreTests.CleanLogs("user1");
+                try { Directory.Delete(folder, true); } catch (Exception) { }
             }
         }
     }

@@ -223,15 +223,17 @@ namespace Tests
         [Fact]
         public void RefusedHandshakeWarnsAndCloses()
         {
-            using (var session = new CloudAppTests.Session("{ \"refuse\": [ \"old1\" ] }", CloudAppTests.Platform))
-            {
-                int before = Windows("E038");
-                Assert.Equal("true", InitPreData(session));
-                Assert.NotNull(session.Gateway.WaitFor("handshake refused: E005"));
-                session.Log("closeType : SecureChannelConnectFailed");
-                Popup(session, "E038", before);
-                session.Until(() => Windows("Form_PreDataMSTSC") == 0, "past-data form closed");
-            }
+            // The VM refuses it (-4), or the client can't build it: the past-data account id lacks its domain part (-3).
+            foreach (var refusal in new[] { new[] { "{ \"refuse\": [ \"old1\" ] }", CloudAppTests.Platform }, new[] { Vm, CloudAppTests.Platform.Replace(@"DOM\\old1", "old1") } })
+                using (var session = new CloudAppTests.Session(refusal[0], refusal[1]))
+                {
+                    int before = Windows("E038");
+                    Assert.Equal("true", InitPreData(session));
+                    if (refusal[0] != Vm) Assert.NotNull(session.Gateway.WaitFor("handshake refused: E005"));
+                    session.Log("closeType : SecureChannelConnectFailed");
+                    Popup(session, "E038", before);
+                    session.Until(() => Windows("Form_PreDataMSTSC") == 0, "past-data form closed");
+                }
         }
 
         [Fact]
