@@ -45,8 +45,8 @@ namespace Tests
                 session.Settle();
                 session.Gateway.Command("bye 1");
                 Assert.Contains("PlatformManagerSecureChannel_OnDisconnected : 1007", session.Log("closeType : SessionClose"));
-                Assert.Equal("False", session.Call("IsPlatformManagerConnected"));
                 session.Log("종료 완료");
+                Assert.Equal("False", session.Call("IsPlatformManagerConnected"));
 
                 // Once ended (the session's ConnectionInfo closed), it starts again.
                 Assert.Equal("true", Init(session, "app-1"));
