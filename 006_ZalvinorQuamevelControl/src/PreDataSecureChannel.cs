@@ -6,7 +6,7 @@ using Zalvinor.Quamevel.Library.Classes;
 using static Zalvinor.Quamevel.Control.WinWrapper.NativeMethods;
 using Zalvinor.Quamevel.Control.WinWrapper;
 using static Zalvinor.Quamevel.Library.WebServicesUtil;
-using ww = Zalvinor.Quamevel.Library.Properties.Resources;
+using Zalvinor.Quamevel.Library.Properties;
 
 namespace Zalvinor.Quamevel.Control
 {
@@ -104,7 +104,7 @@ namespace Zalvinor.Quamevel.Control
                     else if (isDelivery.Equals("connected", StringComparison.CurrentCultureIgnoreCase))
                     {
                         CloseChannel(0);
-                        ExecuteForm.Run_InfoForm(ww.Already_Connected);
+                        ExecuteForm.Run_InfoForm(Resources.Already_Connected);
                     }
                     else
                     {
@@ -151,7 +151,7 @@ namespace Zalvinor.Quamevel.Control
                 // instead of throwing.
                 if (jsonResult.Equals("NetworkError", StringComparison.CurrentCultureIgnoreCase))
                 {
-                    ExecuteForm.Run_WaringForm("E033", ww.User_Network_Unstable);
+                    ExecuteForm.Run_WaringForm("E033", Resources.User_Network_Unstable);
                     throw new Exception("인터넷 상태 불안정");
                 }
 
@@ -168,7 +168,7 @@ namespace Zalvinor.Quamevel.Control
                     else
                     {
                         connectionInfo.quamevelLog.logger.Error($"GetUserADInfo 호출에 실패했습니다. : {hashmap.errorMessage}");
-                        ExecuteForm.Run_WaringForm("E031", ww.UserInfo_Get_Failed);
+                        ExecuteForm.Run_WaringForm("E031", Resources.UserInfo_Get_Failed);
                     }
                 }
                 else if (hashmap.resultCode.Equals("9999"))
@@ -179,7 +179,7 @@ namespace Zalvinor.Quamevel.Control
             catch (Exception ex)
             {
                 connectionInfo.quamevelLog.logger.Error(ex.ToString());
-                ExecuteForm.Run_WaringForm("E031", ww.UserInfo_Get_Failed);
+                ExecuteForm.Run_WaringForm("E031", Resources.UserInfo_Get_Failed);
             }
         }
 
