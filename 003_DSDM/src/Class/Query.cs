@@ -31,7 +31,7 @@ namespace DSDM.Class
         {
             string query = string.Empty;
             string col = string.Empty;
-            string date = string.Empty;
+            string value = string.Empty;
             List<string> list = new List<string>();
 
             foreach (var item in inputData)
@@ -42,13 +42,13 @@ namespace DSDM.Class
                 {
                     // Whitespace is trimmed, so a value of only spaces is stored as NULL rather
                     // than as a blank string.
-                    date = item.ToString().Trim();
+                    value = item.ToString().Trim();
                     // The text "NULL" in any letter case is treated as SQL NULL, so a real value
                     // spelled that way cannot be stored as text.
-                    if (string.IsNullOrEmpty(date) || date.ToUpper() == "NULL")
+                    if (string.IsNullOrEmpty(value) || value.ToUpper() == "NULL")
                         col = "NULL";
                     else
-                        col = string.Format("'{0}'", Escape(date));
+                        col = string.Format("'{0}'", Escape(value));
                 }
 
                 list.Add(col);
