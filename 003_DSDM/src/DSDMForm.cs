@@ -371,26 +371,26 @@ namespace DSDM
         {
             try
             {
-                string cbCode = string.Empty;
+                string scrapNo = string.Empty;
 
                 if (message.Contains("SCRAP_NO"))
                 {
                     LogWriter.AddMessage(message);
 
-                    string[] halfArray1 = new string[] { };
+                    string[] parts = new string[] { };
 
-                    halfArray1 = message.Split(new string[] { "(", ")" }, StringSplitOptions.None);
+                    parts = message.Split(new string[] { "(", ")" }, StringSplitOptions.None);
 
-                    if (halfArray1.Length > 1)
+                    if (parts.Length > 1)
                     {
                         // This needs a ':' inside the parentheses. Otherwise the IndexOutOfRange
                         // is caught and logged below.
-                        cbCode = halfArray1[1].Split(':')[1];
+                        scrapNo = parts[1].Split(':')[1];
 
                         ScrapingResult result = new ScrapingResult();
                         // If the key is unknown, result.input may be null, and the status calls
                         // below would then throw into the catch.
-                        result.input = _InputWrapper.Get(cbCode);
+                        result.input = _InputWrapper.Get(scrapNo);
 
                         if (message.Contains("스크래핑 시작"))
                         {
