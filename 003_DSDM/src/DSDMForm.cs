@@ -549,7 +549,7 @@ namespace DSDM
             Class.DataGroup.LoadResult result_sum = new Class.DataGroup.LoadResult();
 
             string outputPostString = string.Empty;
-            string outputString = string.Empty;
+            string logPrefix = string.Empty;
 
             try
             {
@@ -581,7 +581,7 @@ namespace DSDM
                     string responseString = string.Empty;
 
                     string inputPostString = string.Empty;
-                    outputString = string.Empty;
+                    logPrefix = string.Empty;
                     outputPostString = string.Empty;
 
                     inputPostString = Convertor.ObjectToJsonString(result.input);
@@ -601,7 +601,7 @@ namespace DSDM
 
                     for (int i = 0; i < loopCount; i++)
                     {
-                        outputString = string.Format($"[{i + 1}/{loopCount}] ");
+                        logPrefix = string.Format($"[{i + 1}/{loopCount}] ");
                         startIndex = i * LoadLimit;
 
                         if (i == loopCount - 1)
@@ -621,7 +621,7 @@ namespace DSDM
                             ResultData.Rows.Add(result.scrap_data.Rows[j].ItemArray);
                         }
 
-                        LogWriter.Add(string.Format(outputString + "원본 적재 데이터 변환 ({0} ~ {1})", startIndex, endIndex));
+                        LogWriter.Add(string.Format(logPrefix + "원본 적재 데이터 변환 ({0} ~ {1})", startIndex, endIndex));
 
                         
                         outputPostString = Convertor.DataTableToJsonString(ResultData, ":");
@@ -632,11 +632,11 @@ namespace DSDM
                         outputPostString = "{\"data\":" + outputPostString + "}";
 
                         LogWriter.AddData("[ScrapingLoad OutputString] " + outputPostString);
-                        LogWriter.Add(outputString + "원본 적재 API 전송중...");
+                        LogWriter.Add(logPrefix + "원본 적재 API 전송중...");
 
                         responseString = APISender.RequestScrapingLoad(inputPostString, outputPostString);
 
-                        LogWriter.Add(outputString + "원본 적재 API 전송 결과 : " + responseString);
+                        LogWriter.Add(logPrefix + "원본 적재 API 전송 결과 : " + responseString);
 
                         // A "[FAIL]" marker in the response stops every remaining batch. Counts
                         // from batches already sent are dropped, because null is returned instead
