@@ -601,7 +601,7 @@ namespace DSDM
 
                     for (int i = 0; i < loopCount; i++)
                     {
-                        logPrefix = string.Format($"[{i + 1}/{loopCount}] ");
+                        logPrefix = $"[{i + 1}/{loopCount}] ";
                         startIndex = i * LoadLimit;
 
                         if (i == loopCount - 1)
