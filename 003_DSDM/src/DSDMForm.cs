@@ -545,7 +545,7 @@ namespace DSDM
         /// </summary>
         private Class.DataGroup.LoadResult ScrapingLoad(ScrapingResult result)
         {
-            Class.DataGroup.LoadResult rv = null;
+            Class.DataGroup.LoadResult batchResult = null;
             Class.DataGroup.LoadResult result_sum = new Class.DataGroup.LoadResult();
 
             string outputPostString = string.Empty;
@@ -648,16 +648,16 @@ namespace DSDM
                             return null;
                         }
 
-                        rv = Convertor.JsonStringToLoadResult(responseString);
+                        batchResult = Convertor.JsonStringToLoadResult(responseString);
 
                         // Totals are summed across batches. A response that will not parse counts
                         // as a failure of the whole upload.
-                        if (rv != null)
+                        if (batchResult != null)
                         {
-                            result_sum.scrap_count += rv.scrap_count;
-                            result_sum.load_count += rv.load_count;
-                            result_sum.db_count += rv.db_count;
-                            result_sum.overlap_count += rv.overlap_count;
+                            result_sum.scrap_count += batchResult.scrap_count;
+                            result_sum.load_count += batchResult.load_count;
+                            result_sum.db_count += batchResult.db_count;
+                            result_sum.overlap_count += batchResult.overlap_count;
                         }
                         else
                         {
