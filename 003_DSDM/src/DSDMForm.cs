@@ -755,13 +755,13 @@ namespace DSDM
                     LogWriter.AddQuery("[수집결과 조회]" + selectQuery + Environment.NewLine);
                 }
 
-                var remark = string.Empty;
+                var postData = string.Empty;
                 // In "EB" mode the result goes to SendAgentResult as one payload instead of the
                 // batch upload and status update. Progress tracking is skipped too, since no "S"
                 // status or ProgressChecker entry was made for these jobs.
                 if (_InputWrapper.Gubun == "EB")
                 {
-                    remark = string.Empty;
+                    postData = string.Empty;
                     string outputString = string.Empty;
 
                     if (result.error_yn == "N")
@@ -804,26 +804,26 @@ namespace DSDM
                     // The payload is built by hand with "*" in place of ":" as the key/value
                     // separator, the same separator passed to DataTableToJsonString. Values are
                     // inserted as-is with no escaping.
-                    remark += @"{";
-                    remark += @"""scrap_no""" + "*" + @"""" + result.input.scrap_no + @"""" + ",";
-                    remark += @"""grouping_id""" + "*" + @"""" + result.input.grouping_id + @"""" + ",";
-                    remark += @"""company_code""" + "*" + @"""" + result.input.company_code + @"""" + ",";
-                    remark += @"""cb_type""" + "*" + @"""" + result.input.cb_type + @"""" + ",";
-                    remark += @"""service_type""" + "*" + @"""" + result.input.service_type + @"""" + ",";
-                    remark += @"""cb_code""" + "*" + @"""" + result.input.cb_code + @"""" + ",";
-                    remark += @"""certification_type""" + "*" + @"""" + result.input.certification_type + @"""" + ",";
-                    remark += @"""deal_type""" + "*" + @"""" + result.input.deal_type + @"""" + ",";
-                    remark += @"""error_yn""" + "*" + @"""" + result.error_yn + @"""" + ",";
-                    remark += @"""error_code""" + "*" + @"""" + result.error_code + @"""" + ",";
-                    remark += @"""error_message""" + "*" + @"""" + result.error_message + @"""" + ",";
+                    postData += @"{";
+                    postData += @"""scrap_no""" + "*" + @"""" + result.input.scrap_no + @"""" + ",";
+                    postData += @"""grouping_id""" + "*" + @"""" + result.input.grouping_id + @"""" + ",";
+                    postData += @"""company_code""" + "*" + @"""" + result.input.company_code + @"""" + ",";
+                    postData += @"""cb_type""" + "*" + @"""" + result.input.cb_type + @"""" + ",";
+                    postData += @"""service_type""" + "*" + @"""" + result.input.service_type + @"""" + ",";
+                    postData += @"""cb_code""" + "*" + @"""" + result.input.cb_code + @"""" + ",";
+                    postData += @"""certification_type""" + "*" + @"""" + result.input.certification_type + @"""" + ",";
+                    postData += @"""deal_type""" + "*" + @"""" + result.input.deal_type + @"""" + ",";
+                    postData += @"""error_yn""" + "*" + @"""" + result.error_yn + @"""" + ",";
+                    postData += @"""error_code""" + "*" + @"""" + result.error_code + @"""" + ",";
+                    postData += @"""error_message""" + "*" + @"""" + result.error_message + @"""" + ",";
                     // scrap_count is written as a quoted string, not a number.
-                    remark += @"""scrap_count""" + "*" + @"""" + result.scrap_count + @"""" + ",";
-                    remark += @"""data""" + "*" + outputString;
-                    remark += @"}";
+                    postData += @"""scrap_count""" + "*" + @"""" + result.scrap_count + @"""" + ",";
+                    postData += @"""data""" + "*" + outputString;
+                    postData += @"}";
 
-                    LogWriter.AddData("[SendAgentResult PostData] " + remark);
+                    LogWriter.AddData("[SendAgentResult PostData] " + postData);
 
-                    APISender.SendAgentResult(remark);
+                    APISender.SendAgentResult(postData);
                 }
                 else
                 {
