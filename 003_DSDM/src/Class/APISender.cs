@@ -539,7 +539,7 @@ namespace DSDM.Class
         /// Base64(HMAC-SHA256(key, path + timestamp + transactionId)). The service must concatenate
         /// in the same order; the path is the api string, not the full URL.
         /// </summary>
-        private static string CreateQuamevelSign(string transacionId, string timestamp, string url)
+        private static string CreateQuamevelSign(string transacionId, string timestamp, string api)
         {
             #region ########### BASE64
             string result = string.Empty;
@@ -551,7 +551,7 @@ namespace DSDM.Class
             string base64 = Convert.ToBase64String(hash);
             #endregion
 
-            string message = url + timestamp + transacionId;
+            string message = api + timestamp + transacionId;
             var keyBytes = Encoding.ASCII.GetBytes(base64);
             var shaHMac = new HMACSHA256(keyBytes);
             var messageBytes = Encoding.ASCII.GetBytes(message);
