@@ -209,9 +209,6 @@ namespace DSDM.Class
             HTTPHandler http = new HTTPHandler();
             bool isError = false;
 
-            string port = AgentPort;
-            string controller = AgentName;
-
             string url = string.Empty;
             string parameter = string.Empty;
             string result = string.Empty;
@@ -220,11 +217,11 @@ namespace DSDM.Class
             {
                 LogWriter.Add("Agent 수집데이터 전송중...");
 
-                url = "https://127.0.0.1:" + port + "/DCloudClientAgent";
+                url = "https://127.0.0.1:" + AgentPort + "/DCloudClientAgent";
                 // Uses '*' where a key/value separator would go and puts resultData in single
                 // quotes; the local agent must expect this format. A quote in resultData breaks
                 // the structure.
-                parameter = "{'MainMethod'*'CallMinionAgent', 'AgentName' * '" + controller + "', 'Method' * 'SetEBResult', 'Params' * '" + resultData + "'}";
+                parameter = "{'MainMethod'*'CallMinionAgent', 'AgentName' * '" + AgentName + "', 'Method' * 'SetEBResult', 'Params' * '" + resultData + "'}";
                 // The agent payload is encrypted and wrapped as {"value":"..."}.
                 parameter = "{\"value\":\"" + AESCihper.Encrypt_Agent(parameter) + "\"}";
 
