@@ -91,12 +91,10 @@ namespace DSDM.Class
             /// </summary>
             public Input Get(string scrap_no)
             {
-                Input input = ScrappingList.Find(delegate (Input _inputData) {
+                return ScrappingList.Find(delegate (Input _inputData) {
                     if (scrap_no == _inputData.scrap_no) { return true; }
                     return false;
                 });
-
-                return input;
             }
         }
 
@@ -304,7 +302,7 @@ namespace DSDM.Class
             /// </summary>
             public object[] GetArray()
             {
-                object[] items = new object[] {
+                return new object[] {
                     scrap_no
                     , grouping_id
                     , company_code
@@ -330,8 +328,6 @@ namespace DSDM.Class
                     , category_type
                     , request_seq_no
                 };
-
-                return items;
             }
 
             /// <summary>
