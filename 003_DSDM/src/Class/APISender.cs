@@ -324,7 +324,6 @@ namespace DSDM.Class
             HTTPHandler http = new HTTPHandler();
             bool isError = false;
 
-            string parameter = string.Empty;
             string result = string.Empty;
 
             try
