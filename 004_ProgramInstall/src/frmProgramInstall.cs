@@ -195,8 +195,8 @@ namespace ProgramInstall
         /// <summary>
         /// Builds one argument string from the ticked boxes and hands it to a single
         /// AutoInstall.exe run. The codes follow group order 1 to 5, then the order each group's
-        /// Controls were added in. For example, ticking everything except MSXML gives "XW XWP I6 I7
-        /// TK TKU MOA DELF ML".
+        /// Controls were added in. For example, ticking everything except MSXML gives "XWP XW I7 I6
+        /// TKU TK MOA DELF ML".
         /// </summary>
         private void btnInstall_Click(object sender, EventArgs e)
         {
