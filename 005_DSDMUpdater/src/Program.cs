@@ -48,7 +48,7 @@ namespace DSDM.Updater
                 }
 
                 // Get message
-                string paramaters = args[0].ToString().Substring(1);
+                string paramaters = args[0].Substring(1);
 
                 // token, domain, hashkey, paramaters
                 string tokenJson = string.Format("\"Token\":\"{0}\",\"Domain\":\"{1}\",\"HashKey\":\"{2}\",", args[1], args[2], args[3]);
