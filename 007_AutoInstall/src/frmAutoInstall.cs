@@ -83,8 +83,8 @@ namespace AutoInstall
     private string[] inputDatas;
     private string[,] sInput;
 
-    private bool bFlag = false;
-    private bool bCheck = false;
+    private bool bRunPending = false;
+    private bool bInstallDone = false;
     private bool bTKEnc = false;    // 터치엔키 제거 완료 메세지 확인 여부
     private bool bAST = false;    // ASTX에 따른 재부팅 필요 여부
 
@@ -97,15 +97,15 @@ namespace AutoInstall
 
     public void SetParam(string[] value)
     {
-      bFlag = true;
+      bRunPending = true;
       this.inputDatas = value;
     }
 
     #region TimerTick Event Handler
     private void timer1_Tick(object sender, System.EventArgs e)
     {
-      if (bFlag) {
-          bFlag = false;
+      if (bRunPending) {
+          bRunPending = false;
           timer1.Enabled = false;
 
           Run();
@@ -135,11 +135,11 @@ namespace AutoInstall
 
       try
       {
-        bCheck = false;
+        bInstallDone = false;
         bAST = false;
-        // Polls until Run sets bCheck after the last installer returns; each pass scans every row
+        // Polls until Run sets bInstallDone after the last installer returns; each pass scans every row
         // of sInput, so dialogs from any installer are handled in whatever order they appear.
-        while (!bCheck)
+        while (!bInstallDone)
         {
           Application.DoEvents();
 
@@ -887,7 +887,7 @@ namespace AutoInstall
       Logger.Instance.WriteLine("자동설치 프로그램 종료");
 
       // Ends the clicker loop before the thread is aborted and the application exits.
-      bCheck = true;
+      bInstallDone = true;
       t.Abort();
       t = null;
 
