@@ -38,7 +38,7 @@ namespace AutoInstall
 
     #region 윈도우 핸들 관련 (DLL Import)
     [DllImport("kernel32", EntryPoint = "TerminateProcess")]
-    public static extern bool TerminateProcess(IntPtr hWnd, int exitCode);
+    public static extern bool TerminateProcess(IntPtr hProcess, int exitCode);
     [DllImport("user32.dll", SetLastError = true)]
     static extern IntPtr FindWindow(string lpClassName, string lpWindowName);
     [DllImport("user32.dll")]
@@ -251,9 +251,9 @@ namespace AutoInstall
       try
       {
         // "인증서 선택" 창이 떠있을 경우 "취소" 버튼 클릭
-        int retval = 0;
+        int dlgHandle = 0;
         int btnHandle = 0;
-        StringBuilder classnamebuilder = new StringBuilder(257);
+        StringBuilder titleBuilder = new StringBuilder(257);
         int timeStart = Environment.TickCount;
         while (true)
         {
@@ -263,25 +263,25 @@ namespace AutoInstall
             return;
           }
           // 첫번째 핸들을 찾은 후 다음 핸들을 차례로 찾아 "#32770" 창을 찾아냅니다.
-          if (retval != 0)
-            retval = FindWindowEx(0, retval, "#32770", null);
+          if (dlgHandle != 0)
+            dlgHandle = FindWindowEx(0, dlgHandle, "#32770", null);
           else
-            retval = (int)FindWindow("#32770", null);
+            dlgHandle = (int)FindWindow("#32770", null);
 
-          if (retval != 0)
+          if (dlgHandle != 0)
           {
             // 찾은 핸들의 제목으로 "인증서 선택" 창인지 확인합니다.
             IntPtr result = IntPtr.Zero;
             // The timeout with SMTO_ABORTIFHUNG keeps a hung window from stalling the scan for
             // more than one second. The capacity of 257 bounds the title copied into the builder.
-            SendMessageTimeout(retval, WM_GETTEXT, classnamebuilder.Capacity, classnamebuilder, SendMessageTimeoutFlags.SMTO_BLOCK | SendMessageTimeoutFlags.SMTO_ABORTIFHUNG, 1000, out result);
-            if (classnamebuilder.ToString().Trim() == "인증서 선택")
+            SendMessageTimeout(dlgHandle, WM_GETTEXT, titleBuilder.Capacity, titleBuilder, SendMessageTimeoutFlags.SMTO_BLOCK | SendMessageTimeoutFlags.SMTO_ABORTIFHUNG, 1000, out result);
+            if (titleBuilder.ToString().Trim() == "인증서 선택")
             {
               break;
             }
           }
         }
-        btnHandle = FindWindowEx(retval, 0, "Button", "취소");
+        btnHandle = FindWindowEx(dlgHandle, 0, "Button", "취소");
 
         // Waits one second so the dialog is ready before the synchronous click.
         System.Threading.Thread.Sleep(1000);
@@ -296,11 +296,11 @@ namespace AutoInstall
 
     #region 신뢰할 수 있는 사이트 등록 관련
     /// <summary>
-    /// Adds strUrl under the current user's ZoneMap Domains key with value 2 for scheme strDomain,
+    /// Adds strUrl under the current user's ZoneMap Domains key with value 2 for the scheme strScheme,
     /// which places it in the Trusted Sites zone. If any existing subkey name already contains
     /// strUrl, nothing is written.
     /// </summary>
-    private void RegSave(string strDomain, string strUrl)
+    private void RegSave(string strScheme, string strUrl)
     {
       bool folderCheckResult = false;
 
@@ -321,7 +321,7 @@ namespace AutoInstall
       if (!folderCheckResult)
       {
         key = keyDomain.CreateSubKey(strUrl);
-        key.SetValue(strDomain, 2, RegistryValueKind.DWord);
+        key.SetValue(strScheme, 2, RegistryValueKind.DWord);
         key.Close();
       }
       keyDomain.Close();
@@ -335,15 +335,15 @@ namespace AutoInstall
     /// </summary>
     private Process fileExcute(string strFileName)
     {
-      string strResult = string.Empty;
+      string strFilePath = string.Empty;
       // Resolved against the program's own folder, not the working directory, so the installers
       // must sit beside the executable.
-      strResult = Path.GetDirectoryName(Assembly.GetCallingAssembly().Location) + "\\" + strFileName;
+      strFilePath = Path.GetDirectoryName(Assembly.GetCallingAssembly().Location) + "\\" + strFileName;
 
       try
       {
         Process pro = new Process();
-        pro.StartInfo.FileName = strResult;
+        pro.StartInfo.FileName = strFilePath;
         pro.Start();
         label1.Text = strFileName + " 파일 설치를 시작합니다.";
         return pro;
