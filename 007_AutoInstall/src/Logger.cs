@@ -53,7 +53,6 @@ namespace AutoInstall
             {
                 StackFrame callStack = null;
                 System.Diagnostics.StackTrace tr = new System.Diagnostics.StackTrace(true);
-                int _FrameCount = tr.FrameCount;
                 // Frame 1 is the method that called WriteLine, so the log names the caller and not
                 // this logger.
                 callStack = tr.GetFrame(1);
@@ -78,10 +77,6 @@ namespace AutoInstall
             try
             {
                 string _LogFilePathDir = Path;
-                System.Diagnostics.StackTrace tr = new System.Diagnostics.StackTrace(true);
-                int _FrameCount = tr.FrameCount;
-                StackFrame callStack = tr.GetFrame(1);
-
 
                 _LogFilePathDir = System.IO.Path.GetDirectoryName(Path);
                 if (!Directory.Exists(_LogFilePathDir))
@@ -127,7 +122,6 @@ namespace AutoInstall
 
         public void WriteException(Exception ex)
         {
-            string strException = string.Empty;
             try
             {
                 // TargetSite is null when the exception was never thrown. The resulting error is

@@ -131,8 +131,6 @@ namespace AutoInstall
       int wHandle = 0;    // WindowHandle
       int btnhandle = 0;    // ButtonHandle
 
-      IntPtr vHnd = IntPtr.Zero;
-
       try
       {
         bInstallDone = false;
@@ -148,8 +146,7 @@ namespace AutoInstall
           // entries for separate dialogs.
           for (int i = 0; i <= sInput.GetUpperBound(0); i++)
           {
-            vHnd = FindWindow(sInput[i, 0], sInput[i, 1]);
-            wHandle = (int)vHnd;
+            wHandle = (int)FindWindow(sInput[i, 0], sInput[i, 1]);
 
             if (wHandle != 0)
             {
