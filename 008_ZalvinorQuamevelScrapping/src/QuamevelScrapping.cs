@@ -365,7 +365,6 @@ namespace Zalvinor.Quamevel.Scrapping
 
                             // 1. JSon 파싱
                             JsonObject jobject = JsonUtil.DeserializeJson<JsonObject>(temp);
-                            string test = JsonUtil.SerializeJSon(jobject.Params.ScrappingList);
 
                             List<DataTable> dt_list = new List<DataTable>();
                             // 2. Scrapping 라이브러리 호출

@@ -452,8 +452,7 @@ namespace Zalvinor.Quamevel.Scrapping
         public static DataTable RunScrappingLibrary(Object[] inputData)
         {
             clsDSAPI api = new clsDSAPI();
-            DataTable dataTable = api.SendRetrieveData(inputData);
-            return dataTable;
+            return api.SendRetrieveData(inputData);
         }
         //#############
         // API Gateway
@@ -478,15 +477,13 @@ namespace Zalvinor.Quamevel.Scrapping
         {
             var hmacsha256 = new HMACSHA256(System.Text.Encoding.ASCII.GetBytes(hashKey));
             byte[] msgBytes = System.Text.Encoding.ASCII.GetBytes(msg);
-            string encoded = Convert.ToBase64String(hmacsha256.ComputeHash(msgBytes));
-            return encoded;
+            return Convert.ToBase64String(hmacsha256.ComputeHash(msgBytes));
         }
         //SHA256Hash
         public static string SHA256Hash(string Data)
         {
             var hashstring = new SHA256Managed();
-            string hashedString = Convert.ToBase64String(hashstring.ComputeHash(Encoding.ASCII.GetBytes(Data)));
-            return hashedString;
+            return Convert.ToBase64String(hashstring.ComputeHash(Encoding.ASCII.GetBytes(Data)));
         }
         //RandomString
         public static string RandomString(int keySize)
