@@ -183,7 +183,7 @@ namespace Zalvinor.Quamevel.Scrapping
                 Dictionary<string, object> postParameters = new Dictionary<string, object>();
                 string timeStamp = string.Empty;
                 //Ticks를 16진수로 변환
-                string boundary = DateTime.Now.Ticks.ToString("x").ToString().Trim();
+                string boundary = DateTime.Now.Ticks.ToString("x").Trim();
                 string protocol = serverUrl.Substring(0, (serverUrl.IndexOf("://")) + 3);
                 string host = serverUrl.Substring((serverUrl.IndexOf("://")) + 3);
                 string hostValue = protocol + host.Substring(0, (host.IndexOf("/")) + 1);
