@@ -65,9 +65,9 @@ namespace Zalvinor.Quamevel.Scrapping
             try
             {
                 string DecryptValue = QuamevelScrappingUtil.AES_decrypt( value);
-                string temp = DecryptValue.Replace("*", ":");
+                string requestJson = DecryptValue.Replace("*", ":");
 
-                JObject data = JObject.Parse(temp);
+                JObject data = JObject.Parse(requestJson);
 
                 if (data.Property("Method") == null)
                 {
@@ -285,7 +285,7 @@ namespace Zalvinor.Quamevel.Scrapping
                         lock (eb_obj)
                         {
                             // 1. JSon 파싱
-                            JsonObject jobject = JsonUtil.DeserializeJson<JsonObject>(temp);
+                            JsonObject jobject = JsonUtil.DeserializeJson<JsonObject>(requestJson);
                             
                             if (!EB_STATUS)
                             {
@@ -364,34 +364,34 @@ namespace Zalvinor.Quamevel.Scrapping
                             QuamevelScrappingUtil.ScrappingUpdate();
 
                             // 1. JSon 파싱
-                            JsonObject jobject = JsonUtil.DeserializeJson<JsonObject>(temp);
+                            JsonObject jobject = JsonUtil.DeserializeJson<JsonObject>(requestJson);
 
                             List<DataTable> dt_list = new List<DataTable>();
                             // 2. Scrapping 라이브러리 호출
 
-                            foreach (ScrappingInfo dic in jobject.Params.ScrappingList)
+                            foreach (ScrappingInfo scrappingInfo in jobject.Params.ScrappingList)
                             {
                                 object[] settingdata =
                                 {
-                                    dic.cb_type,
-                                    dic.service_type,
-                                    dic.cb_code,
-                                    dic.search_type,
-                                    dic.certification_type,
-                                    dic.login_id,
-                                    String.IsNullOrEmpty(dic.login_password) ? dic.login_password : QuamevelScrappingUtil.AES_decrypt_Scrapping(dic.login_password),
-                                    dic.certification_name,
-                                    String.IsNullOrEmpty(dic.certification_password) ? dic.certification_password : QuamevelScrappingUtil.AES_decrypt_Scrapping(dic.certification_password),
-                                    HttpUtility.UrlDecode(dic.usb_pin_no.Replace("*", ":")),
-                                    dic.deal_type,
-                                    dic.cb_no,
-                                    dic.start_date,
-                                    dic.end_date,
-                                    String.IsNullOrEmpty(dic.cb_password) ? dic.cb_password : QuamevelScrappingUtil.AES_decrypt_Scrapping(dic.cb_password),
-                                    dic.biz_no,
-                                    dic.flag1,
-                                    dic.flag2,
-                                    dic.flag3
+                                    scrappingInfo.cb_type,
+                                    scrappingInfo.service_type,
+                                    scrappingInfo.cb_code,
+                                    scrappingInfo.search_type,
+                                    scrappingInfo.certification_type,
+                                    scrappingInfo.login_id,
+                                    String.IsNullOrEmpty(scrappingInfo.login_password) ? scrappingInfo.login_password : QuamevelScrappingUtil.AES_decrypt_Scrapping(scrappingInfo.login_password),
+                                    scrappingInfo.certification_name,
+                                    String.IsNullOrEmpty(scrappingInfo.certification_password) ? scrappingInfo.certification_password : QuamevelScrappingUtil.AES_decrypt_Scrapping(scrappingInfo.certification_password),
+                                    HttpUtility.UrlDecode(scrappingInfo.usb_pin_no.Replace("*", ":")),
+                                    scrappingInfo.deal_type,
+                                    scrappingInfo.cb_no,
+                                    scrappingInfo.start_date,
+                                    scrappingInfo.end_date,
+                                    String.IsNullOrEmpty(scrappingInfo.cb_password) ? scrappingInfo.cb_password : QuamevelScrappingUtil.AES_decrypt_Scrapping(scrappingInfo.cb_password),
+                                    scrappingInfo.biz_no,
+                                    scrappingInfo.flag1,
+                                    scrappingInfo.flag2,
+                                    scrappingInfo.flag3
                                 };
                                 
                                 if (settingdata[9].ToString() !="")

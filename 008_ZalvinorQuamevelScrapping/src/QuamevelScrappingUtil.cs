@@ -482,8 +482,8 @@ namespace Zalvinor.Quamevel.Scrapping
         //SHA256Hash
         public static string SHA256Hash(string Data)
         {
-            var hashstring = new SHA256Managed();
-            return Convert.ToBase64String(hashstring.ComputeHash(Encoding.ASCII.GetBytes(Data)));
+            var sha256 = new SHA256Managed();
+            return Convert.ToBase64String(sha256.ComputeHash(Encoding.ASCII.GetBytes(Data)));
         }
         //RandomString
         public static string RandomString(int keySize)
