@@ -72,16 +72,16 @@ namespace Zalvinor.Quamevel.Control
                     form.Shown += (sender, e) => shown.Set();
                     // The thread shows its own popup, whatever the field holds by then, and clears the field once
                     // the popup is closed, by CloseAnnocerForm or by its own button.
-                    Thread thXing = new Thread(new ThreadStart(() => 
+                    Thread popupThread = new Thread(new ThreadStart(() => 
                     {
                         form.TopMost = true;
                         form.TopLevel = true;
                         form.ShowDialog();
                         Interlocked.CompareExchange(ref form_Connection, null, form);
                     }));
-                    thXing.SetApartmentState(ApartmentState.STA);
-                    thXing.IsBackground = false;
-                    thXing.Start();
+                    popupThread.SetApartmentState(ApartmentState.STA);
+                    popupThread.IsBackground = false;
+                    popupThread.Start();
                     shown.WaitOne(5000);
                 }
                 mutexFormRun.ReleaseMutex();
@@ -103,16 +103,16 @@ namespace Zalvinor.Quamevel.Control
                 if(form_ReconnectionStatus == null && form_Connection == null)
                 {
                     Form_Confirm2 form = form_ReconnectionStatus = new Form_Confirm2(msg, connectionInfo?.ServerDomain);
-                    Thread thXing = new Thread(new ThreadStart(() => 
+                    Thread popupThread = new Thread(new ThreadStart(() => 
                     {
                         form.TopMost = true;
                         form.TopLevel = true;
                         form.ShowDialog();
                         Interlocked.CompareExchange(ref form_ReconnectionStatus, null, form);
                     }));
-                    thXing.SetApartmentState(ApartmentState.STA);
-                    thXing.IsBackground = false;
-                    thXing.Start();
+                    popupThread.SetApartmentState(ApartmentState.STA);
+                    popupThread.IsBackground = false;
+                    popupThread.Start();
                 }
                 mutexFormRun.ReleaseMutex();
             }
@@ -137,15 +137,15 @@ namespace Zalvinor.Quamevel.Control
                     if (form_Warning == null || form_Warning.IsClose == true)
                     {
                         Form_Info form = form_Warning = new Form_Info(title, msg, connectionInfo?.ServerDomain);
-                        Thread thXing = new Thread(new ThreadStart(() =>
+                        Thread popupThread = new Thread(new ThreadStart(() =>
                         {
                             form.TopMost = true;
                             form.TopLevel = true;
                             form.ShowDialog();
                         }));
-                        thXing.SetApartmentState(ApartmentState.STA);
-                        thXing.IsBackground = false;
-                        thXing.Start();
+                        popupThread.SetApartmentState(ApartmentState.STA);
+                        popupThread.IsBackground = false;
+                        popupThread.Start();
                     }
                 }
             }
@@ -165,13 +165,13 @@ namespace Zalvinor.Quamevel.Control
                 if (form_Confirm == null || form_Confirm.IsClose == true)
                 {
                     Form_Confirm2 form = form_Confirm = new Form_Confirm2(msg, connectionInfo?.ServerDomain);
-                    Thread thXing = new Thread(new ThreadStart(() =>
+                    Thread popupThread = new Thread(new ThreadStart(() =>
                     {
                         form.ShowDialog();
                     }));
-                    thXing.SetApartmentState(ApartmentState.STA);
-                    thXing.IsBackground = false;
-                    thXing.Start();
+                    popupThread.SetApartmentState(ApartmentState.STA);
+                    popupThread.IsBackground = false;
+                    popupThread.Start();
                 }
             }
             catch (Exception)
@@ -190,13 +190,13 @@ namespace Zalvinor.Quamevel.Control
                 if (form_Info == null || form_Info.IsClose == true)
                 {
                     Form_Info form = form_Info = new Form_Info(msg, connectionInfo?.ServerDomain);
-                    Thread thXing = new Thread(new ThreadStart(() =>
+                    Thread popupThread = new Thread(new ThreadStart(() =>
                     {
                         form.ShowDialog();
                     }));
-                    thXing.SetApartmentState(ApartmentState.STA);
-                    thXing.IsBackground = false;
-                    thXing.Start();
+                    popupThread.SetApartmentState(ApartmentState.STA);
+                    popupThread.IsBackground = false;
+                    popupThread.Start();
                 }
             }
             catch (Exception)
