@@ -1431,14 +1431,14 @@ namespace Zalvinor.Quamevel.Control
                             if (fileInfo.Exists)
                             {
                                 StreamReader sr = new StreamReader(vpUpdate);
-                                var _clientFileDate = Convert.ToDateTime(receiveVirtualChannelData.msgDRdesigner[1]);
-                                var serverFileDate = Convert.ToDateTime(sr.ReadLine());
+                                var serverFileDate = Convert.ToDateTime(receiveVirtualChannelData.msgDRdesigner[1]);
+                                var clientFileDate = Convert.ToDateTime(sr.ReadLine());
                                 sr.Dispose();
 
-                                if (DateTime.Compare(_clientFileDate, serverFileDate) <= 0)
+                                if (DateTime.Compare(serverFileDate, clientFileDate) <= 0)
                                 {
-                                    this.connectionInfo.quamevelLog.logger.Info(string.Format("drDesigner 버전이 서버와 일치합니다. : {0}", serverFileDate.ToString()));
-                                    this.connectionInfo.LogSystemSend(string.Format("drDesigner 버전이 서버와 일치합니다. : {0}", serverFileDate.ToString()));
+                                    this.connectionInfo.quamevelLog.logger.Info(string.Format("drDesigner 버전이 서버와 일치합니다. : {0}", clientFileDate.ToString()));
+                                    this.connectionInfo.LogSystemSend(string.Format("drDesigner 버전이 서버와 일치합니다. : {0}", clientFileDate.ToString()));
                                     sendVirtualChannelData = new VirtualChannelData();
                                     sendVirtualChannelData.msgResult = "true";
                                     SendData(MSG_TYPE.DRDESIGNER_START, SerializeVCData());
