@@ -262,7 +262,7 @@ namespace Zalvinor.Quamevel.Control
             connectionInfo.LogSystemSend($"RemoteApp 연결 시작. 클립보드 : {connectionInfo.PlatformManagerVmSecurityInfo.ClipSetUp} / 드라이브 : {connectionInfo.PlatformManagerVmSecurityInfo.StorageSetUp} / 프린터 : {connectionInfo.PlatformManagerVmSecurityInfo.PrintSetUp}");
             closeState = false;
 
-            int temp = Convert.ToInt32(true);
+            int trueValue = Convert.ToInt32(true);
     
             switch (mstscVer)
             {
@@ -301,10 +301,10 @@ namespace Zalvinor.Quamevel.Control
                     }
                     
                     this.rdpClient71.ColorDepth = 32;
-                    this.rdpClient71.AdvancedSettings7.EnableWindowsKey = temp;
-                    this.rdpClient71.SecuredSettings2.KeyboardHookMode = temp;
+                    this.rdpClient71.AdvancedSettings7.EnableWindowsKey = trueValue;
+                    this.rdpClient71.SecuredSettings2.KeyboardHookMode = trueValue;
                     this.rdpClient71.MsRdpClientShell.SetRdpProperty("connection type", 6); //lan
-                    this.rdpClient71.AdvancedSettings7.CachePersistenceActive = temp; //비트맵 영속성 캐처 설정(7.0+)
+                    this.rdpClient71.AdvancedSettings7.CachePersistenceActive = trueValue; //비트맵 영속성 캐처 설정(7.0+)
                     this.rdpClient71.AdvancedSettings7.EnableAutoReconnect = false;
                     this.rdpClient71.AdvancedSettings7.keepAliveInterval = 100;
                     this.rdpClient71.AdvancedSettings7.RedirectClipboard = connectionInfo.PlatformManagerVmSecurityInfo.ClipSetUp.Equals("Y",StringComparison.CurrentCultureIgnoreCase);
@@ -359,10 +359,10 @@ namespace Zalvinor.Quamevel.Control
                     }
                     
                     this.rdpClient80.ColorDepth = 32;
-                    this.rdpClient80.AdvancedSettings8.EnableWindowsKey = temp;
-                    this.rdpClient80.SecuredSettings2.KeyboardHookMode = temp;
+                    this.rdpClient80.AdvancedSettings8.EnableWindowsKey = trueValue;
+                    this.rdpClient80.SecuredSettings2.KeyboardHookMode = trueValue;
                     this.rdpClient80.AdvancedSettings8.NetworkConnectionType = 6; //lan
-                    this.rdpClient80.AdvancedSettings8.CachePersistenceActive = temp; //비트맵 영속성 캐처 설정(7.0+)
+                    this.rdpClient80.AdvancedSettings8.CachePersistenceActive = trueValue; //비트맵 영속성 캐처 설정(7.0+)
                     this.rdpClient80.AdvancedSettings8.EnableAutoReconnect = false;
                     this.rdpClient80.AdvancedSettings8.keepAliveInterval = 100;
                     this.rdpClient80.AdvancedSettings8.RedirectClipboard = connectionInfo.PlatformManagerVmSecurityInfo.ClipSetUp.Equals("Y", StringComparison.CurrentCultureIgnoreCase);
@@ -417,10 +417,10 @@ namespace Zalvinor.Quamevel.Control
                     }
                     
                     this.rdpClient81.ColorDepth = 32;
-                    this.rdpClient81.AdvancedSettings9.EnableWindowsKey = temp;
-                    this.rdpClient81.SecuredSettings2.KeyboardHookMode = temp;
+                    this.rdpClient81.AdvancedSettings9.EnableWindowsKey = trueValue;
+                    this.rdpClient81.SecuredSettings2.KeyboardHookMode = trueValue;
                     this.rdpClient81.AdvancedSettings9.NetworkConnectionType = 6; //lan
-                    this.rdpClient81.AdvancedSettings9.CachePersistenceActive = temp; //비트맵 영속성 캐처 설정(7.0+)
+                    this.rdpClient81.AdvancedSettings9.CachePersistenceActive = trueValue; //비트맵 영속성 캐처 설정(7.0+)
                     this.rdpClient81.AdvancedSettings9.EnableAutoReconnect = false;
                     this.rdpClient81.AdvancedSettings9.keepAliveInterval = 100;
                     this.rdpClient81.AdvancedSettings9.RedirectClipboard = connectionInfo.PlatformManagerVmSecurityInfo.ClipSetUp.Equals("Y", StringComparison.CurrentCultureIgnoreCase);
@@ -476,10 +476,10 @@ namespace Zalvinor.Quamevel.Control
                     }
 
                     this.rdpClient71.ColorDepth = 32;
-                    this.rdpClient71.AdvancedSettings7.EnableWindowsKey = temp;
-                    this.rdpClient71.SecuredSettings2.KeyboardHookMode = temp;
+                    this.rdpClient71.AdvancedSettings7.EnableWindowsKey = trueValue;
+                    this.rdpClient71.SecuredSettings2.KeyboardHookMode = trueValue;
                     this.rdpClient71.MsRdpClientShell.SetRdpProperty("connection type", 6); //lan
-                    this.rdpClient71.AdvancedSettings7.CachePersistenceActive = temp; //비트맵 영속성 캐처 설정(7.0+)
+                    this.rdpClient71.AdvancedSettings7.CachePersistenceActive = trueValue; //비트맵 영속성 캐처 설정(7.0+)
                     this.rdpClient71.AdvancedSettings7.EnableAutoReconnect = false;
                     this.rdpClient71.AdvancedSettings7.keepAliveInterval = 100;
                     this.rdpClient71.AdvancedSettings7.RedirectClipboard = connectionInfo.PlatformManagerVmSecurityInfo.ClipSetUp.Equals("Y", StringComparison.CurrentCultureIgnoreCase);
@@ -903,10 +903,10 @@ namespace Zalvinor.Quamevel.Control
 
         public void SendData(MSG_TYPE msg_type, string vcData)
         {
-            Encoding euckr = Encoding.GetEncoding("ISO-8859-1");
+            Encoding encoding_8859_1 = Encoding.GetEncoding("ISO-8859-1");
             HEADER header = new HEADER();
             header.msgType = (int)msg_type;
-            header.bodySize = euckr.GetByteCount(HttpUtility.UrlEncode(vcData));
+            header.bodySize = encoding_8859_1.GetByteCount(HttpUtility.UrlEncode(vcData));
             lock (vcObject)
             {
                 SendOnVirtualChannel($"{VirtualChannelMsgHandler.DataConvert(header, HttpUtility.UrlEncode(vcData))}&");
@@ -1246,7 +1246,7 @@ namespace Zalvinor.Quamevel.Control
 
                         foreach (string fileName in receiveVirtualChannelData.msgDRdesigner)
                         {
-                            FileChannelInfo tinfo = new FileChannelInfo()
+                            FileChannelInfo fileChannelInfo = new FileChannelInfo()
                             {
                                 Type = FileChannelType.SERVER_TO_CLIENT.ToString(),
                                 File = $"{drdPath}\\{fileName}",
@@ -1254,8 +1254,8 @@ namespace Zalvinor.Quamevel.Control
                                 Path = $"{ResourcesUtil.GetSystemDriveLabel()}:\\DRDesigner\\VirturePrint\\{fileName}",
                                 Remove = false
                             };
-                            if (Form_CloudApp.IsInFolder(tinfo.Path, $"{ResourcesUtil.GetSystemDriveLabel()}:\\DRDesigner\\VirturePrint"))
-                                fileChannelInfoList.Add(tinfo);
+                            if (Form_CloudApp.IsInFolder(fileChannelInfo.Path, $"{ResourcesUtil.GetSystemDriveLabel()}:\\DRDesigner\\VirturePrint"))
+                                fileChannelInfoList.Add(fileChannelInfo);
                         }
                         connectionInfo.quamevelLog.logger.Info($"drDesigner 파일수 : {fileChannelInfoList.Count}");
                         connectionInfo.LogSystemSend($"drDesigner 파일수 : {fileChannelInfoList.Count}");
