@@ -1607,9 +1607,9 @@ namespace Zalvinor.Quamevel.Control
             // One finishing thread per batch, so a batch of files gets one answer.
             if (Interlocked.Exchange(ref finallyEvent, batch) != batch)
             {
-                Thread OnDisconnected_Thread = new Thread(() => DCloudPrintFinally(fileChannelType, batch));
-                OnDisconnected_Thread.IsBackground = false;
-                OnDisconnected_Thread.Start();
+                Thread finallyThread = new Thread(() => DCloudPrintFinally(fileChannelType, batch));
+                finallyThread.IsBackground = false;
+                finallyThread.Start();
             }
 
             fileChannel.OpenChannel();

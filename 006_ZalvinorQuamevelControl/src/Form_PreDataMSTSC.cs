@@ -966,9 +966,9 @@ namespace Zalvinor.Quamevel.Control
                 sendVirtualChannelData.Handle = Form_PreDataMSTSC.ownerHandle;
                 SendData(MSG_TYPE.DROP_FILE, SerializeVCData());
             }
-            catch (Exception param)
+            catch (Exception ex)
             {
-                this.connectionInfo.quamevelLog.logger.Error(param);
+                this.connectionInfo.quamevelLog.logger.Error(ex);
             }
         }
 
@@ -1384,7 +1384,7 @@ namespace Zalvinor.Quamevel.Control
 
                         countEvent = new CountdownEvent(1);
                         fileInfoQueue.Enqueue(fileChannel_Info.Path);
-                        Action[] list1 = new Action[]
+                        Action[] actions = new Action[]
                         {
                         delegate
                         {
@@ -1392,7 +1392,7 @@ namespace Zalvinor.Quamevel.Control
                         }
                         };
 
-                        DCloudParallel.Invoke(list1);
+                        DCloudParallel.Invoke(actions);
                         break;
                     case MSG_TYPE.CLIENT_TRANSPARENCY:
                         ExecuteForm.Run_InfoForm("");
@@ -1523,9 +1523,9 @@ namespace Zalvinor.Quamevel.Control
             // One finishing thread per batch for the answers, so a batch of files gets one "true"; each printed file keeps its own.
             if (fileChannelType == FileChannelType.DRF || fileChannelType == FileChannelType.RDF || Interlocked.Exchange(ref finallyEvent, batch) != batch)
             {
-                var _thread = new Thread(() => DCloudPrintFinally(fileChannelType, batch));
-                _thread.IsBackground = true;
-                _thread.Start();
+                var finallyThread = new Thread(() => DCloudPrintFinally(fileChannelType, batch));
+                finallyThread.IsBackground = true;
+                finallyThread.Start();
             }
             fileChannel.OpenChannel();
         }
