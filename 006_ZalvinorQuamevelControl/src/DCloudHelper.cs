@@ -82,7 +82,7 @@ namespace Zalvinor.Quamevel.Control
 
         public string GetStorageRealPath(string filePath, string type)
         {
-            string decorder = string.Empty;
+            string realPath = string.Empty;
             try
             {
                 JObject parameters = new JObject();
@@ -100,28 +100,28 @@ namespace Zalvinor.Quamevel.Control
                         JObject jObject2 = JObject.Parse(str);
                         JArray jArray = (JArray)jObject2["resultList"];
                         // The storage path is the first element of resultList.
-                        decorder = jArray[0].ToString();
+                        realPath = jArray[0].ToString();
                     }
                     else
                     {
-                        decorder = JsonUtil.resultData("E024", "getStorageFilePath 요청에 실패하였습니다.");
+                        realPath = JsonUtil.resultData("E024", "getStorageFilePath 요청에 실패하였습니다.");
                         connectionInfo.quamevelLog.logger.Error(string.Format("getStorageFilePath 요청에 실패하였습니다. : {0}", str));
                     }
                 }
                 else
                 {
-                    decorder = JsonUtil.resultData("E024", "GetStorageRealPath serverMsg 값이 없습니다.");
+                    realPath = JsonUtil.resultData("E024", "GetStorageRealPath serverMsg 값이 없습니다.");
                     connectionInfo.quamevelLog.logger.Error(string.Format("GetStorageRealPath serverMsg 값이 없습니다. : {0}", str));
                 }
             }
             catch (Exception ex)
             {
                 connectionInfo.quamevelLog.logger.Error(ex.ToString());
-                decorder = JsonUtil.resultData("E024", "GetStorageRealPath 요청에 실패했습니다.");
+                realPath = JsonUtil.resultData("E024", "GetStorageRealPath 요청에 실패했습니다.");
             }
             // Every returned value has "/" turned into "\", including the error JSON built above.
-            decorder = decorder.Replace("/", @"\");
-            return decorder;
+            realPath = realPath.Replace("/", @"\");
+            return realPath;
         }
 
         public void EndPointLogOut(string isIEClose, string isLogRemove, string closeType, string mainAgent)
