@@ -10,7 +10,7 @@ namespace Zalvinor.Quamevel.Control
         /// Created on the first MouseLeave and set back to null by FadeStop or closing. A null
         /// field means no fade is running.
         /// </summary>
-        System.Timers.Timer fadeInTimer = null;
+        System.Timers.Timer fadeTimer = null;
         public bool isFadeOut = false;
 
         /// <summary>
@@ -58,15 +58,15 @@ namespace Zalvinor.Quamevel.Control
         /// The first tick comes 10 ms after FadeStart. The timer is stopped before each step and
         /// restarted by FadeOut, so steps never overlap. Any error ends the fade at full opacity.
         /// </summary>
-        private void FadeInTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
+        private void FadeTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
             try
             {
                 // FadeStop may have cleared the field after this tick was queued.
-                if (fadeInTimer != null)
+                if (fadeTimer != null)
                 {
 
-                    fadeInTimer.Stop();
+                    fadeTimer.Stop();
                     FadeOut();
 
                 }
@@ -87,10 +87,10 @@ namespace Zalvinor.Quamevel.Control
             if (Opacity > 0 && isFadeOut == false)
             {
                 Opacity = Opacity - 0.1;
-                if (fadeInTimer != null)
+                if (fadeTimer != null)
                 {
-                    fadeInTimer.Interval = 80;
-                    fadeInTimer.Start();
+                    fadeTimer.Interval = 80;
+                    fadeTimer.Start();
                 }
             }
             Invalidate();
@@ -102,16 +102,16 @@ namespace Zalvinor.Quamevel.Control
             {
                 // There is only ever one timer, so repeated MouseLeave events while fading neither
                 // restart nor speed up the fade.
-                if (fadeInTimer == null)
+                if (fadeTimer == null)
                 {
                     // The ticks run on the toolbar's own thread, as its Size and Opacity must be changed there.
-                    fadeInTimer = new System.Timers.Timer()
+                    fadeTimer = new System.Timers.Timer()
                     {
                         Interval = 10,
                         SynchronizingObject = this
                     };
-                    fadeInTimer.Elapsed += FadeInTimer_Elapsed;
-                    fadeInTimer.Start();
+                    fadeTimer.Elapsed += FadeTimer_Elapsed;
+                    fadeTimer.Start();
                 }
                 Size = new Size(this.Width, 28);
             }
@@ -130,14 +130,14 @@ namespace Zalvinor.Quamevel.Control
         {
             try
             {
-                if (fadeInTimer != null)
+                if (fadeTimer != null)
                 {
-                    fadeInTimer.Dispose();
+                    fadeTimer.Dispose();
                 }
 
                 isFadeOut = false;
 
-                fadeInTimer = null;
+                fadeTimer = null;
                 Opacity = 1;
             }
             catch (Exception ex)
@@ -192,14 +192,14 @@ namespace Zalvinor.Quamevel.Control
         /// </summary>
         private void Form_VDIToolbar_FormClosing(object sender, FormClosingEventArgs e)
         {
-            if (fadeInTimer != null)
+            if (fadeTimer != null)
             {
-                fadeInTimer.Dispose();
+                fadeTimer.Dispose();
             }
 
             isFadeOut = false;
 
-            fadeInTimer = null;
+            fadeTimer = null;
         }
     }
 
