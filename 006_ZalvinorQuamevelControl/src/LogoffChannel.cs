@@ -15,7 +15,7 @@ namespace Zalvinor.Quamevel.Control
 
         DCloudSocket logoff_Client;
 
-        private readonly Type classType = typeof(SecureChannel);
+        private readonly Type classType = typeof(LogoffChannel);
 
 
         public override void OpenChannel()

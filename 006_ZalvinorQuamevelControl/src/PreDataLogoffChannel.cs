@@ -16,7 +16,7 @@ namespace Zalvinor.Quamevel.Control
 
         DCloudSocket logoff_Client;
 
-        private readonly Type classType = typeof(SecureChannel);
+        private readonly Type classType = typeof(PreDataLogoffChannel);
 
 
         public override void OpenChannel()
