@@ -81,10 +81,10 @@ namespace Zalvinor.Quamevel.Control
                 if (sc_Client?.WorkSocket?.Connected == true)
                 {
                     //Server Handshake
-                    string isDelivery = HandShakeChannel();
+                    string resultCode = HandShakeChannel();
                     // The handshake returns one of "true", "preData", "connected" or "false",
                     // matched case-insensitively.
-                    if (isDelivery.Equals("true", StringComparison.CurrentCultureIgnoreCase))
+                    if (resultCode.Equals("true", StringComparison.CurrentCultureIgnoreCase))
                     {
                         Thread scClienThread = new Thread(DeliverySCData)
                         {
@@ -94,14 +94,14 @@ namespace Zalvinor.Quamevel.Control
 
                         Connected();
                     }
-                    else if (isDelivery.Equals("preData", StringComparison.CurrentCultureIgnoreCase))
+                    else if (resultCode.Equals("preData", StringComparison.CurrentCultureIgnoreCase))
                     {
                         // The status query runs before the channel closes, so any warning form
                         // appears while the close is still pending.
                         GetExSmartAUserStatus();
                         CloseChannel((int)ClientCloseCode.PreDataCloseCode);
                     }
-                    else if (isDelivery.Equals("connected", StringComparison.CurrentCultureIgnoreCase))
+                    else if (resultCode.Equals("connected", StringComparison.CurrentCultureIgnoreCase))
                     {
                         CloseChannel(0);
                         ExecuteForm.Run_InfoForm(Resources.Already_Connected);

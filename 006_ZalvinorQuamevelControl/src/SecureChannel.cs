@@ -92,11 +92,11 @@ namespace Zalvinor.Quamevel.Control
                 {
                     connectionInfo.quamevelLog.logger.Info($"SecureChannel HandShake 시작");
                     //Server Handshake
-                    string isDelivery = HandShakeChannel();
+                    string resultCode = HandShakeChannel();
                     connectionInfo.quamevelLog.logger.Info($"SecureChannel HandShake 완료");
                     // Any result other than success, including PREDATA, ends in a HandShake close;
                     // RECEIVE_FAIL is only logged in addition.
-                    if (isDelivery.Equals(HANDSHAKE_SUCCESS, StringComparison.CurrentCultureIgnoreCase))
+                    if (resultCode.Equals(HANDSHAKE_SUCCESS, StringComparison.CurrentCultureIgnoreCase))
                     {
                         Thread scClienThread = new Thread(DeliverySCData)
                         {
@@ -109,7 +109,7 @@ namespace Zalvinor.Quamevel.Control
                     }
                     else
                     {
-                        if(isDelivery.Equals(RECEIVE_FAIL, StringComparison.CurrentCultureIgnoreCase))
+                        if(resultCode.Equals(RECEIVE_FAIL, StringComparison.CurrentCultureIgnoreCase))
                         {
                             connectionInfo.quamevelLog.logger.Error($"HandShake 데이터 Receive에 실패했습니다.");
                         }
