@@ -1107,7 +1107,7 @@ namespace Zalvinor.Quamevel.Control
         private void ConnectionPlatformManagerStart()
         {
             platformManagerStarter = new PlatformManagerStarter();
-            platformManagerStarter.form_PlatformManager.DisconnectionEvent += Form_PlatformManagerMSTSCStarter_DisconnectionEvent;
+            platformManagerStarter.form_PlatformManager.DisconnectionEvent += Form_PlatformManager_DisconnectionEvent;
             platformManagerStarter.form_PlatformManager.FormClosed += Form_PlatformManager_FormClosed;
             Thread showFormThread = new Thread(() =>
             {
@@ -1161,7 +1161,7 @@ namespace Zalvinor.Quamevel.Control
             closeCode = discReasonCode;
         }
 
-        private void Form_PlatformManagerMSTSCStarter_DisconnectionEvent(int discReasonCode)
+        private void Form_PlatformManager_DisconnectionEvent(int discReasonCode)
         {
             closeCode = discReasonCode;
         }
