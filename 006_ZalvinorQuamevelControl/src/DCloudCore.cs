@@ -542,7 +542,7 @@ namespace Zalvinor.Quamevel.Control
             }
             catch (Exception ex)
             {
-                connectionInfo.quamevelLog.logger.Error(ex.ToString().ToString());
+                connectionInfo.quamevelLog.logger.Error(ex.ToString());
                 connectionInfo.IsPreDataSmartARun = false;
             }
         }
@@ -608,7 +608,7 @@ namespace Zalvinor.Quamevel.Control
             }
             catch (Exception ex)
             {
-                connectionInfo.quamevelLog.logger.Error(ex.ToString().ToString());
+                connectionInfo.quamevelLog.logger.Error(ex.ToString());
                 WebServicesUtil.RequestLogSystem(connectionInfo.ServerURL, connectionInfo.UserID,
                     connectionInfo.TokenID, "E025", $"가상화 프로그램 또는 파일 실행 오류 발생 : {ex.ToString()}", connectionInfo.HashKey);
                 // On failure the CloudApp channel is marked down, so later sends wait for a new
@@ -654,7 +654,7 @@ namespace Zalvinor.Quamevel.Control
             }
             catch (Exception ex)
             {
-                connectionInfo?.quamevelLog.logger.Error(ex.ToString().ToString());
+                connectionInfo?.quamevelLog.logger.Error(ex.ToString());
                 WebServicesUtil.RequestLogSystem(connectionInfo?.ServerURL, connectionInfo?.UserID,
                     connectionInfo?.TokenID, "E026", $"VDI 실행 오류 발생 : {ex.ToString()}", connectionInfo?.HashKey);
                 result = JsonUtil.resultData("E026", Library.Properties.Resources.VDI_DoNot_Run + Library.Properties.Resources.VDI_Run_Failed);
@@ -701,7 +701,7 @@ namespace Zalvinor.Quamevel.Control
             }
             catch (Exception ex)
             {
-                connectionInfo.quamevelLog.logger.Error(ex.ToString().ToString());
+                connectionInfo.quamevelLog.logger.Error(ex.ToString());
                 WebServicesUtil.RequestLogSystem(connectionInfo.ServerURL, connectionInfo.UserID,
                     connectionInfo.TokenID, "E027", $"과거데이터조회 실행 오류 발생 : {ex.ToString()}", connectionInfo.HashKey);
                 result = Library.Properties.Resources.DCloudClient_Run_Failed;
@@ -738,7 +738,7 @@ namespace Zalvinor.Quamevel.Control
             }
             catch (Exception ex)
             {
-                connectionInfo.quamevelLog.logger.Error(ex.ToString().ToString());
+                connectionInfo.quamevelLog.logger.Error(ex.ToString());
             }
         }
 
@@ -754,7 +754,7 @@ namespace Zalvinor.Quamevel.Control
             }
             catch (Exception ex)
             {
-                connectionInfo.quamevelLog.logger.Error(ex.ToString().ToString());
+                connectionInfo.quamevelLog.logger.Error(ex.ToString());
                 result = JsonUtil.resultData("E024", Library.Properties.Resources.DCloudClient_Run_Failed + Library.Properties.Resources.Application_Run_Error);
             }
 
@@ -963,7 +963,7 @@ namespace Zalvinor.Quamevel.Control
             }
             catch(Exception ex)
             {
-                connectionInfo?.quamevelLog.logger.Error(ex.ToString().ToString());
+                connectionInfo?.quamevelLog.logger.Error(ex.ToString());
                 result = "error";
             }
 
@@ -1013,7 +1013,7 @@ namespace Zalvinor.Quamevel.Control
             }
             catch (Exception ex)
             {
-                connectionInfo.quamevelLog.logger.Error(ex.ToString().ToString());
+                connectionInfo.quamevelLog.logger.Error(ex.ToString());
 
                 // TargetSite names the method that threw. This maps a failure in a known lookup to
                 // its own error code. A throw from a constructor maps to the init error of the
@@ -1096,7 +1096,7 @@ namespace Zalvinor.Quamevel.Control
             catch (Exception ex)
             {
                 connectionInfo.IsVirtualChannelConnection = false;
-                connectionInfo.quamevelLog.logger.Error(ex.ToString().ToString());
+                connectionInfo.quamevelLog.logger.Error(ex.ToString());
             }
         }
 
@@ -1134,7 +1134,7 @@ namespace Zalvinor.Quamevel.Control
             }
             catch (Exception ex)
             {
-                connectionInfo.quamevelLog.logger.Error(ex.ToString().ToString());
+                connectionInfo.quamevelLog.logger.Error(ex.ToString());
             }
         }
 
@@ -1223,7 +1223,7 @@ namespace Zalvinor.Quamevel.Control
             }
             catch (Exception ex)
             {
-                connectionInfo.quamevelLog.logger.Error(ex.ToString().ToString());
+                connectionInfo.quamevelLog.logger.Error(ex.ToString());
             }
         }
 
@@ -1436,7 +1436,7 @@ namespace Zalvinor.Quamevel.Control
             }
             catch (Exception ex)
             {
-                connectionInfo.quamevelLog.logger.Error(ex.ToString().ToString());
+                connectionInfo.quamevelLog.logger.Error(ex.ToString());
                 // A send failure marks the CloudApp channel and the connecting state as down.
                 connectionInfo.IsVirtualChannelConnection = false;
                 connectionInfo.IsConnecting = false;
@@ -1463,7 +1463,7 @@ namespace Zalvinor.Quamevel.Control
             }
             catch (Exception ex)
             {
-                connectionInfo.quamevelLog.logger.Error(ex.ToString().ToString());
+                connectionInfo.quamevelLog.logger.Error(ex.ToString());
                 result = false;
             }
 
@@ -1677,7 +1677,7 @@ namespace Zalvinor.Quamevel.Control
             }
             catch (Exception ex)
             {
-                connectionInfo.quamevelLog.logger.Error(ex.ToString().ToString());
+                connectionInfo.quamevelLog.logger.Error(ex.ToString());
                 connectionInfo.IsVirtualChannelConnection = false;
             }
         }

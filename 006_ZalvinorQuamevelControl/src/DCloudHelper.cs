@@ -710,7 +710,7 @@ namespace Zalvinor.Quamevel.Control
                     }
                     catch (Exception se)
                     {
-                        connectionInfo.quamevelLog.logger.Error(se.ToString().ToString());
+                        connectionInfo.quamevelLog.logger.Error(se.ToString());
                     }
                 }
             }

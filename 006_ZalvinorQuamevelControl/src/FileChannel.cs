@@ -93,7 +93,7 @@ namespace Zalvinor.Quamevel.Control
             }
             catch (Exception eo)
             {
-                connectionInfo.quamevelLog.logger.Error(eo.ToString().ToString());
+                connectionInfo.quamevelLog.logger.Error(eo.ToString());
                 CloseChannel(0);
             }
         }
@@ -188,7 +188,7 @@ namespace Zalvinor.Quamevel.Control
             //파일 존재여부 받기
 
             fileByte.result_Length = file_Client.ReceiveData(fileByte.file_Buf, 1);
-            fileChannel_Info.Exists = Convert.ToBoolean(BitConverter.ToBoolean(fileByte.file_Buf, 0));
+            fileChannel_Info.Exists = BitConverter.ToBoolean(fileByte.file_Buf, 0);
 
             if (fileChannel_Info.Exists)
             {

@@ -920,9 +920,9 @@ namespace Zalvinor.Quamevel.Control
                                         string mediaType = Convert.ToString(hd.Properties["MediaType"].Value);
                                         string driveLetter = Convert.ToString(part.Properties["DeviceId"].Value);
 
-                                        if (interfaceType.ToString().Equals("usb", StringComparison.CurrentCultureIgnoreCase) || mediaType.ToString().Equals("external", StringComparison.CurrentCultureIgnoreCase))
+                                        if (interfaceType.Equals("usb", StringComparison.CurrentCultureIgnoreCase) || mediaType.Equals("external", StringComparison.CurrentCultureIgnoreCase))
                                         {
-                                            External_Disk_List.Add(driveLetter.ToString());
+                                            External_Disk_List.Add(driveLetter);
                                         }
                                     }
                                     catch (Exception e)

@@ -274,10 +274,10 @@ namespace Zalvinor.Quamevel.Control
                     ocx.RedirectDynamicDrives = connectionInfo.PlatformManagerVmSecurityInfo.StorageSetUp.Equals("Y", StringComparison.CurrentCultureIgnoreCase); //로컬 드라이브 리디렉션
 
                     this.rdpClient71.Size = SystemInformation.VirtualScreen.Size;
-                    this.rdpClient71.AdvancedSettings7.PerformanceFlags = (int)0x80;
-                    this.rdpClient71.AdvancedSettings7.PerformanceFlags |= (int)0x10;
-                    this.rdpClient71.AdvancedSettings7.PerformanceFlags |= (int)0x100;
-                    this.rdpClient71.AdvancedSettings7.PerformanceFlags |= (int)0x8;
+                    this.rdpClient71.AdvancedSettings7.PerformanceFlags = 0x80;
+                    this.rdpClient71.AdvancedSettings7.PerformanceFlags |= 0x10;
+                    this.rdpClient71.AdvancedSettings7.PerformanceFlags |= 0x100;
+                    this.rdpClient71.AdvancedSettings7.PerformanceFlags |= 0x8;
 
                     this.rdpClient71.Visible = false;
                     this.rdpClient71.RemoteProgram.RemoteProgramMode = true;
@@ -332,10 +332,10 @@ namespace Zalvinor.Quamevel.Control
                     ocx.RedirectDynamicDrives = connectionInfo.PlatformManagerVmSecurityInfo.StorageSetUp.Equals("Y", StringComparison.CurrentCultureIgnoreCase); //로컬 드라이브 리디렉션
 
                     this.rdpClient80.Size = SystemInformation.VirtualScreen.Size;
-                    this.rdpClient80.AdvancedSettings8.PerformanceFlags = (int)0x80;
-                    this.rdpClient80.AdvancedSettings8.PerformanceFlags |= (int)0x10;
-                    this.rdpClient80.AdvancedSettings8.PerformanceFlags |= (int)0x100;
-                    this.rdpClient80.AdvancedSettings8.PerformanceFlags |= (int)0x8;
+                    this.rdpClient80.AdvancedSettings8.PerformanceFlags = 0x80;
+                    this.rdpClient80.AdvancedSettings8.PerformanceFlags |= 0x10;
+                    this.rdpClient80.AdvancedSettings8.PerformanceFlags |= 0x100;
+                    this.rdpClient80.AdvancedSettings8.PerformanceFlags |= 0x8;
 
                     this.rdpClient80.Visible = false;
                     this.rdpClient80.RemoteProgram.RemoteProgramMode = true;
@@ -390,10 +390,10 @@ namespace Zalvinor.Quamevel.Control
                     ocx.RedirectDynamicDrives = connectionInfo.PlatformManagerVmSecurityInfo.StorageSetUp.Equals("Y", StringComparison.CurrentCultureIgnoreCase); //로컬 드라이브 리디렉션
 
                     this.rdpClient81.Size = SystemInformation.VirtualScreen.Size;
-                    this.rdpClient81.AdvancedSettings9.PerformanceFlags = (int)0x80;
-                    this.rdpClient81.AdvancedSettings9.PerformanceFlags |= (int)0x10;
-                    this.rdpClient81.AdvancedSettings9.PerformanceFlags |= (int)0x100;
-                    this.rdpClient81.AdvancedSettings9.PerformanceFlags |= (int)0x8;
+                    this.rdpClient81.AdvancedSettings9.PerformanceFlags = 0x80;
+                    this.rdpClient81.AdvancedSettings9.PerformanceFlags |= 0x10;
+                    this.rdpClient81.AdvancedSettings9.PerformanceFlags |= 0x100;
+                    this.rdpClient81.AdvancedSettings9.PerformanceFlags |= 0x8;
 
                     this.rdpClient81.Visible = false;
                     this.rdpClient81.RemoteProgram.RemoteProgramMode = true;
@@ -448,10 +448,10 @@ namespace Zalvinor.Quamevel.Control
                     ocx.RedirectDynamicDrives = connectionInfo.PlatformManagerVmSecurityInfo.StorageSetUp.Equals("Y", StringComparison.CurrentCultureIgnoreCase); //로컬 드라이브 리디렉션
 
                     this.rdpClient71.Size = SystemInformation.VirtualScreen.Size;
-                    this.rdpClient71.AdvancedSettings7.PerformanceFlags = (int)0x80;
-                    this.rdpClient71.AdvancedSettings7.PerformanceFlags |= (int)0x10;
-                    this.rdpClient71.AdvancedSettings7.PerformanceFlags |= (int)0x100;
-                    this.rdpClient71.AdvancedSettings7.PerformanceFlags |= (int)0x8;
+                    this.rdpClient71.AdvancedSettings7.PerformanceFlags = 0x80;
+                    this.rdpClient71.AdvancedSettings7.PerformanceFlags |= 0x10;
+                    this.rdpClient71.AdvancedSettings7.PerformanceFlags |= 0x100;
+                    this.rdpClient71.AdvancedSettings7.PerformanceFlags |= 0x8;
 
                     this.rdpClient71.Visible = false;
                     this.rdpClient71.RemoteProgram.RemoteProgramMode = true;

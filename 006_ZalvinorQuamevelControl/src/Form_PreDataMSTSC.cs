@@ -944,7 +944,7 @@ namespace Zalvinor.Quamevel.Control
                 {
                     this.connectionInfo.quamevelLog.logger.Info("스토리지 탐색기에서 DragDrop 이벤트가 발생했습니다.");
                     this.connectionInfo.LogSystemSend("스토리지 탐색기에서 DragDrop 이벤트가 발생했습니다.");
-                    string filePath = (string)files[0];
+                    string filePath = files[0];
                     if (File.Exists(filePath))
                     {
                         files = File.ReadAllLines(filePath);
@@ -1447,8 +1447,8 @@ namespace Zalvinor.Quamevel.Control
                                 }
                             }
 
-                            this.connectionInfo.quamevelLog.logger.Info(string.Format("drDesigner 업데이트를 시작합니다."));
-                            this.connectionInfo.LogSystemSend(string.Format("drDesigner 업데이트를 시작합니다."));
+                            this.connectionInfo.quamevelLog.logger.Info("drDesigner 업데이트를 시작합니다.");
+                            this.connectionInfo.LogSystemSend("drDesigner 업데이트를 시작합니다.");
 
                             receiveVirtualChannelData.msgDRdesigner[1] = "DRD_VP_UPDATE.txt";
 

@@ -51,7 +51,7 @@ namespace Zalvinor.Quamevel.Control
             mstscSocket.Listen(backLog);
             mstscSocket.BeginAccept(asyncAcceptCallback, mstscSocket);
 
-            if ((mstscSocket.LocalEndPoint as IPEndPoint) is IPEndPoint ipEndPoint)
+            if (mstscSocket.LocalEndPoint is IPEndPoint ipEndPoint)
                 if (type.Equals("CloudApp", StringComparison.CurrentCultureIgnoreCase))
                     connectionInfo.MSTSCPort = ipEndPoint.Port;
                 else if (type.Equals("VDI", StringComparison.CurrentCultureIgnoreCase))

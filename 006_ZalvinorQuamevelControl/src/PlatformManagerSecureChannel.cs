@@ -130,7 +130,7 @@ namespace Zalvinor.Quamevel.Control
             }
             catch (Exception e)
             {
-                connectionInfo.quamevelLog.logger.Error(e.ToString().ToString());
+                connectionInfo.quamevelLog.logger.Error(e.ToString());
                 CloseChannel(1001);
             }
         }
@@ -273,7 +273,7 @@ namespace Zalvinor.Quamevel.Control
             }
             catch (Exception e)
             {
-                connectionInfo.quamevelLog.logger.Error(e.ToString().ToString());
+                connectionInfo.quamevelLog.logger.Error(e.ToString());
                 CloseChannel(1003);
             }
         }
