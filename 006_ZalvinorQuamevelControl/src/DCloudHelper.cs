@@ -97,8 +97,7 @@ namespace Zalvinor.Quamevel.Control
                     // logs the raw response.
                     if (jObject["serverMsg"].ToString().Equals("success", StringComparison.CurrentCultureIgnoreCase))
                     {
-                        JObject jObject2 = JObject.Parse(str);
-                        JArray jArray = (JArray)jObject2["resultList"];
+                        JArray jArray = (JArray)jObject["resultList"];
                         // The storage path is the first element of resultList.
                         realPath = jArray[0].ToString();
                     }
@@ -790,7 +789,7 @@ namespace Zalvinor.Quamevel.Control
             connectionInfo.quamevelLog.logger.Info("GetFileDownLoad 시작");
             // The helper object is created and not kept. Whatever it does happens through its
             // constructor.
-            DownloadfileHelper sampleThread = new DownloadfileHelper(connectionInfo.FileDownloadinfo.zipUrl, connectionInfo.FileDownloadinfo.param, Convert.ToBoolean(connectionInfo.FileDownloadinfo.isMultiFile));
+            new DownloadfileHelper(connectionInfo.FileDownloadinfo.zipUrl, connectionInfo.FileDownloadinfo.param, Convert.ToBoolean(connectionInfo.FileDownloadinfo.isMultiFile));
             connectionInfo.quamevelLog.logger.Info("GetFileDownLoad 완료");
         }
 

@@ -100,7 +100,6 @@ namespace Zalvinor.Quamevel.Control
 
         public bool HandShakeChannel()
         {
-            byte[] byteData = new byte[4096];
             HandShakeData handShakeData = new HandShakeData();
             handShakeData.adPW = adPW;               //AD PassWord
             handShakeData.adUserName = adID.Split('\\')[1];//AD 계정 정보

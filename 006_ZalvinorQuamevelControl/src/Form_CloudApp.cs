@@ -1014,7 +1014,6 @@ namespace Zalvinor.Quamevel.Control
                         Reason_Code = rdpClient10.ExtendedDisconnectReason;
                     else
                         Reason_Code = rdpClient71.ExtendedDisconnectReason;
-                    int reasonCode = Convert.ToInt32(Reason_Code);
                     if (Reason_Code == ExtendedDisconnectReasonCode.exDiscReasonReplacedByOtherConnection)
                     {
                         SecureChannel_OnDisconnected(sender, 1006);
@@ -1702,8 +1701,7 @@ namespace Zalvinor.Quamevel.Control
         {
             try
             {
-                int i = m.Msg;
-                switch (i)
+                switch (m.Msg)
                 {
                     case (int)Win32API.WM_DEVICECHANGE:
                         switch ((int)m.WParam)

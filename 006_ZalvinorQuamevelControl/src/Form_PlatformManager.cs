@@ -809,7 +809,6 @@ namespace Zalvinor.Quamevel.Control
                             break;
                     }
 
-                    int discReasonCode = Convert.ToInt32(discReason);
                     connectionInfo.quamevelLog.logger.Info($"RDP Disconnection Reason : {discReason.ToString()}");
                     connectionInfo.LogSystemSend($"RDP Disconnection Reason : {discReason.ToString()}");
                     if (discReason == MSTSCLib.ExtendedDisconnectReasonCode.exDiscReasonReplacedByOtherConnection)

@@ -292,8 +292,6 @@ namespace Zalvinor.Quamevel.Control
 
         private void PreShow(IWin32Window owner)
         {
-            var originBounds = new Rectangle(this.Location, this.Size);
-
             this.FormBorderStyle = FormBorderStyle.None;
             this.StartPosition = FormStartPosition.Manual;
 
@@ -1167,8 +1165,6 @@ namespace Zalvinor.Quamevel.Control
                             discReason = rdpClient61.ExtendedDisconnectReason;
                             break;
                     }
-
-                    int discReasonCode = Convert.ToInt32(discReason);
 
                     this.connectionInfo.quamevelLog.logger.Info(String.Format("RDP Disconnection Reason : {0}", discReason.ToString()));
                     this.connectionInfo.LogSystemSend(String.Format("RDP Disconnection Reason : {0}", discReason.ToString()));

@@ -43,9 +43,8 @@ namespace Zalvinor.Quamevel.Control
             ClassType = classType;
             #endregion
 
-            string ipString = serverIp;
             asyncAcceptCallback = new AsyncCallback(AcceptCallbackMethod);
-            IPEndPoint localIPEndPoint = new IPEndPoint(IPAddress.Parse(ipString), serverPort);
+            IPEndPoint localIPEndPoint = new IPEndPoint(IPAddress.Parse(serverIp), serverPort);
             mstscSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
             mstscSocket.Bind(localIPEndPoint);
             mstscSocket.Listen(backLog);

@@ -84,8 +84,6 @@ namespace Zalvinor.Quamevel.Control
         }
         private bool HandShakeChannel()
         {
-            byte[] userSendBytes = new byte[4096];
-
             HandShakeData handShake = new HandShakeData();
 
             handShake.adPW = connectionInfo.ADInfo.password;

@@ -155,14 +155,12 @@ namespace Zalvinor.Quamevel.Control
             if (receiveJson == null)
                 return false;
 
-            handShakeData = new Library.Classes.HandShakeData();
             handShakeData = JsonUtil.DeserializeJson<Library.Classes.HandShakeData>(receiveJson);
             return true;
         }
 
         private string HandShakeChannel()
         {
-            byte[] receiveByte = new byte[4096];
             Library.Classes.HandShakeData handShakeData = new Library.Classes.HandShakeData();
             handShakeData.adPW = connectionInfo.ADInfo.password_PlatformManager;
             handShakeData.adUserName = connectionInfo.ADInfo.id_PlatformManager.Split(new[] { '\\' })[1];

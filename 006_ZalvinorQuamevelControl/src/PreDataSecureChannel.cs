@@ -224,7 +224,6 @@ namespace Zalvinor.Quamevel.Control
             }
             else
             {
-                handShakeData = new HandShakeData();
                 handShakeData = JsonUtil.DeserializeJson<HandShakeData>(received);
 
                 isReceive = true;
@@ -236,7 +235,6 @@ namespace Zalvinor.Quamevel.Control
         private string HandShakeChannel()
         {
             string isDelivery = "false";
-            byte[] receivedByte = new byte[4096];
 
             //Server HandShake
             HandShakeData sndHandShakeData = new HandShakeData();

@@ -226,14 +226,12 @@ namespace Zalvinor.Quamevel.Control
             try
             {
                 /////////////////////// 파일 정보 시작
-                long getPrinterStartTicks = DateTime.Today.Ticks;
                 if (!GetPrinterProperty(printNM, ref printerInfo))
                 {
                     resPrint = true;
                     return;
                 }
 
-                long getPrinterEndTicks = DateTime.Today.Ticks;
                 ////////////////////// 파일 정보 완료
 
                 //////////////////////프린터 상태 시작

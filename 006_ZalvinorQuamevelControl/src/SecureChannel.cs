@@ -146,15 +146,13 @@ namespace Zalvinor.Quamevel.Control
         /// </summary>
         private bool DataReceive(ref HandShakeData handShakeData)
         {
-            bool isReceive = false;
             string received = ReceiveJson(sc_Client);
 
             if (received == null)
             {
-                return isReceive;
+                return false;
             }
 
-            handShakeData = new HandShakeData();
             handShakeData = JsonUtil.DeserializeJson<HandShakeData>(received);
 
             return true;
@@ -191,9 +189,6 @@ namespace Zalvinor.Quamevel.Control
 
         private string HandShakeChannel()
         {
-            string isDelivery = HANDSHAKE_FAIL;
-            byte[] receivedByte = new byte[4096];
-
             //Server HandShake
             HandShakeData sndHandShakeData = new HandShakeData();
             sndHandShakeData.adPW = connectionInfo.ADInfo.password;

@@ -123,7 +123,6 @@ namespace Zalvinor.Quamevel.Control
             }
             else
             {
-                handShakeData = new HandShakeData();
                 handShakeData = JsonUtil.DeserializeJson<HandShakeData>(received);
 
                 isReceive = true;
@@ -135,7 +134,6 @@ namespace Zalvinor.Quamevel.Control
         private bool HandShakeChannel()
         {
             bool isDelivery = false;
-            byte[] receivedByte = new byte[4096];
 
             //Server HandShake
             HandShakeData sndHandShakeData = new HandShakeData();
