@@ -449,7 +449,7 @@ namespace Zalvinor.Quamevel.Control
                     rdpClient80.ColorDepth = 24;
                     rdpClient80.AdvancedSettings8.EnableWindowsKey = Ienable;
                     rdpClient80.SecuredSettings2.KeyboardHookMode = Ienable;
-                    rdpClient80.AdvancedSettings8.NetworkConnectionType = 6;
+                    rdpClient80.AdvancedSettings8.NetworkConnectionType = (uint)NETWORK_CONNECTION.LAN;
                     rdpClient80.AdvancedSettings8.CachePersistenceActive = Ienable;
                     rdpClient80.AdvancedSettings8.EnableAutoReconnect = false;
                     rdpClient80.AdvancedSettings8.keepAliveInterval = 100;
@@ -462,7 +462,7 @@ namespace Zalvinor.Quamevel.Control
                     rdpClient80.AdvancedSettings8.RedirectPorts = true;
                     rdpClient80.AdvancedSettings8.RedirectSmartCards = true;
                     rdpClient80.AdvancedSettings8.AudioRedirectionMode = 0;
-                    rdpClient80.AdvancedSettings8.VideoPlaybackMode = 1;
+                    rdpClient80.AdvancedSettings8.VideoPlaybackMode = (uint)RDP_VIDEO_MODE.RDP_VIDEO_MODE_MCS_LATE;
                     rdpClient80.AdvancedSettings8.BitmapPersistence = 1;
                     rdpClient80.AdvancedSettings8.BitmapPeristence = 1;
                     rdpClient80.FullScreen = true;
@@ -501,7 +501,7 @@ namespace Zalvinor.Quamevel.Control
                     rdpClient81.ColorDepth = 24;
                     rdpClient81.AdvancedSettings9.EnableWindowsKey = Ienable;
                     rdpClient81.SecuredSettings2.KeyboardHookMode = Ienable;
-                    rdpClient81.AdvancedSettings9.NetworkConnectionType = 6;
+                    rdpClient81.AdvancedSettings9.NetworkConnectionType = (uint)NETWORK_CONNECTION.LAN;
                     rdpClient81.AdvancedSettings9.CachePersistenceActive = Ienable;
                     rdpClient81.AdvancedSettings9.EnableAutoReconnect = false;
                     rdpClient81.AdvancedSettings9.keepAliveInterval = 100;
@@ -514,7 +514,7 @@ namespace Zalvinor.Quamevel.Control
                     rdpClient81.AdvancedSettings9.RedirectPorts = true;
                     rdpClient81.AdvancedSettings9.RedirectSmartCards = true;
                     rdpClient81.AdvancedSettings9.AudioRedirectionMode = 0;
-                    rdpClient81.AdvancedSettings9.VideoPlaybackMode = 1;
+                    rdpClient81.AdvancedSettings9.VideoPlaybackMode = (uint)RDP_VIDEO_MODE.RDP_VIDEO_MODE_MCS_LATE;
                     rdpClient81.AdvancedSettings9.BitmapPersistence = 1;
                     rdpClient81.AdvancedSettings9.BitmapPeristence = 1;
                     rdpClient81.AdvancedSettings9.BandwidthDetection = true;
@@ -554,7 +554,7 @@ namespace Zalvinor.Quamevel.Control
                     rdpClient10.ColorDepth = 24;
                     rdpClient10.AdvancedSettings9.EnableWindowsKey = Ienable;
                     rdpClient10.SecuredSettings2.KeyboardHookMode = Ienable;
-                    rdpClient10.AdvancedSettings9.NetworkConnectionType = 6;
+                    rdpClient10.AdvancedSettings9.NetworkConnectionType = (uint)NETWORK_CONNECTION.LAN;
                     rdpClient10.AdvancedSettings9.CachePersistenceActive = Ienable;
                     rdpClient10.AdvancedSettings9.EnableAutoReconnect = false;
                     rdpClient10.AdvancedSettings9.keepAliveInterval = 100;
@@ -567,7 +567,7 @@ namespace Zalvinor.Quamevel.Control
                     rdpClient10.AdvancedSettings9.RedirectPorts = true;
                     rdpClient10.AdvancedSettings9.RedirectSmartCards = true;
                     rdpClient10.AdvancedSettings9.AudioRedirectionMode = 0;
-                    rdpClient10.AdvancedSettings9.VideoPlaybackMode = 1;
+                    rdpClient10.AdvancedSettings9.VideoPlaybackMode = (uint)RDP_VIDEO_MODE.RDP_VIDEO_MODE_MCS_LATE;
                     rdpClient10.AdvancedSettings9.BitmapPersistence = 1;
                     rdpClient10.AdvancedSettings9.BitmapPeristence = 1;
                     rdpClient10.AdvancedSettings9.BandwidthDetection = true;

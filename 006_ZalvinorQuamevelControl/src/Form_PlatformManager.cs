@@ -361,7 +361,7 @@ namespace Zalvinor.Quamevel.Control
                     this.rdpClient80.ColorDepth = 32;
                     this.rdpClient80.AdvancedSettings8.EnableWindowsKey = trueValue;
                     this.rdpClient80.SecuredSettings2.KeyboardHookMode = trueValue;
-                    this.rdpClient80.AdvancedSettings8.NetworkConnectionType = 6; //lan
+                    this.rdpClient80.AdvancedSettings8.NetworkConnectionType = (uint)NETWORK_CONNECTION.LAN; //lan
                     this.rdpClient80.AdvancedSettings8.CachePersistenceActive = trueValue; //비트맵 영속성 캐처 설정(7.0+)
                     this.rdpClient80.AdvancedSettings8.EnableAutoReconnect = false;
                     this.rdpClient80.AdvancedSettings8.keepAliveInterval = 100;
@@ -373,7 +373,7 @@ namespace Zalvinor.Quamevel.Control
                     this.rdpClient80.AdvancedSettings8.RedirectPorts = true; //로컬포트 리디멕션설정
                     this.rdpClient80.AdvancedSettings8.RedirectSmartCards = true; //스마트카드 리디멕션설정
                     this.rdpClient80.AdvancedSettings8.AudioRedirectionMode = 0; // 리모트PC에서 실행한소리 로컬PC에서 재생
-                    this.rdpClient80.AdvancedSettings8.VideoPlaybackMode = 1; //리모트PC에서 실행한 비디오를 로컬PC에서 플레이
+                    this.rdpClient80.AdvancedSettings8.VideoPlaybackMode = (uint)RDP_VIDEO_MODE.RDP_VIDEO_MODE_MCS_LATE; //리모트PC에서 실행한 비디오를 로컬PC에서 플레이
                     this.rdpClient80.AdvancedSettings8.BitmapPersistence = 1; 
                     this.rdpClient80.AdvancedSettings8.BitmapPeristence = 1; 
                     this.rdpClient80.FullScreen = true;
@@ -419,7 +419,7 @@ namespace Zalvinor.Quamevel.Control
                     this.rdpClient81.ColorDepth = 32;
                     this.rdpClient81.AdvancedSettings9.EnableWindowsKey = trueValue;
                     this.rdpClient81.SecuredSettings2.KeyboardHookMode = trueValue;
-                    this.rdpClient81.AdvancedSettings9.NetworkConnectionType = 6; //lan
+                    this.rdpClient81.AdvancedSettings9.NetworkConnectionType = (uint)NETWORK_CONNECTION.LAN; //lan
                     this.rdpClient81.AdvancedSettings9.CachePersistenceActive = trueValue; //비트맵 영속성 캐처 설정(7.0+)
                     this.rdpClient81.AdvancedSettings9.EnableAutoReconnect = false;
                     this.rdpClient81.AdvancedSettings9.keepAliveInterval = 100;
@@ -431,7 +431,7 @@ namespace Zalvinor.Quamevel.Control
                     this.rdpClient81.AdvancedSettings9.RedirectPorts = true; //로컬포트 리디멕션설정
                     this.rdpClient81.AdvancedSettings9.RedirectSmartCards = true; //스마트카드 리디멕션설정
                     this.rdpClient81.AdvancedSettings9.AudioRedirectionMode = 0; // 리모트PC에서 실행한소리 로컬PC에서 재생
-                    this.rdpClient81.AdvancedSettings9.VideoPlaybackMode = 1; //리모트PC에서 실행한 비디오를 로컬PC에서 플레이
+                    this.rdpClient81.AdvancedSettings9.VideoPlaybackMode = (uint)RDP_VIDEO_MODE.RDP_VIDEO_MODE_MCS_LATE; //리모트PC에서 실행한 비디오를 로컬PC에서 플레이
                     this.rdpClient81.AdvancedSettings9.BitmapPersistence = 1; 
                     this.rdpClient81.AdvancedSettings9.BitmapPeristence = 1; 
                     this.rdpClient81.FullScreen = true;

@@ -977,7 +977,7 @@ namespace Zalvinor.Quamevel.Control
                 string caption = string.Empty;
                 StringBuilder text = new StringBuilder(256);
 
-                int WindowLong = GetWindowLong(Handle, -20);
+                int WindowLong = GetWindowLong(Handle, PInvokeUtil.GWL_EXSTYLE);
                 if (GetWindowText(Handle, text, 256) > 0)
                 {
                     caption = text.ToString();
@@ -1768,17 +1768,17 @@ namespace Zalvinor.Quamevel.Control
             try
             {
                 int msg = m.Msg;
-                if (msg == 537)
+                if (msg == (int)Win32API.WM_DEVICECHANGE)
                 {
                     msg = m.WParam.ToInt32();
                     switch (msg)
                     {
-                        case 0x8000:
+                        case (int)Win32API.DBT_DEVICEARRIVAL:
                             if (Marshal.ReadInt32(m.LParam, 4) == 2)
                                 OnDeviceChange(ref m);
                             break;
 
-                        case 0x8004:
+                        case (int)Win32API.DBT_DEVICEREMOVECOMPLETE:
                             if (Marshal.ReadInt32(m.LParam, 4) == 2)
                                 OnDeviceChange(ref m);
                             break;

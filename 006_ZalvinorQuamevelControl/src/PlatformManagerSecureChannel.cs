@@ -3,6 +3,7 @@ using System;
 using System.Text;
 using System.Net.Sockets;
 using System.Threading;
+using Zalvinor.Quamevel.Control.WinWrapper;
 
 namespace Zalvinor.Quamevel.Control
 {
@@ -120,18 +121,18 @@ namespace Zalvinor.Quamevel.Control
                         if (resultCode.Equals(RECEIVE_FAIL, StringComparison.CurrentCultureIgnoreCase))
                             connectionInfo.quamevelLog.logger.Error("HandShake 데이터 Receive에 실패했습니다.");
 
-                        CloseChannel(1000);
+                        CloseChannel((int)ClientCloseCode.HandShake);
                     }
                 }
                 else
                 {
-                    CloseChannel(1001);
+                    CloseChannel((int)ClientCloseCode.VmByWorkSocketBindFailed);
                 }
             }
             catch (Exception e)
             {
                 connectionInfo.quamevelLog.logger.Error(e.ToString());
-                CloseChannel(1001);
+                CloseChannel((int)ClientCloseCode.VmByWorkSocketBindFailed);
             }
         }
 
@@ -266,13 +267,13 @@ namespace Zalvinor.Quamevel.Control
                 }
                 else
                 {
-                    CloseChannel(1003);
+                    CloseChannel((int)ClientCloseCode.AppVmPortListenFail);
                 }
             }
             catch (Exception e)
             {
                 connectionInfo.quamevelLog.logger.Error(e.ToString());
-                CloseChannel(1003);
+                CloseChannel((int)ClientCloseCode.AppVmPortListenFail);
             }
         }
 
@@ -296,7 +297,7 @@ namespace Zalvinor.Quamevel.Control
             Thread.Sleep(100);
             connectionInfo.LogSystemSend("RDPGateway와 접속 끊김 이벤트 발생");
             connectionInfo.quamevelLog.logger.Info("RDPGateway와 접속 끊김 이벤트 발생");
-            CloseChannel(1002);
+            CloseChannel((int)ClientCloseCode.ResourceDisconnect);
         }
 
         /// <summary>
@@ -319,7 +320,7 @@ namespace Zalvinor.Quamevel.Control
             Thread.Sleep(2000); // 2초간 대기
             connectionInfo.LogSystemSend("mstsc_Server와 접속 끊김 이벤트 발생");
             connectionInfo.quamevelLog.logger.Info("mstsc_Server와 접속 끊김 이벤트 발생");
-            CloseChannel(1004);
+            CloseChannel((int)ClientCloseCode.DisConnectCode);
         }
     }
 }
