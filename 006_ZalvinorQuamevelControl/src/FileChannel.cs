@@ -210,7 +210,7 @@ namespace Zalvinor.Quamevel.Control
                     {
                         using (BinaryWriter writer = new BinaryWriter(fs))
                         {
-                            int relativeLength = 0;
+                            int receivedLength = 0;
                             int ReadLength = fileChannel_Info.FileLength;
                             while (ReadLength > 0)
                             {
@@ -224,13 +224,13 @@ namespace Zalvinor.Quamevel.Control
                                 {
                                     writer.Write(fileByte.file_Buf, 0, fileByte.result_Length);
                                     ReadLength -= fileByte.result_Length;
-                                    relativeLength += fileByte.result_Length;
+                                    receivedLength += fileByte.result_Length;
                                 }
                             }
                             // A connection lost before the whole file (or its length) came gets no ack; what was
                             // received is dropped below.
                             if (fileByte.result_Length <= 0)
-                                throw new EndOfStreamException(string.Format("{0}: {1} of {2} bytes received", fileChannel_Info.Path, relativeLength, fileChannel_Info.FileLength));
+                                throw new EndOfStreamException(string.Format("{0}: {1} of {2} bytes received", fileChannel_Info.Path, receivedLength, fileChannel_Info.FileLength));
                             byte[] ack = BitConverter.GetBytes(1122);
                             fileByte.result_Length = file_Client.SendData(ack, 0, 4);
                         }

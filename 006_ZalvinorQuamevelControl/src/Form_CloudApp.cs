@@ -1312,11 +1312,11 @@ namespace Zalvinor.Quamevel.Control
                 {
                     if (disk_List.Count > 0)
                     {
-                        string tscPath2 = string.Format(@"\\tsclient\{0}", disk_List[0].Replace(":", ""));
-                        connectionInfo.quamevelLog.logger.Info(string.Format("USB Redirection Drive : {0}", tscPath2));
-                        connectionInfo.LogSystemSend(string.Format("USB Redirection Drive : {0}", tscPath2));
+                        string redirectionPath = string.Format(@"\\tsclient\{0}", disk_List[0].Replace(":", ""));
+                        connectionInfo.quamevelLog.logger.Info(string.Format("USB Redirection Drive : {0}", redirectionPath));
+                        connectionInfo.LogSystemSend(string.Format("USB Redirection Drive : {0}", redirectionPath));
                         sendVirtualChannelData = new VirtualChannelData();
-                        sendVirtualChannelData.usb = tscPath2;
+                        sendVirtualChannelData.usb = redirectionPath;
                         SendData(MSG_TYPE.REDIRECTION_SUCCESS_OTP, SerializeVCData());
                         connectionInfo.ExternalDisk = disk_List[0];
                         checkDisk = true;
