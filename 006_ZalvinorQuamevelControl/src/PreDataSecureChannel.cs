@@ -3,7 +3,6 @@ using System.Net.Sockets;
 using System.Threading;
 using Zalvinor.Quamevel.Library;
 using Zalvinor.Quamevel.Library.Classes;
-using static Zalvinor.Quamevel.Control.WinWrapper.NativeMethods;
 using Zalvinor.Quamevel.Control.WinWrapper;
 using static Zalvinor.Quamevel.Library.WebServicesUtil;
 using Zalvinor.Quamevel.Library.Properties;

@@ -1,13 +1,6 @@
 namespace Zalvinor.Quamevel.Control.WinWrapper
 {
     /// <summary>
-    /// Win32 선언 모음 (PreDataSecureChannel 이 using static 으로 가져온다. 사용하는 선언은 없다.)
-    /// </summary>
-    internal static class NativeMethods
-    {
-    }
-
-    /// <summary>
     /// 보안 채널 종료 코드. 1000 번대는 DCloudCore.Form_CloseEvent, 음수는 PreData / VDI 종료 처리에서 쓴다.
     /// </summary>
     public enum ClientCloseCode
